@@ -70,7 +70,7 @@ namespace NorvaRen {
                 return false;
 
             string pattern;
-            pattern = "^[Hh][Tt][Tt][Pp][Ss]://[a-zA-Z0-9\\.\\/\\?\\&\\-\\_\\=\\%]+$";
+            pattern = "^[Hh][Tt][Tt][Pp][Ss]://[a-zA-Z0-9\\.\\/\\?\\&\\-_\\=\\%]+$";
 
             if ((Regex.IsMatch(data, pattern) == false))
                 return false;
