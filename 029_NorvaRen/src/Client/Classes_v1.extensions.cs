@@ -2578,7 +2578,9 @@ namespace NorvaRen.Client
 
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(xml);
-            if (xmlDoc.SelectNodes("Request_v1/UI/SinglePayment/Customer/Address/AddressLine2/Visible").Count == 0)
+            XmlNamespaceManager ns = new XmlNamespaceManager(xmlDoc.NameTable);
+            ns.AddNamespace("r", xmlDoc.DocumentElement.NamespaceURI);
+            if (xmlDoc.SelectNodes("r:Request_v1/r:UI/r:SinglePayment/r:Customer/r:Address/r:AddressLine2/r:Visible", ns).Count == 0)
             {
                 retVal.UI.SinglePayment.Customer.Address.AddressLine2.Visible = false;
             }
