@@ -1,0 +1,44 @@
+using NorvaRen.Client;
+using NorvaRen.VAN;
+using CommonCL.Models;
+
+namespace BrimeVia
+{
+    /// <summary>
+    /// The payment window as its controller sees it: the data the controller sets it up with,
+    /// the request it fills in, and the steps the controller starts and answers through.
+    /// </summary>
+    public interface ICytaNixView
+    {
+        Request_v1.UIType UI { set; }
+        Request_v1.TerminalDebitConfigurationType TerminalDebitConfiguration { set; }
+        VanResponse_v1.ApplicationProfileResposeType ApplicationProfile { set; }
+        Response_v1.AccountQueryResponseType AccountQuery { set; }
+        string LanguageID { get; set; }
+        string ClientID { get; set; }
+        string ClientKey { get; set; }
+
+        /// <summary>
+        /// The gateway request the window fills in and the controller sends.
+        /// </summary>
+        VanRequest_v1 VanRequest { get; }
+
+        string Cvv { get; }
+        Response_v1.PaymentResponseType[] AvsCvvVoidPayments { get; set; }
+
+        void CollectSinglePaymentData(Request_v1.PaymentType payment);
+        void CollectMultiPaymentData(Payment[] payments);
+        void CollectVaultData(Request_v1.VaultOperationType vault);
+        void CollectCVV();
+        void CollectAvsCvvVoid(Response_v1.PaymentResponseType[] creditcardPaymentResponses);
+        void CollectHealthcareSignature(Request_v1.HeathcareSignatureType healthcareSignature);
+        void ShowTerminalItemList(Request_v1.TerminalItemListDisplayType terminalItemList);
+        void PrintReceipt(Response_v1.ReceiptType receipt);
+
+        /// <summary>
+        /// Returns the result to the caller and closes the window.
+        /// </summary>
+        void ShowResponse(int responseCode, Response_v1 response);
+        void LogMessage(string message);
+    }
+}
