@@ -240,7 +240,8 @@ namespace NorvaRen {
             public enum TransactionPaymentType {
                 CREDITCARD,
                 PURCHASECARD,
-                VIRTUALCHECK
+                VIRTUALCHECK,
+                CREDIT
             }
 
             /// <summary>

@@ -586,7 +586,11 @@ namespace NorvaRen.Client
 
             Government,
 
-            Undetermined
+            Undetermined,
+
+            NoCustomerPresent,
+
+            Governmental
         }
 
 
@@ -1590,7 +1594,17 @@ namespace NorvaRen.Client
 
                 RETRIEVE,
 
-                DELETE
+                DELETE,
+
+                Show,
+
+                Add,
+
+                Edit,
+
+                StoredCard,
+
+                REPORTING
             }
         }
 
@@ -1710,7 +1724,9 @@ namespace NorvaRen.Client
 
                 PURCHASECARD,
 
-                VIRTUALCHECK
+                VIRTUALCHECK,
+
+                Credit
             }
         }
 
