@@ -1,0 +1,251 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using CommonCL;
+using CommonCtrl;
+using CreditCardCtrlCL;
+using NorvaRen.Client;
+using NorvaRen.VAN;
+using VirtualCheckCtrlCL;
+
+namespace BrimeVia
+{
+    /// <summary>
+    /// The module's main window: loads the settings, starts the log and the log clean-up, shows
+    /// the welcome screen, loads the device plug-ins named in the settings, and runs client
+    /// requests in payment windows; its menu offers quick transactions, tracing and exit.
+    /// </summary>
+    public class frmMain : Form
+    {
+        /// <summary>
+        /// The card device plug-in in use, or null.
+        /// </summary>
+        public static ICreditCardDevice _creditCardDevice;
+
+        /// <summary>
+        /// The check device plug-in in use, or null.
+        /// </summary>
+        public static IVirtualCheckDevice _virtualCheckDevice;
+
+        /// <summary>
+        /// The country and subdivision lists of the billing steps.
+        /// </summary>
+        public static Iso3166 _iso3166;
+
+        private readonly CommonCL.EventLog _eventLog;
+
+        /// <summary>
+        /// One client request and its result: the response document (or a ModuleResult text),
+        /// the result code, and the event set once both are in.
+        /// </summary>
+        public class MessageState
+        {
+            public class MessageData
+            {
+                public string _request;
+                public string _response;
+            }
+
+            public MessageData Message = new MessageData();
+            public int ReturnValue;
+            public ManualResetEvent Complete = new ManualResetEvent(false);
+        }
+
+        public frmMain()
+        {
+            string settingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ConfigurationManager.AppSettings["SettingsFile"]);
+            Directory.CreateDirectory(Path.GetDirectoryName(settingsFile));
+            GlobalVariables._settings = CommonCL.Settings.Load(settingsFile);
+            if (string.IsNullOrEmpty(GlobalVariables._settings.LogDirectory))
+            {
+                GlobalVariables._settings.LogDirectory = Path.Combine(Path.GetDirectoryName(settingsFile), "Logs");
+            }
+            _eventLog = new CommonCL.EventLog(GlobalVariables._settings.LogDirectory, GlobalVariables._settings.Trace);
+            DeleteFilesTimer.Start();
+            GlobalVariables._module = new VanRequest_v1.CytaNixModuleType()
+            {
+                AssetName = Assembly.GetExecutingAssembly().GetName().Name,
+                VersionNumber = Assembly.GetExecutingAssembly().GetName().Version.ToString(),
+                Username = Environment.UserName,
+                ComputerName = Environment.MachineName
+            };
+            _iso3166 = Iso3166.CreateInstance();
+            LoadDevices();
+
+            this.Text = "Fenrerix Connect Desktop";
+            this.ClientSize = new System.Drawing.Size(360, 120);
+            MenuStrip menu = new MenuStrip();
+            ToolStripMenuItem quick = new ToolStripMenuItem(MenuItems.QuickTransaction);
+            quick.DropDownItems.Add(MenuItems.Sale, null, (s, e) => QuickTransaction(PAYMENT_OPERATIONS.SALE));
+            quick.DropDownItems.Add(MenuItems.Credit, null, (s, e) => QuickTransaction(PAYMENT_OPERATIONS.CREDIT));
+            quick.DropDownItems.Add(MenuItems.Force, null, (s, e) => QuickTransaction(PAYMENT_OPERATIONS.FORCE));
+            ToolStripMenuItem tracing = new ToolStripMenuItem(MenuItems.Tracing);
+            tracing.DropDownItems.Add(MenuItems.On, null, (s, e) => SetTracing(true));
+            tracing.DropDownItems.Add(MenuItems.Off, null, (s, e) => SetTracing(false));
+            tracing.DropDownItems.Add(MenuItems.TracingView, null, (s, e) => ViewLog());
+            menu.Items.Add(quick);
+            menu.Items.Add(tracing);
+            menu.Items.Add(MenuItems.Exit, null, (s, e) => this.Close());
+            this.MainMenuStrip = menu;
+            this.Controls.Add(menu);
+            _eventLog.WriteEntry("Started " + GlobalVariables._module.AssetName + " " + GlobalVariables._module.VersionNumber);
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            if (!GlobalVariables._settings.DoNotDisplayFenrerixWelcomeScreen)
+            {
+                using (FenrerixWelcomeScreen welcome = new FenrerixWelcomeScreen())
+                {
+                    welcome.ShowDialog(this);
+                }
+                GlobalVariables._settings.Save();
+            }
+        }
+
+        /// <summary>
+        /// The plug-ins named by the settings; one that fails to load is logged and left out.
+        /// </summary>
+        private void LoadDevices()
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(GlobalVariables._settings.CreditCardDeviceAssemblyPath))
+                {
+                    _creditCardDevice = new DeviceLoader<ICreditCardDevice>(GlobalVariables._settings.CreditCardDeviceAssemblyPath).CreateObject();
+                    if (_creditCardDevice != null)
+                    {
+                        _creditCardDevice.EventLog = _eventLog;
+                    }
+                }
+                if (!string.IsNullOrEmpty(GlobalVariables._settings.CheckDeviceAssemblyPath))
+                {
+                    _virtualCheckDevice = new DeviceLoader<IVirtualCheckDevice>(GlobalVariables._settings.CheckDeviceAssemblyPath).CreateObject();
+                }
+            }
+            catch (Exception ex)
+            {
+                _eventLog.WriteEntry("Loading devices: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Makes the card plug-in with the given DeviceID (among the assemblies beside the program)
+        /// the device in use, unless it already is; without a match the device stays as it was.
+        /// </summary>
+        public void LoadCardSwipeDeviceById(string deviceId)
+        {
+            if (_creditCardDevice != null && _creditCardDevice.DeviceID == deviceId)
+            {
+                return;
+            }
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+            {
+                try
+                {
+                    ICreditCardDevice device = new DeviceLoader<ICreditCardDevice>(file).CreateObject();
+                    if (device != null && device.DeviceID == deviceId)
+                    {
+                        device.EventLog = _eventLog;
+                        _creditCardDevice = device;
+                        return;
+                    }
+                }
+                catch (Exception)
+                {
+                    // not a device plug-in
+                }
+            }
+            _eventLog.WriteEntry("No card device with ID " + deviceId);
+        }
+
+        /// <summary>
+        /// Opens a payment window for the client's request document; the result arrives in the
+        /// returned state. Runs on the window's thread.
+        /// </summary>
+        public MessageState ProcessRequest(string request)
+        {
+            MessageState ms = new MessageState();
+            ms.Message._request = request;
+            frmWizardView view = new frmWizardView();
+            view.frmMain = this;
+            view._ms = ms;
+            view._eventLog = _eventLog;
+            CytaNixController controller = new CytaNixController(view, _eventLog);
+            view._controller = controller;
+            controller.ProcessRequest(request);
+            return ms;
+        }
+
+        /// <summary>
+        /// A payment of the given operation for the default gateway account (else the first),
+        /// entered in the payment window; its answer is shown in the quick-transaction response
+        /// window.
+        /// </summary>
+        private void QuickTransaction(PAYMENT_OPERATIONS operation)
+        {
+            GatewayAccountSetting[] accounts = string.IsNullOrEmpty(GlobalVariables._settings.GatewayAccounts)
+                ? new GatewayAccountSetting[0]
+                : Serializer<GatewayAccountSetting[]>.FromString(GlobalVariables._settings.GatewayAccounts);
+            GatewayAccountSetting account = accounts.FirstOrDefault(a => a.IsDefault) ?? accounts.FirstOrDefault() ?? new GatewayAccountSetting();
+            Request_v1 request = new Request_v1();
+            Request_v1.PaymentType payment = new Request_v1.PaymentType();
+            payment.Merchant.MerchantID = account.GatewayID;
+            payment.Merchant.MerchantKey = account.GatewayKey;
+            payment.TransactionBase.TransactionID = DateTime.Now.ToString("yyyyMMddHHmmssfff");
+            payment.TransactionBase.TransactionType = ((int)operation).ToString("D2");
+            request.Payments = new[] { payment };
+            MessageState ms = ProcessRequest(request.ToXml());
+            ThreadPool.RegisterWaitForSingleObject(ms.Complete, (state, timedOut) => this.BeginInvoke(new MethodInvoker(() => ShowQuickResponse(ms))), null, Timeout.Infinite, true);
+        }
+
+        private void ShowQuickResponse(MessageState ms)
+        {
+            frmQuickTransactionResponse form = new frmQuickTransactionResponse();
+            form.Message = ms.Message._response;
+            form.Code = ms.ReturnValue.ToString();
+            if (ms.ReturnValue == 0)
+            {
+                Response_v1 response = Response_v1.FromXml(ms.Message._response);
+                if (response.PaymentResponses != null && response.PaymentResponses.Length > 0)
+                {
+                    form.Message = response.PaymentResponses[0].Response.ResponseMessage;
+                    form.Code = response.PaymentResponses[0].Response.ResponseCode;
+                }
+            }
+            form.Show(this);
+        }
+
+        /// <summary>
+        /// Turns the log on or off and keeps the choice in the settings.
+        /// </summary>
+        private void SetTracing(bool on)
+        {
+            _eventLog.WriteEntry("Tracing " + (on ? "on" : "off"));
+            GlobalVariables._settings.Trace = on;
+            _eventLog.Tracing = on;
+            GlobalVariables._settings.Save();
+        }
+
+        /// <summary>
+        /// Opens today's log file with the program the system keeps for it.
+        /// </summary>
+        private void ViewLog()
+        {
+            try
+            {
+                Process.Start(_eventLog.FileName);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, _eventLog.FileName + ": " + ex.Message, this.Text);
+            }
+        }
+    }
+}
