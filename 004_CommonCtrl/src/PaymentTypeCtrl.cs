@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 using CommonCL;
 using NorvaRen;
-using NorvaRen.VAN.VanRequest_v1;
+using static NorvaRen.VAN.VanRequest_v1;
 
 namespace CommonCtrl
 {

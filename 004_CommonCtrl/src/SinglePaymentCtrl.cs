@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Forms;
-using NorvaRen.Client.Request_v1;
+using static NorvaRen.Client.Request_v1;
 
 namespace CommonCtrl
 {
