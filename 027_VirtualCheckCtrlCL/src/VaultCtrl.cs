@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using NorvaRen.VAN.VanRequest_v1;
+using static NorvaRen.VAN.VanRequest_v1;
 using CommonCtrl;
 using CommonCL;
-using NorvaRen.Client.Request_v1;
+using static NorvaRen.Client.Request_v1;
 
 namespace VirtualCheckCtrlCL
 {

@@ -4,8 +4,8 @@ using System.Linq;
 using System.Windows.Forms;
 using CommonCL;
 using CommonCtrl;
-using NorvaRen.Client.Request_v1;
-using NorvaRen.VAN.VanRequest_v1;
+using static NorvaRen.Client.Request_v1;
+using static NorvaRen.VAN.VanRequest_v1;
 
 namespace VirtualCheckCtrlCL
 {
