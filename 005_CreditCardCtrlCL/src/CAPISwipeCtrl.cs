@@ -7,7 +7,7 @@ using CommonCL;
 using CommonCtrl;
 using MessageFormCL;
 using TORDALOR.CardPresent.API;
-using NorvaRen.Client.Request_v1;
+using static NorvaRen.Client.Request_v1;
 
 namespace CreditCardCtrlCL
 {

@@ -3,9 +3,9 @@ using System.Windows.Forms;
 using CommonCtrl;
 using CommonCL;
 using NorvaRen.Client;
-using NorvaRen.Client.Request_v1;
+using static NorvaRen.Client.Request_v1;
 using System.Globalization;
-using NorvaRen.VAN.VanRequest_v1;
+using static NorvaRen.VAN.VanRequest_v1;
 using MessageFormCL;
 
 namespace CreditCardCtrlCL
