@@ -42,20 +42,20 @@ namespace CommonCtrl
             Size = new System.Drawing.Size(620, 231);
             _panel.Dock = DockStyle.Fill;
             _panel.FlowDirection = FlowDirection.TopDown;
-            _ffFullName = AddField(FieldNames.FullName, 50);
-            _ffFirstName = AddField(FieldNames.FirstName, 50);
-            _ffMI = AddField(FieldNames.MI, 1);
-            _ffLastName = AddField(FieldNames.LastName, 50);
-            _ffAddressLine1 = AddField(FieldNames.AddressLine1, 256);
-            _ffAddressLine2 = AddField(FieldNames.AddressLine2, 256);
-            _ffCity = AddField(FieldNames.City, 50);
-            AddDropDown(_ddlCountry, FieldNames.Country);
-            AddDropDown(_ddlState, FieldNames.State);
-            _ffState = AddField(FieldNames.State, 50);
-            _ffZipCode = AddField(FieldNames.ZipCode, 50);
-            _ffEmailAddress = AddField(FieldNames.EmailAddress, 50);
-            _ffTelephone = AddField(FieldNames.Telephone, 50);
-            _ffFax = AddField(FieldNames.Fax, 50);
+            _ffFullName = AddField("ffFullName", FieldNames.FullName, 50);
+            _ffFirstName = AddField("ffFirstName", FieldNames.FirstName, 50);
+            _ffMI = AddField("ffMI", FieldNames.MI, 1);
+            _ffLastName = AddField("ffLastName", FieldNames.LastName, 50);
+            _ffAddressLine1 = AddField("ffAddressLine1", FieldNames.AddressLine1, 256);
+            _ffAddressLine2 = AddField("ffAddressLine2", FieldNames.AddressLine2, 256);
+            _ffCity = AddField("ffCity", FieldNames.City, 50);
+            AddDropDown(_ddlCountry, "ddlCountry", FieldNames.Country);
+            AddDropDown(_ddlState, "ddlState", FieldNames.State);
+            _ffState = AddField("ffState", FieldNames.State, 50);
+            _ffZipCode = AddField("ffZipCode", FieldNames.ZipCode, 50);
+            _ffEmailAddress = AddField("ffEmailAddress", FieldNames.EmailAddress, 50);
+            _ffTelephone = AddField("ffTelephone", FieldNames.Telephone, 50);
+            _ffFax = AddField("ffFax", FieldNames.Fax, 50);
             _ffFirstName.ValidationErrorMessage = _ffFullName.ValidationErrorMessage = ValidationMessages.InvalidFirstName;
             _ffLastName.ValidationErrorMessage = ValidationMessages.InvalidLastName;
             _ddlCountry.TextChanged += (s, e) => ShowStates(CountryCode);
@@ -283,15 +283,16 @@ namespace CommonCtrl
             field.Enabled = ui.Enabled && !ReadOnly;
         }
 
-        private FormFieldCtrl AddField(string label, int maxLength)
+        private FormFieldCtrl AddField(string name, string label, int maxLength)
         {
-            FormFieldCtrl field = new FormFieldCtrl { Label = label, MaxLength = maxLength, SplitDistance = 40F, Width = 290 };
+            FormFieldCtrl field = new FormFieldCtrl { Name = name, Label = label, MaxLength = maxLength, SplitDistance = 40F, Width = 290 };
             _panel.Controls.Add(field);
             return field;
         }
 
-        private void AddDropDown(DropDownFieldCtrl field, string label)
+        private void AddDropDown(DropDownFieldCtrl field, string name, string label)
         {
+            field.Name = name;
             field.Label = label;
             field.SplitDistance = 40F;
             field.Width = 290;

@@ -133,7 +133,7 @@ namespace CommonCtrl
             _layout.ColumnStyles.Clear();
             _layout.ColumnStyles.Add(new ColumnStyle(_splitSizeType, _splitDistance));
             _layout.ColumnStyles.Add(_splitSizeType == SizeType.Percent
-                ? new ColumnStyle(SizeType.Percent, 100F - _splitDistance)
+                ? new ColumnStyle(SizeType.Percent, Math.Max(0F, 100F - _splitDistance))
                 : new ColumnStyle(SizeType.Percent, 100F));
         }
     }

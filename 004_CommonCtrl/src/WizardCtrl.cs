@@ -87,10 +87,10 @@ namespace CommonCtrl
             _buttons.Height = 40;
             _buttons.FlowDirection = FlowDirection.RightToLeft;
             _buttons.Padding = new Padding(8);
-            AddButton(_btnCancel, FieldNames.Cancel, (s, e) => CancelClicked?.Invoke(this, e));
-            AddButton(_btnSubmit, FieldNames.Submit, (s, e) => SubmitClicked?.Invoke(this, e));
-            AddButton(_btnNext, FieldNames.Next, btnNext_Click);
-            AddButton(_btnBack, FieldNames.Back, (s, e) => BackClicked?.Invoke(this, e));
+            AddButton(_btnCancel, "btnCancel", FieldNames.Cancel, (s, e) => CancelClicked?.Invoke(this, e));
+            AddButton(_btnSubmit, "btnSubmit", FieldNames.Submit, (s, e) => SubmitClicked?.Invoke(this, e));
+            AddButton(_btnNext, "btnNext", FieldNames.Next, btnNext_Click);
+            AddButton(_btnBack, "btnBack", FieldNames.Back, (s, e) => BackClicked?.Invoke(this, e));
             _btnBack.Enabled = false;
             AddLink(_lnkSupport, FieldNames.Support, () => SupportUrl);
             AddLink(_lnkHelp, FieldNames.Help, () => HelpUrl);
@@ -260,8 +260,9 @@ namespace CommonCtrl
             }
         }
 
-        private void AddButton(Button button, string text, EventHandler click)
+        private void AddButton(Button button, string name, string text, EventHandler click)
         {
+            button.Name = name;
             button.Text = text;
             button.AutoSize = true;
             button.Click += click;

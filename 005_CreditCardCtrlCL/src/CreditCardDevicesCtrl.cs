@@ -10,7 +10,7 @@ namespace CreditCardCtrlCL
     /// <summary>
     /// The settings page of the card devices: lists the card-device plug-ins found in the
     /// subfolders of <see cref="DevicePath"/> (one may be checked) and saves the choice as the
-    /// plug-in's path relative to the program folder (the twin of the check-device page).
+    /// plug-in's path, relative to the program folder when inside it (the twin of the check-device page).
     /// </summary>
     public class CreditCardDevicesCtrl : UserControl, ISettings
     {
@@ -25,6 +25,7 @@ namespace CreditCardCtrlCL
             Size = new System.Drawing.Size(575, 349);
             groupBox1.SetBounds(3, 3, 568, 199);
             groupBox1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            clbDevices.Name = "clbDevices";
             clbDevices.Dock = DockStyle.Fill;
             clbDevices.CheckOnClick = true;
             clbDevices.ItemCheck += clbDevices_ItemCheck;
@@ -70,7 +71,7 @@ namespace CreditCardCtrlCL
             groupBox1.Text = FieldNames.AvailableDevices;
             ckbAutoStart.Text = FieldNames.AutoStartDevice;
             Directory.CreateDirectory(DevicePath);
-            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory.ToLower();
+            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
             foreach (string deviceDll in Directory.GetDirectories(DevicePath).SelectMany(d => Directory.GetFiles(d, "*.dll")))
             {
                 try
@@ -79,7 +80,8 @@ namespace CreditCardCtrlCL
                     ICreditCardDevice device = new DeviceLoader<ICreditCardDevice>(deviceDll).CreateObject();
                     if (device != null && !_devicePaths.ContainsKey(device.DeviceName))
                     {
-                        _devicePaths.Add(device.DeviceName, deviceDll.ToLower().Replace(baseDirectory, ""));
+                        bool inProgram = deviceDll.StartsWith(baseDirectory, StringComparison.OrdinalIgnoreCase);
+                        _devicePaths.Add(device.DeviceName, inProgram ? deviceDll.Substring(baseDirectory.Length) : deviceDll);
                         clbDevices.Items.Add(device.DeviceName, string.Equals(_devicePaths[device.DeviceName], Settings.CreditCardDeviceAssemblyPath, StringComparison.OrdinalIgnoreCase));
                     }
                 }
