@@ -14,6 +14,8 @@ using RegistryCL;
 using RegistryCL_KEYBASE = RegistryCL.KEY_BASE;
 
 using SED1Sunset.Properties;
+// CommonCL has a Settings class too: Settings here is this program's own.
+using Settings = SED1Sunset.Properties.Settings;
 using System.Collections.Generic;
 using System.Threading;
 
