@@ -26,7 +26,12 @@ namespace Enterprise.Tests.CardPresent
             {
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             }
-            string exe = Directory.GetFiles(Path.Combine(root, "stubs", "CardPresentGateway", "bin"), "CardPresentGateway.exe", SearchOption.AllDirectories).First();
+            string bin = Path.Combine(root, "stubs", "CardPresentGateway", "bin");
+            string exe = Directory.Exists(bin) ? Directory.GetFiles(bin, "CardPresentGateway.exe", SearchOption.AllDirectories).FirstOrDefault() : null;
+            if (exe == null)
+            {
+                throw new InvalidOperationException("Build stubs/CardPresentGateway first (it is built with Enterprise.sln).");
+            }
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
             GatewayUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/cardpresent/";
