@@ -50,6 +50,7 @@ namespace InstallSEDUpdateWnd
                                                                       : Registry.LocalMachine.OpenSubKey(SED_REGNODE_PATH_x86);
 
                 object oVersion = (rKey == null)?"":rKey.GetValue("Version");
+                rKey?.Close();
 
                 if (oVersion != null)
                     sVersion = oVersion.ToString();
@@ -103,6 +104,7 @@ namespace InstallSEDUpdateWnd
                                                                       : Registry.LocalMachine.OpenSubKey(APPDEPLOY_REGNODE_PATH_x86);
 
                 object oExePath = (rKey == null)?"":rKey.GetValue("Path");
+                rKey?.Close();
 
                 if (oExePath != null)
                     sExePath = oExePath.ToString();

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Threading.Tasks;
 using System.Diagnostics;
+using Installer;
 
 namespace InstallSEDUpdateWnd
 {

@@ -1,0 +1,92 @@
+/*
+ * Stands in for the Windows user32 library on Linux: the window entry points the programs call
+ * through P/Invoke (mapped by <dllmap dll="user32.dll"> in each program's App.config).
+ *
+ * The desktop is simulated. The top-level windows are the lines of the text file named by the
+ * environment variable USER32_WINDOWS (read again on every call, so a run or test can change it while
+ * a program waits); no variable or no file means no windows. A window's handle is its line number
+ * (from 1). A line holds tab-separated fields; a field "prop:NAME=VALUE" is a window property
+ * (as SetProp would store it), for example "prop:SED2hostroot=4242".
+ */
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+
+typedef int32_t (*EnumWindowsProc)(intptr_t hwnd, int32_t lParam);
+
+#define LINE_MAX_LEN 4096
+
+/* Copies line number hwnd (from 1) of the windows file into line; returns 0 if there is no such window. */
+static int window_line(intptr_t hwnd, char *line)
+{
+    const char *path = getenv("USER32_WINDOWS");
+    FILE *file = (path != NULL && hwnd > 0) ? fopen(path, "r") : NULL;
+    int found = 0;
+    if (file == NULL)
+    {
+        return 0;
+    }
+    for (intptr_t n = 1; fgets(line, LINE_MAX_LEN, file) != NULL; n++)
+    {
+        if (n == hwnd)
+        {
+            line[strcspn(line, "\r\n")] = '\0';
+            found = 1;
+            break;
+        }
+    }
+    fclose(file);
+    return found;
+}
+
+/* Finds the field "KEY=" in a window line; returns its value (up to the next tab) or NULL. */
+static const char *window_field(const char *line, const char *key, char *value)
+{
+    size_t keyLen = strlen(key);
+    for (const char *field = line; *field != '\0'; )
+    {
+        size_t fieldLen = strcspn(field, "\t");
+        if (fieldLen > keyLen && strncmp(field, key, keyLen) == 0 && field[keyLen] == '=')
+        {
+            size_t valueLen = fieldLen - keyLen - 1;
+            memcpy(value, field + keyLen + 1, valueLen);
+            value[valueLen] = '\0';
+            return value;
+        }
+        field += fieldLen;
+        if (*field == '\t')
+        {
+            field++;
+        }
+    }
+    return NULL;
+}
+
+/* Calls callback for each top-level window until it returns 0. */
+int32_t EnumWindows(EnumWindowsProc callback, int32_t lParam)
+{
+    char line[LINE_MAX_LEN];
+    for (intptr_t hwnd = 1; window_line(hwnd, line); hwnd++)
+    {
+        if (callback(hwnd, lParam) == 0)
+        {
+            break;
+        }
+    }
+    return 1;
+}
+
+/* Returns the value of the window's property name, or 0 (NULL) if it has none. */
+intptr_t GetProp(intptr_t hwnd, const char *name)
+{
+    char line[LINE_MAX_LEN];
+    char key[LINE_MAX_LEN];
+    char value[LINE_MAX_LEN];
+    snprintf(key, sizeof key, "prop:%s", name);
+    if (!window_line(hwnd, line) || window_field(line, key, value) == NULL)
+    {
+        return 0;
+    }
+    return (intptr_t)strtoll(value, NULL, 0);
+}
