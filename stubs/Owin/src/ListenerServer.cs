@@ -47,8 +47,8 @@ namespace Microsoft.Owin.Hosting
                 }
                 catch (Exception)
                 {
-                    // Closing the listener ends the wait with an exception.
-                    continue;
+                    // The listener was closed (Mono's IsListening stays true after Close).
+                    return;
                 }
                 Task.Run(() => ServeAsync(context));
             }
