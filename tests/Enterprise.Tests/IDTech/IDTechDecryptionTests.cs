@@ -22,11 +22,6 @@ namespace Enterprise.Tests.IDTech
             DirectoryInfo bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
             string root = bin.Parent.Parent.Parent.Parent.Parent.FullName;
             string project = Path.Combine(root, "stubs", "IDTechDecryption");
-            // The test command builds only what the test project references: build the stand-in here.
-            using (Process build = Process.Start(new ProcessStartInfo("dotnet", "build -nologo -v q -c " + bin.Parent.Name) { WorkingDirectory = project, UseShellExecute = false }))
-            {
-                build.WaitForExit();
-            }
             string exe = Path.Combine(project, "bin", bin.Parent.Name, "net48", "IDTechDecryption.exe");
             var settings = XDocument.Load(exe + ".config").Descendants("add").ToDictionary(a => (string)a.Attribute("key"), a => (string)a.Attribute("value"));
             Url = settings["ListenUrl"];
