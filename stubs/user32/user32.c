@@ -6,7 +6,10 @@
  * environment variable USER32_WINDOWS (read again on every call, so a run or test can change it while
  * a program waits); no variable or no file means no windows. A window's handle is its line number
  * (from 1). A line holds tab-separated fields; a field "prop:NAME=VALUE" is a window property
- * (as SetProp would store it), for example "prop:SED2hostroot=4242".
+ * (as SetProp would store it), for example "prop:SED2hostroot=4242"; "title=TEXT" is its caption
+ * (FindWindow, WM_GETTEXT), "parent=N" makes it a child of window N (EnumChildWindows). A window that is
+ * sent WM_CLOSE or SC_CLOSE is closed: its line is emptied (the handles of the others stay).
+ * kernel32's SetLastError is here too (a <dllentry> maps it).
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -14,6 +17,7 @@
 #include <string.h>
 
 typedef int32_t (*EnumWindowsProc)(intptr_t hwnd, int32_t lParam);
+typedef int32_t (*EnumChildProc)(intptr_t hwnd, const char *lParam);
 
 #define LINE_MAX_LEN 4096
 
@@ -89,4 +93,85 @@ intptr_t GetProp(intptr_t hwnd, const char *name)
         return 0;
     }
     return (intptr_t)strtoll(value, NULL, 0);
+}
+
+/* Returns the first window whose caption is title, or 0. */
+intptr_t FindWindow(const char *className, const char *title)
+{
+    char line[LINE_MAX_LEN];
+    char value[LINE_MAX_LEN];
+    for (intptr_t hwnd = 1; window_line(hwnd, line); hwnd++)
+    {
+        if (title != NULL && window_field(line, "title", value) != NULL && strcmp(value, title) == 0)
+        {
+            return hwnd;
+        }
+    }
+    return 0;
+}
+
+/* Calls callback for each child of parent until it returns 0. */
+int32_t EnumChildWindows(intptr_t parent, EnumChildProc callback, const char *lParam)
+{
+    char line[LINE_MAX_LEN];
+    char value[LINE_MAX_LEN];
+    for (intptr_t hwnd = 1; window_line(hwnd, line); hwnd++)
+    {
+        if (window_field(line, "parent", value) != NULL && strtoll(value, NULL, 0) == parent && callback(hwnd, lParam) == 0)
+        {
+            break;
+        }
+    }
+    return 1;
+}
+
+/* Empties line hwnd of the windows file. */
+static void close_window(intptr_t hwnd)
+{
+    const char *path = getenv("USER32_WINDOWS");
+    char line[LINE_MAX_LEN];
+    char text[64 * LINE_MAX_LEN] = "";
+    FILE *file = path != NULL ? fopen(path, "r") : NULL;
+    if (file == NULL)
+    {
+        return;
+    }
+    for (intptr_t n = 1; fgets(line, LINE_MAX_LEN, file) != NULL && strlen(text) + LINE_MAX_LEN < sizeof text; n++)
+    {
+        strcat(text, n == hwnd ? "\n" : line);
+    }
+    fclose(file);
+    file = fopen(path, "w");
+    fputs(text, file);
+    fclose(file);
+}
+
+/* WM_CLOSE and WM_SYSCOMMAND/SC_CLOSE close the window; WM_GETTEXT copies its caption into lParam. */
+intptr_t SendMessage(intptr_t hwnd, int32_t msg, intptr_t wParam, intptr_t lParam)
+{
+    char line[LINE_MAX_LEN];
+    char value[LINE_MAX_LEN];
+    if (!window_line(hwnd, line))
+    {
+        return 0;
+    }
+    if (msg == 0x0010 || (msg == 0x0112 && wParam == 0xF060))
+    {
+        close_window(hwnd);
+    }
+    else if (msg == 0x000D && window_field(line, "title", value) != NULL && wParam > 0)
+    {
+        snprintf((char *)lParam, (size_t)wParam, "%s", value);
+        return (intptr_t)strlen((char *)lParam);
+    }
+    return 0;
+}
+
+static int32_t lastError;
+
+/* kernel32: sets the calling code's last error. */
+int32_t SetLastError(int32_t code)
+{
+    lastError = code;
+    return 0;
 }
