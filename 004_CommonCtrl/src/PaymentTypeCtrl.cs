@@ -63,7 +63,7 @@ namespace CommonCtrl
 		private void btnCheck21_CheckedChanged(object sender, EventArgs e)
 		{
 			if (btnCheck21.Checked)
-				_paymentType = PAYMENT_TYPE.CHECK_21;
+				_paymentType = PAYMENT_TYPE.ACH_CHECK_21;
 		}
 
 		/// <summary>

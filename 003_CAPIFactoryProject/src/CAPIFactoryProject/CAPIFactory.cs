@@ -4,8 +4,7 @@ using TORDALOR.CardPresent.API;
 using CommonCL;
 using static CommonCL.GlobalVariables;
 using System.Windows.Forms;
-using NorvaRen.Client.Request_v1;
-using CommonCtrl.MvcControls.modelnamespace;
+using static NorvaRen.Client.Request_v1;
 using NorvaRen.Client;
 using NorvaRen;
 

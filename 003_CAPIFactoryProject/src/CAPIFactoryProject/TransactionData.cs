@@ -1,6 +1,6 @@
 using CommonCtrl;
-using NorvaRen.Client.Request_v1;
-using NorvaRen.VAN.VanRequest_v1;
+using static NorvaRen.Client.Request_v1;
+using static NorvaRen.VAN.VanRequest_v1;
 
 namespace CAPIFactoryProject
 {

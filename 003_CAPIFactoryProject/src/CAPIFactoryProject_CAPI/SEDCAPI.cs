@@ -1,10 +1,8 @@
 using CAPIFactoryProject;
 using CommonCL;
-using CommonCL.Interface;
 using CommonCtrl;
-using CommonCtrl.MvcControls.modelnamespace;
 using TORDALOR.CardPresent.API;
-using NorvaRen.Client.Request_v1;
+using static NorvaRen.Client.Request_v1;
 using System;
 using System.Linq;
 using static CommonCL.GlobalVariables;
