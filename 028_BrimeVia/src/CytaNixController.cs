@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using CommonCL;
 using CommonCL.Models;
+using CommonCtrl;
 using NorvaRen.Client;
 using NorvaRen.VAN;
 
