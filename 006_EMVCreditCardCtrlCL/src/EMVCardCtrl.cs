@@ -1,7 +1,7 @@
 using TORDALOR.CardPresent.Terminals;
 using CAPIFactoryProject;
 using CommonCL;
-using NorvaRen.Client.Request_v1;
+using static NorvaRen.Client.Request_v1;
 using System;
 using System.Linq;
 using System.Text;

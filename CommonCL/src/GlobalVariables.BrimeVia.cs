@@ -11,5 +11,11 @@ namespace CommonCL
         /// This module as named on every gateway request (version, user and computer).
         /// </summary>
         public static VanRequest_v1.CytaNixModuleType _module;
+
+        /// <summary>
+        /// Milliseconds between two looks at a keyboard-emulating reader's typed data: the read is
+        /// complete once its length stays the same over one interval.
+        /// </summary>
+        public static int KeyboardEmulatorWaitTime = 500;
     }
 }

@@ -27,6 +27,12 @@ namespace CommonCL
         public bool OpenSemiIntegratedTransactions { get; set; }
 
         /// <summary>
+        /// Whether EMV receipts are shown for printing after each terminal payment; null when
+        /// never set.
+        /// </summary>
+        public bool? AutomaticallyPrintEMVReceipt { get; set; }
+
+        /// <summary>
         /// The merchant's gateway accounts: a GatewayAccountSetting[] document (Serializer).
         /// </summary>
         public string GatewayAccounts { get; set; }
