@@ -37,6 +37,12 @@ namespace BrimeVia
         /// </summary>
         public static Iso3166 _iso3166;
 
+        /// <summary>
+        /// The settings document under the local application data folder when App.config names
+        /// none (`SettingsFile`).
+        /// </summary>
+        private const string DefaultSettingsFile = "Contoso Merchant Services/CytaNix Desktop/CytaNixDesktop.settings";
+
         private readonly CommonCL.EventLog _eventLog;
 
         /// <summary>
@@ -58,7 +64,7 @@ namespace BrimeVia
 
         public frmMain()
         {
-            string settingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ConfigurationManager.AppSettings["SettingsFile"]);
+            string settingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ConfigurationManager.AppSettings["SettingsFile"] ?? DefaultSettingsFile);
             Directory.CreateDirectory(Path.GetDirectoryName(settingsFile));
             GlobalVariables._settings = CommonCL.Settings.Load(settingsFile);
             if (string.IsNullOrEmpty(GlobalVariables._settings.LogDirectory))
