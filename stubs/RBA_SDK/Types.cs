@@ -1,0 +1,179 @@
+// Stand-in for the pin-pad vendor's .NET SDK: the ids, structs and delegate the terminal modules name.
+// Written from the callers (012_TORDALOR and 013_TORDALOR); the modules were built against several
+// revisions of the SDK, so a message carries one name per revision and those names share a value.
+namespace RBA_SDK
+{
+    /// <summary>
+    /// A message between the POS and the pad. The value is the message number (33.xx as 33xx); the
+    /// names of one message in the different SDK revisions share it, and the pad answers a request
+    /// under the same number. Names whose message the callers do not show keep values of their own.
+    /// </summary>
+    public enum MESSAGE_ID
+    {
+        CMD_GO_OFF_LINE = 0, M_00_DONE = 0, M00_OFFLINE = 0,
+        CMD_CHECK_ON_LINE_2 = 1, M_00_START = 1, M01_ONLINE = 1,
+        M03_TEXT = 3,
+        M04_FORCE_PAYMENT_TYPE = 4, M_04_SET_PAYMENT_TYPE = 4, M04_BEEPER = 4,
+        GET_COMMON_DATA = 7, CMD_KEY = 7, M_07_FW_INFO = 7, M07_GETUNITDATA = 7,
+        CMD_GET_STATUS = 9, M_09_LED_STATUS = 9, M09_GETICCSTATUS = 9,
+        CMD_RESET = 10, M_10_SYSTEM = 10, M10_SOFTRESET = 10,
+        M13_AMOUNT_CONFIRMATION = 13, M13_PRINTING = 13,
+        M14_SERVICE_REQUEST = 14, M_14_GET_PARAMS_TYPES = 14, M14_LANGUAGE = 14,
+        CMD_LITE_RESTART = 15, M_25_RESET_ONDEMAND = 15, M15_ONDEMAND = 15,
+        CMD_BIN_LOOKUP = 19, M_19_FILE_MANAGEMENT = 19, M19_ONL_TRANS_REF = 19,
+        CARD_READ = 23, CMD_LITE_GET_MODE = 23, M_23_FORMS_ON_DEMAND_REQ = 23, M23_REQ_USER_FORM = 23,
+        SHOW_FORM = 24, CMD_LITE_FORM = 24, M_24_START_FORM_ON_DEMAND = 24, M24_FORM_ENTRY = 24,
+        SET_VARIABLE = 28,
+        CMD_PL_GET_VAR = 29, M_29_DB_READ = 29, M29_GETVAR = 29,
+        CMD_PMCGAPP = 31, M_31_PIN_OPERATION = 31, M31_PINENTRY = 31,
+        CMD_GET_SERIAL_NUMBER = 50, M_50_TELIUM_REBOOT = 50, M50_STARTED = 50,
+        CMD_BEEP = 51, M_51_NOTIFICATION = 51, M51_BEEP = 51,
+        CMD_PPCMP2 = 70, M_70_UPDATE_LIST_AND_TEXT = 70, M70_TMFRMDISP = 70,
+        M87_INFO = 87,
+        CMD_PPCMP3 = 3300, M_33_TRANSDATA = 3300, M33_00 = 3300,
+        CMD_PPCMP5 = 3301, M_33_START_PROCESSING_TRANSACTION_DATA = 3301, M33_01 = 3301,
+        CMD_GET_TAG_202 = 3302, M_33_EMV_TAG_2 = 3302, M33_02 = 3302,
+        CMD_EMV_CANDIDATE_LIST = 3303, M_33_EMV_TAG_3 = 3303, M33_03 = 3303,
+        CMD_SET_TAG_208 = 3304, M_33_EMV_TAG_4 = 3304, M33_04 = 3304,
+        CMD_EMV_TRANS_REQ_52 = 3305, M_33_EMV_TAG_5 = 3305, M33_05 = 3305,
+        M33_06 = 3306,
+        M33_08 = 3308,
+        CMD_PPCMP1 = 3309, M_33_MESSAGE_AFTER_IDLE = 3309, M33_09 = 3309,
+        CMD_PPCMP4 = 3310, M_EMV_PARAMS = 3310, M33_10 = 3310,
+        CMD_EMV_DAT_RESP = 9001, CMD_INIT_PINPAD, CMD_TIMEOUT_RESET, CMD_PPLITE_RESET, CMD_EMV_TRANS_REQ_54,
+        CMD_SET_CHS_EMV_STATUS_SUSPENDED, M_23_END_FORM_ON_DEMAND, M_33_END_EMV_PROCESSING,
+        M_33_CONFIRMATION_CODE_VERIFIED, M_RESTART_IND
+    }
+
+    /// <summary>
+    /// A field of a message, under the names of every SDK revision the modules use (grouped by the
+    /// file that first names it). A request field and a reply field may share a name.
+    /// ALL_PARAMETERS and P_CLEAR_ALL stand for every field in ResetParam.
+    /// </summary>
+    public enum PARAMETER_ID
+    {
+        // 012 IPP320 TerminalFunctions
+        ALL_PARAMETERS, APP_CONFIRMED, APP_SELECTED, AUTH_CONFIRM_STATUS, AUTH_REQUEST_STATUS,
+        BUTTON_PRESSED, CARD_READ_FORM_FILE, CARD_READ_PROMPT, CARD_STATUS, CARD_STATUS_EVENT,
+        CMD_LITE_CONFIG, CMD_LITE_FORM_FILE, CMD_STATUS, COMMS_TIME, CUST_NAME, CUST_STRING,
+        DLL_VERSION, EMV_COMPLETE, EMV_START, EXEC_VERSION, FIELD_ATTRIBUTE, FIELD_COUNT,
+        FIELD_ENTRY, FORCE_ONLINE, LANG_SELECTED, MODE_TYPE, PAD_STATUS, PL_EMV_PIN_PAN,
+        PL_FIELD_SEP, PL_FORCE_LITE, PL_PIN_BLOCK, PL_SETPARAM_COMM_MED, PL_SETPARAM_EMV_DATA_AUTH,
+        PL_SETPARAM_EMV_DATA_RCDE, PL_SETPARAM_EMV_DATA_TAG, PL_SETPARAM_EMV_DATA_TCDE,
+        PL_SETPARAM_EMV_DATA_TYPE, PL_SETPARAM_EMV_INIT_AUTH,
+        PL_SETPARAM_EMV_INIT_CHS_SUSPEND_RESUME_STEP, PL_SETPARAM_EMV_INIT_CHS_UPDATE_TAGS_STEP,
+        PL_SETPARAM_EMV_INIT_RCDE, PL_SETPARAM_EMV_INIT_TCDE, PL_SETPARAM_EMV_INIT_TIMEOUT,
+        PL_SETPARAM_EMV_TRANS_AUTH, PL_SETPARAM_EMV_TRANS_CHS_SUSPEND_RESUME_STEP,
+        PL_SETPARAM_EMV_TRANS_RCDE, PL_SETPARAM_EMV_TRANS_TCDE, PL_SETPARAM_PIN_FORMAT,
+        PL_SETPARAM_PIN_TYPE, PL_SETPARAM_TRANS_AUTH, PL_SETPARAM_TRANS_RCDE,
+        PL_SETPARAM_TRANS_TCDE, PL_SETPARAM_TRK2_INIT_AUTH, PL_SETPARAM_TRK2_INIT_DATA,
+        PL_SETPARAM_TRK2_INIT_RCDE, PL_SETPARAM_TRK2_INIT_TCDE, PL_SHOW_LINE_NAME,
+        PL_SHOW_LINE_STRING, PL_STATUS, PL_VERIFY_DATA, POLLING_STATUS, POWER_UP_STATUS, RESETTYPE,
+        RETVAL_BTN_PRESS, RETVAL_ERROR, TONE_FREQ, TONE_LENGTH, TRACK_2_DATA, YEAR_AND_DAY,
+        // 013 IPP320 TerminalFunctions
+        P_23_FORM_NAME, P_33_00_INHIBIT_CTLS_DISPLAY, P_33_00_RESULT_DATA, P_33_00_STATUS,
+        P_33_01_INHIBIT_CTLS_DISPLAY, P_33_01_RESULT_DATA, P_33_01_STATUS,
+        P_33_04_INHIBIT_CTLS_DISPLAY, P_33_04_RESULT_DATA, P_33_04_STATUS,
+        P_33_10_INHIBIT_CTLS_DISPLAY, P_33_10_RESULT_DATA, P_33_10_STATUS, P_APP_CONFIRMED,
+        P_APP_SELECTED, P_BEEP_DURATION, P_BEEP_TONE, P_CARD_STATUS, P_CLEAR_ALL, P_CMD_TYPE,
+        P_DATASTORE_ID, P_DATASTORE_TYPE, P_DATASTORE_VALUE, P_DEVICE_CONTROL_1, P_DEVICE_CONTROL_3,
+        P_EMV_CARD_STATUS, P_EMV_CMD, P_EMV_COMPLETE, P_EMV_STARTED, P_EMV_STATUS, P_ERROR_CODE,
+        P_FILE_COMMAND_CMD, P_FILE_DATA, P_FILE_NAME, P_FILE_STATUS, P_FORM_ID,
+        P_FORM_LIST_CHOICEITEM, P_FORM_LIST_GROUP, P_FORM_LIST_WIDGET, P_FORM_MSG_PROMPTS,
+        P_FORM_RESPONSE_ID, P_LANG_SELECTED, P_LIST_WIDGET, P_PINENTRY_MIN_DIGITS, P_PINENTRY_PAN,
+        P_PIN_BLOCK, P_PIN_ENTRY_MODE, P_PIN_NUM_BLOCK, P_REPLY_LEN, P_REPLY_VALID, P_REPLY_VALUE,
+        P_RESULT_DATA, P_SCHEDULE_RESET_TYPE, P_STATUS, P_STATUS_COMMENTS, P_STATUS_READ_MASK,
+        P_SWIPE_TRACK_2, P_SWIPE_TRACK_3, P_TAG_NBR, P_TEXT, P_TRANSDATA_AMT, P_TRANSDATA_STATUS,
+        P_TRANSDATA_SUSPEND, P_TRANSDATA_TRAN_NUMBER, P_TRANSDATA_TRAN_TYPE, P_TRANSDATA_UPDATE,
+        P_USER_BUTTON_MASK, P_USER_CHOICE_BUTTON_ID, P_USER_CHOICE_BUTTON_LIST_COUNT,
+        P_USER_CHOICE_BUTTON_LIST_TYPE,
+        // 012 IPP320P2PE TerminalFunctions
+        P01_REQ_APPID, P01_REQ_PARAMID, P100_CHECKBOXES, P101_CHECKBOX, P118_SERVICE_CODE,
+        P120_TRACK2, P122_TAG52_DATA, P123_STATUS, P143_PROMPTCONTENT, P144_TEMPLATE,
+        P146_ONREQUESTEDREADERS, P152_FORMNAME, P153_WIDGETTYPE, P154_TEXTIDENT, P155_TEXTCONTENT,
+        P184_VARIABLENUMBER, P185_MSGTYPE, P186_VARIABLE_NUMBER, P187_VARIABLE_VALUES,
+        P189_HEADERTEXTTYPE, P190_MASK, P191_AMOUNTFRMT, P192_AMOUNT, P194_PINRESULT,
+        P195_PINBLOCKE, P1_REASON_CODE, P249_BEEP_NUM, P250_BEEP_DUR, P289_TEXTIDENT,
+        P290_TEXTCONTENT, P337_PROMPTCONTENT, P338_TEMPLATE, P339_BUTTONVALUE,
+        P340_ONREQUESTEDREADERS, P341_TRACK2DATA, P391_ISSUERAUTHSTATUS, P392_SUSPENDSTEP,
+        P393_CHIPTRANSSTEP, P394_UPDATETYPE, P395_SUSPENSION, P396_SUSPENSIONTIMEOUT,
+        P401_ISSUERAUTHSTATUS, P402_SUSPENDSTEP, P403_CHIPTRANSSTEP, P405_RESUMESTEP,
+        P411_EMVSTARTED, P412_EMVSTARTED, P413_EMVCOMPLETE, P414_LANGSELECTED, P415_APPSELECTED,
+        P416_APPCONFIRMED, P444_STATUS, P448_STATUS, P452_ISSUERAUTHSTATUS, P453_SUSPENDSTEP,
+        P454_CHIPTRANSSTEP, P459_STATUS, P485_ISSUERAUTHSTATUS, P486_SUSPENDSTEP,
+        P487_CHIPTRANSSTEP, P488_COMMAND, P493_ISSUERAUTHSTATUS, P494_SUSPENDSTEP,
+        P495_CHIPTRANSSTEP, P496_COMMAND, P497_TAG, P70_ICCCARDDETECTED, P73_ICCSTATUS, P74_BLINK,
+        P89_RESETTYPE, P98_READERNAMES, P99_BUTTONVALUE,
+        // 013 Payments
+        P08_IN_DEF_PAY_TYPE, P09_IN_CURR, P10_IN_AMT, P11_OUT_FORCE_CHOISE,
+        P12_OUT_SEND_PAYMENT_TYPE, P13_AMOUNT, P13_OUT_SEND_AMOUNT, P14_IN_TRANS_TYPE,
+        // 013 Device
+        RBA_PARAM_DEVICE, RBA_PARAM_DEVICE_SERIAL, RBA_PARAM_EMV_ENGINE_KERNEL_TYPE,
+        RBA_PARAM_EMV_KERNEL_INFORMATION, RBA_PARAM_PRODUCTION_OP_LEVEL,
+        // 013 Fallback
+        RBA_PARAM_CARD_READ_FORM_NAME, RBA_PARAM_CARD_READ_PROMPT, RBA_PARAM_COMMAND_EXEC,
+        RBA_PARAM_FORM_SHOW_FORM_ENTRY, RBA_PARAM_SET_VAR_NAME, RBA_PARAM_SET_VAR_VALUE,
+        // 013 DeviceFormManager
+        RBA_PARAM_FORM_ANSWER, RBA_PARAM_FORM_ANSWERER_INDEX, RBA_PARAM_FORM_ANSWER_ELEMENT_ID,
+        RBA_PARAM_FORM_ANSWER_TEXT, RBA_PARAM_FORM_SHOW_PARAM1, RBA_PARAM_FORM_SHOW_PARAM2,
+        RBA_PARAM_FORM_SHOW_PARAM3, RBA_PARAM_FORM_SHOW_TYPE
+    }
+
+    /// <summary>
+    /// Result of a call. SUCCESS, ERR_NONE and RBA_ERROR_NONE are the revisions' names for "no error".
+    /// </summary>
+    public enum ERROR_ID
+    {
+        SUCCESS = 0, ERR_NONE = 0, RBA_ERROR_NONE = 0,
+        ERR_GENERIC = 1,
+        SKIPPED = 2
+    }
+
+    /// <summary>How much the SDK traces.</summary>
+    public enum LOG_LEVEL
+    {
+        MID = 1,
+        DEBUG = 2,
+        ALL = 3
+    }
+
+    /// <summary>Called with the id of each message the pad sends while async mode is on.</summary>
+    public delegate void PinPadMessageHandler(MESSAGE_ID msgID);
+
+    /// <summary>Timeouts of the serial link, in milliseconds.</summary>
+    public struct SETTINGS_COMM_TIMEOUTS
+    {
+        /// <summary>Time allowed to open the link.</summary>
+        public uint ConnectTimeout;
+        /// <summary>Time allowed to send a message.</summary>
+        public uint SendTimeout;
+        /// <summary>Time allowed for a reply.</summary>
+        public uint ReceiveTimeout;
+    }
+
+    /// <summary>Serial port settings.</summary>
+    public struct SETTINGS_RS232
+    {
+        /// <summary>Port name, such as COM1.</summary>
+        public string ComPort;
+        /// <summary>Line speed.</summary>
+        public uint BaudRate;
+        /// <summary>Data bits per character.</summary>
+        public uint DataBits;
+        /// <summary>Parity code.</summary>
+        public uint Parity;
+        /// <summary>Stop bits code.</summary>
+        public uint StopBits;
+        /// <summary>Flow control code.</summary>
+        public uint FlowControl;
+    }
+
+    /// <summary>How to reach the pad; interface 1 is the serial port in rs232_config.</summary>
+    public struct SETTINGS_COMMUNICATION
+    {
+        /// <summary>The link type.</summary>
+        public int interface_id;
+        /// <summary>The serial settings.</summary>
+        public SETTINGS_RS232 rs232_config;
+    }
+}
