@@ -5,6 +5,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using TORDALOR.CardPresent.Terminals;
+using TORDALOR.Garlabex.IPP320;
 using TORDALOR.ipp320.Controller;
 using System.Text;
 using System.Text.RegularExpressions;

@@ -11,7 +11,7 @@ using System.Text;
 
 namespace TORDALOR.Garlabex.IPP320
 {
-    public static class Device
+    public static partial class Device
     {
         /// <summary>
         /// Run after GET_COMMON_DATA has been answered; it rebuilds deviceData from scratch, so
