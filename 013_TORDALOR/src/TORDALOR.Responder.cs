@@ -98,9 +98,9 @@ namespace TORDALOR
 
         private RejectionResponse GetRejectionResponse()
         {
-            // EmvCode.Value throws InvalidOperationException if EmvCode is null, so a Declined
-            // status needs EmvCode set first.
-            return TransactionAcknowledgment.CreateRejectionResponse(EmvCode.Value, RejectionMessage, TransactionTags);
+            // A Declined status without an EMV code is a decline by the gateway, which the card then
+            // declined as told: it goes out as CardDeclined.
+            return TransactionAcknowledgment.CreateRejectionResponse(EmvCode ?? EmvRejectionCode.CardDeclined, RejectionMessage, TransactionTags);
         }
 
         private ErrorResponse GetErrorResponse()
