@@ -1,6 +1,6 @@
 using NorvaRen.Client;
 
-namespace CommonCtrl
+namespace CommonCL
 {
     /// <summary>
     /// Sends what the payment wizard collected to the gateway and hands the response back to
