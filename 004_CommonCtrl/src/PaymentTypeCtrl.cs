@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 using CommonCL;
 using NorvaRen;
-using NorvaRen.VAN.VanRequest_v1;
+using static NorvaRen.VAN.VanRequest_v1;
 
 namespace CommonCtrl
 {
@@ -63,7 +63,7 @@ namespace CommonCtrl
 		private void btnCheck21_CheckedChanged(object sender, EventArgs e)
 		{
 			if (btnCheck21.Checked)
-				_paymentType = PAYMENT_TYPE.CHECK_21;
+				_paymentType = PAYMENT_TYPE.ACH_CHECK_21;
 		}
 
 		/// <summary>
