@@ -175,3 +175,8 @@ int32_t SetLastError(int32_t code)
     lastError = code;
     return 0;
 }
+
+/* The synthetic mouse click of the keyboard-swipe dialogs: the simulated desktop has no pointer, so it does nothing. */
+void mouse_event(uint32_t flags, uint32_t dx, uint32_t dy, uint32_t data, intptr_t extraInfo)
+{
+}
