@@ -17,6 +17,10 @@ namespace EquinoxL5300EMV.API
   {
     private const string CONFIG_FILE_NAME = "EquinoxL5300EMV.API.dll.config";
     private static object _locker = new object();
+    /// <summary>
+    /// The configuration GetConfigSection opened last, saved by WriteAppSetting under the same lock.
+    /// </summary>
+    private static System.Configuration.Configuration _lastConfiguration;
     
     /// <summary>
     /// Any non-empty value other than "0" or "false" (any case, trimmed) counts as true, so "no" or
@@ -81,8 +85,10 @@ namespace EquinoxL5300EMV.API
           keyValueElement.Value = sValue;
         else
           appSettings.Add(sKey, sValue);
-        // Save writes the whole file on every call, so each setting costs one disk write.
-        appSettings[sKey].CurrentConfiguration.Save();
+        // Save writes the whole file on every call, so each setting costs one disk write. It goes
+        // through the configuration the section came from: Mono has no
+        // ConfigurationElement.CurrentConfiguration.
+        _lastConfiguration.Save();
       }
     }
     
@@ -107,6 +113,7 @@ namespace EquinoxL5300EMV.API
         lock (_locker)
         {
           System.Configuration.Configuration config = ConfigurationManager.OpenMappedExeConfiguration(configMap, ConfigurationUserLevel.None);
+          _lastConfiguration = config;
           retVal = (ConfigurationSection)config.GetSection(sSectionName);
         }
       }

@@ -1,5 +1,4 @@
 using EquinoxL5300EMV.API.Models;
-using EquinoxL5300EMV.API.Models.TLV;
 using Microsoft.CSharp.RuntimeBinder;
 using TORDALOR.CardPresent.Terminals;
 using System;
@@ -9,7 +8,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using static EquinoxL5300EMV.API.Models.TLV.TLVObject;
 
 namespace EquinoxL5300EMV.API
 {
@@ -458,13 +456,13 @@ namespace EquinoxL5300EMV.API
                             }
                             else if (ex.GetType() == typeof(TaskCanceledException))
                             {
-                                TerminalFormHelper.ShowMessage(ref _fpe, DeviceMessages.TransCancel, secondsToShowMessage: 2);
+                                TerminalFormHelper.ShowMessage(ref _fpe, DeviceMessages.TransCancel, iMinimumSecondsShown: 2);
                                 response.TrySetCanceled();
                                 SetStatus(TerminalStatusCode.Inactive, DeviceMessages.TransCancel);
                             }
                             else if (ex.GetType() == typeof(TimeoutException))
                             {
-                                TerminalFormHelper.ShowMessage(ref _fpe, DeviceMessages.Inactivity, secondsToShowMessage: 2);
+                                TerminalFormHelper.ShowMessage(ref _fpe, DeviceMessages.Inactivity, iMinimumSecondsShown: 2);
                                 response.TrySetCanceled();
                                 SetStatus(TerminalStatusCode.Inactive, DeviceMessages.Inactivity);
                             }

@@ -21,16 +21,12 @@ using System.Windows.Forms;
 
 namespace EquinoxL5300EMV.API
 {
-    [Export(typeof(ITerminal))]
-    [Terminal("TORDALOR.Equinox.5300.EMV")]
-    public partial class TerminalService : IFullTerminal, ITerminal, IDisposable
+    public partial class TerminalService
     {
         public enum PaymentMethod
         {
             Unknown, EMVContact, EMVContactless, MSD, MSDContactless
         }
-
-        public delegate void StatusChangedEventHandler(TerminalStatusCode statusCode, string message);
 
         internal enum TimedMethod
         {

@@ -12,7 +12,6 @@ using TORDALOR.CardPresent.Terminals.Logging;
 using FPEINTERFACELib;
 
 using EquinoxL5300EMV.API.Models;
-using static EquinoxL5300EMV.API.Constants;
 
 namespace EquinoxL5300EMV.API
 {
