@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using CommonCL;
 using CommonCL.Models;
-using CommonCtrl;
 using NorvaRen.Client;
 using NorvaRen.VAN;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using CommonCtrl;
+using CommonCL;
 using NorvaRen.Client;
 
 namespace BrimeVia
