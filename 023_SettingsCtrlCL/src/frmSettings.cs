@@ -361,7 +361,7 @@ namespace SettingsCtrlCL
                 {
                     frmSettings = new frmDeviceSettings();
                 }
-                else if (Settings.TerminalModuleName.Equals("Equinox L5300", StringComparison.OrdinalIgnoreCase))
+                else if (Settings.TerminalModuleName.Equals("TORDALOR.Equinox.5300.EMV", StringComparison.OrdinalIgnoreCase))
                 {
                     // The Equinox form is shown from its own assembly and frmSettings stays null,
                     // so the "No EMV device settings UI" entry is also logged on this path.
