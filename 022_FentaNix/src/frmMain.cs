@@ -109,8 +109,8 @@ namespace FentaNix
             get
             {
                 // All settings, logs and plugin files live under the per-user local application
-                // data folder.
-                return Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Fabrikam Merchant Group"), "Fabrikam Hub Client");
+                // data folder, the one the publisher (PublisherCL) starts this program in.
+                return Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "AllaZo"), "CytaNix Desktop");
             }
         }
 

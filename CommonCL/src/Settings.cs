@@ -11,7 +11,7 @@ namespace CommonCL
     /// property for are ignored when read.
     /// </summary>
     [XmlRoot("Settings")]
-    public class Settings
+    public partial class Settings
     {
         private string _fileName;
 
