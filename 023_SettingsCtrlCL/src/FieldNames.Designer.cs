@@ -48,11 +48,11 @@ namespace SettingsCtrlCL {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Available plug-ins.
+        ///   Looks up a localized string similar to Allow data extensions to publish.
         /// </summary>
-        internal static string AvailablePlugins {
+        internal static string AllowPublishing {
             get {
-                return ResourceManager.GetString("AvailablePlugins", resourceCulture);
+                return ResourceManager.GetString("AllowPublishing", resourceCulture);
             }
         }
         
@@ -93,15 +93,6 @@ namespace SettingsCtrlCL {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Installed plug-ins.
-        /// </summary>
-        internal static string InstalledPlugins {
-            get {
-                return ResourceManager.GetString("InstalledPlugins", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Sign in with your publisher account to use data extensions..
         /// </summary>
         internal static string NotRegistered {
@@ -120,7 +111,7 @@ namespace SettingsCtrlCL {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Registered as publisher {0}.
+        ///   Looks up a localized string similar to Registered as publisher {0}..
         /// </summary>
         internal static string RegisteredAs {
             get {

@@ -264,7 +264,7 @@ namespace SettingsCtrlCL
 
                 this.m_frmProgress = new CommonCtrl.frmProgress();
                 this.m_installer = new PluginInstaller();
-                this.m_installer.DownloadURL = string.Format("https://www.plugins.example/install/data extensions/{0}/{0}.xml.gz",
+                this.m_installer.DownloadURL = string.Format(PluginLibraryCtrl.LibraryUrl + "data extensions/{0}/{0}.xml.gz",
                     this.DataExtensionInformation.Id);
                 this.m_installer.InstallPath = this.ExtensionPath;
                 this.m_installer.Id = this.DataExtensionInformation.Id;
