@@ -38,6 +38,8 @@ namespace BrimeVia
         public static Iso3166 _iso3166;
 
         private readonly CommonCL.EventLog _eventLog;
+        private HttpServiceCL.HttpService _httpService;
+        private PublisherCL.CytaNixPublisher _publishing = new PublisherCL.CytaNixPublisher();
 
         /// <summary>
         /// One client request and its result: the response document (or a ModuleResult text),
@@ -76,6 +78,8 @@ namespace BrimeVia
             };
             _iso3166 = Iso3166.CreateInstance();
             LoadDevices();
+            _publishing.EventLog = _eventLog;
+            StartHttpService();
 
             this.Text = "Fenrerix Connect Desktop";
             this.ClientSize = new System.Drawing.Size(360, 120);
@@ -90,6 +94,7 @@ namespace BrimeVia
             tracing.DropDownItems.Add(MenuItems.TracingView, null, (s, e) => ViewLog());
             menu.Items.Add(quick);
             menu.Items.Add(tracing);
+            menu.Items.Add(MenuItems.Settings, null, (s, e) => ShowSettings());
             menu.Items.Add(MenuItems.Exit, null, (s, e) => this.Close());
             this.MainMenuStrip = menu;
             this.Controls.Add(menu);
@@ -163,6 +168,47 @@ namespace BrimeVia
                 }
             }
             _eventLog.WriteEntry("No card device with ID " + deviceId);
+        }
+
+        /// <summary>
+        /// Opens the settings dialog; OK saves, and a change that needs it restarts the module.
+        /// </summary>
+        private void ShowSettings()
+        {
+            using (SettingsCtrlCL.frmSettings form = new SettingsCtrlCL.frmSettings { Settings = GlobalVariables._settings, CytaNixModule = GlobalVariables._module, ModuleFeatures = GlobalVariables._moduleFeatures, Log = _eventLog, Publishing = _publishing })
+            {
+                if (form.ShowDialog(this) == DialogResult.OK && form.Restart)
+                {
+                    Application.Restart();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Serves other programs' requests over HTTPS on the settings' port when HTTP messaging is on.
+        /// </summary>
+        private void StartHttpService()
+        {
+            if (!GlobalVariables._settings.AllowHttp)
+            {
+                return;
+            }
+            try
+            {
+                _httpService = new HttpServiceCL.HttpService();
+                _httpService.OnMessageReceived += (sender, message) =>
+                {
+                    MessageState ms = (MessageState)this.Invoke(new Func<MessageState>(() => ProcessRequest(message.Request)));
+                    ms.Complete.WaitOne();
+                    message.Response = ms.Message._response;
+                };
+                _httpService.Start(GlobalVariables._settings.HttpPort);
+                FormClosed += (sender, e) => _httpService.Dispose();
+            }
+            catch (Exception ex)
+            {
+                _eventLog.WriteEntry("HTTP messaging: " + ex.Message);
+            }
         }
 
         /// <summary>
