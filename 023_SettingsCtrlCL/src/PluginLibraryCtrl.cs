@@ -28,7 +28,7 @@ namespace SettingsCtrlCL
             public string Version { get; set; }
         }
 
-        private readonly FlowLayoutPanel _rows = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
+        private readonly Panel _rows = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
 
         /// <summary>
         /// Raised after an install; the sender is the extension's Id.
@@ -40,13 +40,16 @@ namespace SettingsCtrlCL
             Controls.Add(_rows);
         }
 
+        private static string _libraryUrl;
+
         /// <summary>
-        /// The library's address: the `PluginLibraryUrl` entry of the program's appSettings, else the
-        /// vendor's site.
+        /// The library's address; by default the `PluginLibraryUrl` entry of the program's
+        /// appSettings, else the vendor's site.
         /// </summary>
         public static string LibraryUrl
         {
-            get { return ConfigurationManager.AppSettings["PluginLibraryUrl"] ?? "https://www.plugins.example/install/"; }
+            get { return _libraryUrl ?? ConfigurationManager.AppSettings["PluginLibraryUrl"] ?? "https://www.plugins.example/install/"; }
+            set { _libraryUrl = value; }
         }
 
         public string ExtensionPath { get; set; }
@@ -89,7 +92,9 @@ namespace SettingsCtrlCL
                     };
                     plugin.Installed += (sender, args) => Installed(information);
                     plugin.OnRemovingPlugin += (sender, args) => Removed(args.Id);
+                    plugin.Dock = DockStyle.Top;
                     _rows.Controls.Add(plugin);
+                    _rows.Controls.SetChildIndex(plugin, 0);
                 }
             }
             catch (Exception ex)

@@ -13,7 +13,7 @@ namespace SettingsCtrlCL
     /// </summary>
     public class PluginsCtrl : UserControl, ISettings
     {
-        private readonly FlowLayoutPanel _rows = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
+        private readonly Panel _rows = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
         private readonly Button btnUpdates = new Button { Dock = DockStyle.Bottom, Text = Buttons.CheckForPluginUpdates };
         private DataSet _manifest;
 
@@ -71,7 +71,9 @@ namespace SettingsCtrlCL
                 row["Settings"] = plugin.DataExtensionSetting.Settings ?? string.Empty;
             };
             plugin.OnRemovingPlugin += (sender, e) => Remove(plugin, e.Id);
+            plugin.Dock = DockStyle.Top;
             _rows.Controls.Add(plugin);
+            _rows.Controls.SetChildIndex(plugin, 0);
         }
 
         /// <summary>
