@@ -44,11 +44,11 @@ namespace SettingsCtrlCL
 
         /// <summary>
         /// The library's address; by default the `PluginLibraryUrl` entry of the program's
-        /// appSettings, else the vendor's site.
+        /// appSettings, else the vendor's site. A relative address is taken from the program folder.
         /// </summary>
         public static string LibraryUrl
         {
-            get { return _libraryUrl ?? ConfigurationManager.AppSettings["PluginLibraryUrl"] ?? "https://www.plugins.example/install/"; }
+            get { return new Uri(new Uri(AppDomain.CurrentDomain.BaseDirectory), _libraryUrl ?? ConfigurationManager.AppSettings["PluginLibraryUrl"] ?? "https://www.plugins.example/install/").AbsoluteUri; }
             set { _libraryUrl = value; }
         }
 

@@ -27,19 +27,25 @@ namespace SettingsCtrlCL
 
         public RegisterCtrl()
         {
+            Size = new Size(300, 200);
             Controls.Add(new Label { Text = FieldNames.UserName, Location = new Point(12, 55), AutoSize = true });
             Controls.Add(new Label { Text = FieldNames.Password, Location = new Point(12, 84), AutoSize = true });
-            lblStatus.SetBounds(12, 12, 440, 34);
+            lblStatus.SetBounds(12, 12, 276, 34);
             txtUserName.Name = "txtUserName";
-            txtUserName.SetBounds(120, 52, 200, 20);
+            txtUserName.SetBounds(100, 52, 188, 20);
             txtPassword.Name = "txtPassword";
-            txtPassword.SetBounds(120, 81, 200, 20);
+            txtPassword.SetBounds(100, 81, 188, 20);
             btnSignIn.Name = "btnSignIn";
             btnSignIn.Text = Buttons.SignIn;
-            btnSignIn.SetBounds(245, 110, 75, 23);
+            btnSignIn.SetBounds(213, 110, 75, 23);
+            btnSignIn.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             btnSignIn.Click += btnSignIn_Click;
             chkAllowPublishing.Text = FieldNames.AllowPublishing;
-            chkAllowPublishing.SetBounds(12, 145, 440, 24);
+            chkAllowPublishing.SetBounds(12, 145, 276, 24);
+            foreach (Control stretched in new Control[] { lblStatus, txtUserName, txtPassword, chkAllowPublishing })
+            {
+                stretched.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            }
             Controls.AddRange(new Control[] { lblStatus, txtUserName, txtPassword, btnSignIn, chkAllowPublishing });
         }
 
