@@ -39,7 +39,7 @@ namespace SettingsCtrlCL {
         }
         
         /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap; null while the resources hold none.
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static global::System.Drawing.Bitmap button {
             get {
