@@ -15,17 +15,8 @@ using Xunit;
 namespace Enterprise.Tests.SettingsDialog
 {
     [Collection("WinForms")]
-    public class SettingsDialogTests : IDisposable
+    public class SettingsDialogTests : SettingsDialogHost
     {
-        private const string EquinoxClass = @"Wow6432Node\CLSID\{97D4B07E-6A78-11D5-95B0-0008C7E92339}";
-        private readonly string _file = Path.Combine(Path.GetTempPath(), "settings" + Guid.NewGuid().ToString("N") + ".settings");
-        private readonly RecordingLog _log = new RecordingLog();
-        private readonly List<string> _messages = new List<string>();
-
-        public void Dispose()
-        {
-            File.Delete(_file);
-        }
 
         [Theory]
         [InlineData(false, "TORDALOR.SwipeTerminal", true)]
@@ -68,45 +59,6 @@ namespace Enterprise.Tests.SettingsDialog
             }
         }
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void EquinoxTerminalOpensItsDiagnosticsWhenItsComClassIsRegistered(bool registered)
-        {
-            if (registered)
-            {
-                Registry.ClassesRoot.CreateSubKey(EquinoxClass).Close();
-            }
-            try
-            {
-                using (frmSettings form = Open())
-                {
-                    Select(form, "EMV devices");
-                    CheckedListBox terminals = Page<CheckedListBox>(form, "clbDevices");
-                    int equinox = terminals.Items.IndexOf("TORDALOR.Equinox.5300.EMV");
-                    terminals.SetItemChecked(equinox, true);
-                    terminals.SelectedIndex = equinox;
-
-                    Assert.Contains(registered ? "Found L5300 CLSIDs" : "Unable to find L5300 CLSIDs", _log.Entries);
-                    bool shown = false;
-                    for (int i = 0; i < 100 && !shown; i++)
-                    {
-                        Thread.Sleep(50);
-                        shown = Application.OpenForms.OfType<EquinoxL5300EMV.API.frmSettings>().Any();
-                    }
-                    Assert.Equal(registered, shown);
-                    EquinoxL5300EMV.API.frmSettings.CloseForm();
-                }
-            }
-            finally
-            {
-                if (registered)
-                {
-                    Registry.ClassesRoot.DeleteSubKeyTree(EquinoxClass);
-                }
-            }
-        }
-
         [Fact]
         public void GatewayAccountsAreAddedAndRemovedWithOneDefault()
         {
@@ -134,11 +86,85 @@ namespace Enterprise.Tests.SettingsDialog
             GatewayAccountSetting[] saved = Serializer<GatewayAccountSetting[]>.FromString(CommonCL.Settings.Load(_file).GatewayAccounts);
             Assert.Equal(new[] { "M1 KM1 False", "M2 KM2 True" }, saved.Select(a => a.GatewayID + " " + a.GatewayKey + " " + a.IsDefault));
         }
+    }
+
+    /// <summary>
+    /// With the Equinox module's tests, which share its terminal link and diagnostics window.
+    /// </summary>
+    [Collection("Equinox terminal")]
+    public class SettingsEquinoxTests : SettingsDialogHost
+    {
+        private const string EquinoxClass = @"Wow6432Node\CLSID\{97D4B07E-6A78-11D5-95B0-0008C7E92339}";
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void EquinoxTerminalOpensItsDiagnosticsWhenItsComClassIsRegistered(bool registered)
+        {
+            Equinox.EquinoxTerminal.Prepare();
+            if (registered)
+            {
+                Registry.ClassesRoot.CreateSubKey(EquinoxClass).Close();
+            }
+            try
+            {
+                using (frmSettings form = Open())
+                {
+                    Select(form, "EMV devices");
+                    CheckedListBox terminals = Page<CheckedListBox>(form, "clbDevices");
+                    int equinox = terminals.Items.IndexOf("TORDALOR.Equinox.5300.EMV");
+                    terminals.SetItemChecked(equinox, true);
+                    // The page writes the choice to the shared settings, the dialog reads its own.
+                    GlobalVariables._settings = form.Settings;
+                    terminals.SelectedIndex = equinox;
+
+                    Assert.Contains(registered ? "Found L5300 CLSIDs" : "Unable to find L5300 CLSIDs", _log.Entries);
+                    EquinoxL5300EMV.API.frmSettings shown = null;
+                    for (int i = 0; i < (registered ? 100 : 5) && shown == null; i++)
+                    {
+                        Thread.Sleep(50);
+                        shown = Application.OpenForms.OfType<EquinoxL5300EMV.API.frmSettings>().FirstOrDefault();
+                    }
+                    Assert.Equal(registered, shown != null);
+                    if (shown != null)
+                    {
+                        // As the module's own tests leave it: kept reachable, closed, and no form left
+                        // for the next ShowForm.
+                        Equinox.EquinoxTerminal.KeptAlive.Add(shown);
+                        EquinoxL5300EMV.API.frmSettings.CloseForm();
+                        Equinox.EquinoxTerminal.WaitFor(() => shown.IsDisposed);
+                        typeof(EquinoxL5300EMV.API.frmSettings).GetField("_form", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                    }
+                }
+            }
+            finally
+            {
+                if (registered)
+                {
+                    Registry.ClassesRoot.DeleteSubKeyTree(EquinoxClass);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Opens the settings dialog over settings in a file of their own and answers its windows.
+    /// </summary>
+    public abstract class SettingsDialogHost : IDisposable
+    {
+        protected readonly string _file = Path.Combine(Path.GetTempPath(), "settings" + Guid.NewGuid().ToString("N") + ".settings");
+        protected readonly RecordingLog _log = new RecordingLog();
+        protected readonly List<string> _messages = new List<string>();
+
+        public void Dispose()
+        {
+            File.Delete(_file);
+        }
 
         /// <summary>
         /// The dialog over fresh settings (kept in a file of their own), with the given module features.
         /// </summary>
-        private frmSettings Open(params int[] features)
+        protected frmSettings Open(params int[] features)
         {
             CommonCL.Settings settings = CommonCL.Settings.Load(_file);
             GlobalVariables._settings = settings;
@@ -154,14 +180,14 @@ namespace Enterprise.Tests.SettingsDialog
             return form;
         }
 
-        private static void Select(frmSettings form, string node)
+        protected static void Select(frmSettings form, string node)
         {
             TreeView tree = form.Controls.OfType<TreeView>().Single();
             tree.SelectedNode = tree.Nodes.Find(node, true)[0];
             Application.DoEvents();
         }
 
-        private static T Page<T>(frmSettings form, string name) where T : Control
+        protected static T Page<T>(frmSettings form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true).First(c => c.Visible);
         }
@@ -170,7 +196,7 @@ namespace Enterprise.Tests.SettingsDialog
         /// Runs <paramref name="action"/> answering the windows it opens: message boxes are recorded
         /// and closed, other dialogs are handed to <paramref name="answer"/>.
         /// </summary>
-        private void Answering(Action action, Action<Form> answer = null)
+        protected void Answering(Action action, Action<Form> answer = null)
         {
             FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
             HashSet<Form> seen = new HashSet<Form>(Application.OpenForms.Cast<Form>());
@@ -196,7 +222,7 @@ namespace Enterprise.Tests.SettingsDialog
             }
         }
 
-        private sealed class RecordingLog : IEventLog
+        protected sealed class RecordingLog : IEventLog
         {
             public List<string> Entries { get; } = new List<string>();
 
