@@ -5,12 +5,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using CommonCL;
 using CommonCtrl;
 using CreditCardCtrlCL;
 using NorvaRen.Client;
 using NorvaRen.VAN;
+using SettingsCtrlCL;
 using VirtualCheckCtrlCL;
 
 namespace BrimeVia
@@ -82,6 +84,7 @@ namespace BrimeVia
                 Username = Environment.UserName,
                 ComputerName = Environment.MachineName
             };
+            Task.Run(() => Register());
             _iso3166 = Iso3166.CreateInstance();
             LoadDevices();
             _publishing.EventLog = _eventLog;
@@ -99,6 +102,8 @@ namespace BrimeVia
             tracing.DropDownItems.Add(MenuItems.Off, null, (s, e) => SetTracing(false));
             tracing.DropDownItems.Add(MenuItems.TracingView, null, (s, e) => ViewLog());
             menu.Items.Add(quick);
+            menu.Items.Add(MenuItems.Settings, null, (s, e) => ShowSettings(false));
+            menu.Items.Add(MenuItems.Plugins, null, (s, e) => ShowSettings(true));
             menu.Items.Add(tracing);
             menu.Items.Add(MenuItems.Settings, null, (s, e) => ShowSettings());
             menu.Items.Add(MenuItems.Exit, null, (s, e) => this.Close());
@@ -117,6 +122,58 @@ namespace BrimeVia
                     welcome.ShowDialog(this);
                 }
                 GlobalVariables._settings.Save();
+            }
+        }
+
+        /// <summary>
+        /// Registers the module with the gateway; the features its answer grants go to
+        /// GlobalVariables._moduleFeatures (none when it refuses or cannot be reached).
+        /// </summary>
+        private void Register()
+        {
+            try
+            {
+                VanRequest_v1 request = new VanRequest_v1();
+                request.CytaNixRegistration = new VanRequest_v1.CytaNixRegistrationType() { CytaNixModule = GlobalVariables._module };
+                VanResponse_v1 response = Van.ProcessRequest(request);
+                if (response.CytaNixRegistrationRespose == null || response.CytaNixRegistrationRespose.RegistrationResponseCode != 0)
+                {
+                    _eventLog.WriteEntry(GlobalMessages.RegistrationFailure);
+                    return;
+                }
+                GlobalVariables._moduleFeatures = response.CytaNixRegistrationRespose.CytaNixModuleFeeatures ?? new VanResponse_v1.CytaNixModuleFeeatureType[0];
+            }
+            catch (Exception ex)
+            {
+                _eventLog.WriteEntry(GlobalMessages.RegistrationFailure + " " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The settings dialog over the module's settings and features; for the plug-ins it opens
+        /// at the data extensions (the installed plug-ins once signed in).
+        /// </summary>
+        private void ShowSettings(bool plugins)
+        {
+            using (frmSettings form = new frmSettings())
+            {
+                form.Settings = GlobalVariables._settings;
+                form.Log = _eventLog;
+                form.CytaNixModule = GlobalVariables._module;
+                form.ModuleFeatures = GlobalVariables._moduleFeatures;
+                if (plugins)
+                {
+                    form.Shown += (s, e) =>
+                    {
+                        TreeNode[] nodes = form.Controls.OfType<TreeView>().SelectMany(t => t.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>().Concat(new[] { n }))).ToArray();
+                        TreeNode node = nodes.FirstOrDefault(n => Equals(n.Tag, frmSettings.TreeNodes.MYPLUGINS)) ?? nodes.FirstOrDefault(n => Equals(n.Tag, frmSettings.TreeNodes.DATA_EXTENSIONS));
+                        if (node != null)
+                        {
+                            node.TreeView.SelectedNode = node;
+                        }
+                    };
+                }
+                form.ShowDialog(this);
             }
         }
 

@@ -18,7 +18,8 @@ namespace Enterprise.Tests.BrimeVia
     /// <summary>
     /// A gateway for one test on a free loopback port (CommonCL.Van is pointed at it): keeps the
     /// requests it gets and answers each with <see cref="Answer"/>, by default approving every
-    /// payment and vault operation and naming the requesting application's profile.
+    /// payment and vault operation and naming the requesting application's profile. Disposing it
+    /// also closes the windows the test left open.
     /// </summary>
     sealed class TestGateway : IDisposable
     {
@@ -87,7 +88,9 @@ namespace Enterprise.Tests.BrimeVia
             VanResponse_v1 response = new VanResponse_v1();
             if (request.ApplicationProfile != null && request.ApplicationProfile.Application != null && request.ApplicationProfile.Application.ApplicationID != null)
             {
-                response.ApplicationProfileResponse = new VanResponse_v1.ApplicationProfileResposeType { Application = request.ApplicationProfile.Application, Settings = "default_country=US" };
+                // No profile settings: reading them loads System.Web's query-string parser, which
+                // under Mono leaves a test AppDomain reading no configuration file any more.
+                response.ApplicationProfileResponse = new VanResponse_v1.ApplicationProfileResposeType { Application = request.ApplicationProfile.Application };
             }
             IEnumerable<Request_v1.PaymentType> payments = (request.CreditCardPayments ?? new VanRequest_v1.CreditCardPaymentType[0]).Cast<Request_v1.PaymentType>()
                 .Concat(request.VirtualCheckPayments ?? new VanRequest_v1.VirtualCheckPaymentType[0]);
@@ -112,6 +115,10 @@ namespace Enterprise.Tests.BrimeVia
         public void Dispose()
         {
             _listener.Close();
+            foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
+            {
+                open.Dispose();
+            }
         }
     }
 

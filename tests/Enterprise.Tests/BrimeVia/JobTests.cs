@@ -49,7 +49,7 @@ namespace Enterprise.Tests.BrimeVia
                 Assert.Equal(type, sent.TransactionBase.TransactionType);
                 Assert.Equal(25.5, sent.TransactionBase.Amount);
                 Assert.Equal("APP1", gateway.Sent.Single().ApplicationProfile.Application.ApplicationID);
-                Assert.Equal("M1", gateway.Requests.First().AccountQuery.Merchant.MerchantID);
+                Assert.Equal("M1", gateway.Requests.First(r => r.AccountQuery != null).AccountQuery.Merchant.MerchantID);
             }
         }
 
