@@ -91,7 +91,7 @@ namespace BrimeVia
             StartHttpService();
 
             this.Text = "Fenrerix Connect Desktop";
-            this.ClientSize = new System.Drawing.Size(360, 120);
+            this.ClientSize = new System.Drawing.Size(520, 120);
             MenuStrip menu = new MenuStrip();
             ToolStripMenuItem quick = new ToolStripMenuItem(MenuItems.QuickTransaction);
             quick.DropDownItems.Add(MenuItems.Sale, null, (s, e) => QuickTransaction(PAYMENT_OPERATIONS.SALE));
