@@ -22,7 +22,7 @@ namespace RemoteObjectCL
         public delegate void HostExitedHandler(object sender, EventArgs e);
 
         /// <summary>
-        /// Raised when the helper program has ended, whatever ended it.
+        /// Raised when the helper program has ended, whatever ended it; the link is dropped first.
         /// </summary>
         public event HostExitedHandler OnExited;
 
@@ -66,7 +66,12 @@ namespace RemoteObjectCL
                 StartInfo = new ProcessStartInfo(fileName, _arguments) { UseShellExecute = false, WorkingDirectory = _workingDirectory },
                 EnableRaisingEvents = true
             };
-            _process.Exited += (s, e) => OnExited?.Invoke(this, EventArgs.Empty);
+            _process.Exited += (s, e) =>
+            {
+                // A call still waiting on the link would otherwise wait out its whole timeout.
+                _client.Abort();
+                OnExited?.Invoke(this, EventArgs.Empty);
+            };
             _process.Start();
 
             Stopwatch waited = Stopwatch.StartNew();

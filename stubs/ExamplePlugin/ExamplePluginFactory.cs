@@ -1,6 +1,5 @@
 // Stand-in for a data extension (plug-in) written by others against PluginCL.IPluginFactory: it answers
 // each text message with the message behind a prefix the user configures in its own dialog.
-using System;
 using System.Windows.Forms;
 using PluginCL;
 using Message = PluginCL.Message;
@@ -71,15 +70,8 @@ namespace ExamplePlugin
                     HeaderRelationships = new HeaderRelationship[0]
                 }
             };
-            try
-            {
-                factoryConfiguration.Save();
-            }
-            catch (Exception x)
-            {
-                MessageBox.Show(x.Message, Name);
-                return (int)PLUGIN_RESULTS.FAILED;
-            }
+            // A refused save throws to the host, which logs it and reports the configuration failed.
+            factoryConfiguration.Save();
             _prefix = factoryConfiguration.Settings;
             return (int)PLUGIN_RESULTS.OK;
         }

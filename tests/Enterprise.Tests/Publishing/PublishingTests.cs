@@ -37,15 +37,15 @@ namespace Enterprise.Tests.Publishing
             });
             Service.OutputDataReceived += (s, e) => { if (e.Data != null) _lines.Add(e.Data); };
             Service.BeginOutputReadLine();
-            Next("listening", 20000);
+            Assert.NotNull(Next("listening", 20000));
 
             Environment.SetEnvironmentVariable("EXAMPLE_PLUGIN_ANSWER", "OK");
             Log = new CommonCL.EventLog(Path.Combine(Path.GetTempPath(), "publishing-tests"), true);
             ModuleId = Guid.NewGuid().ToString("N");
             CytaNixPublisher publisher = new CytaNixPublisher { EventLog = Log };
             string token = null;
-            publisher.GetAccessToken(ModuleId, "merchant", "Secret1", ref token);
-            publisher.Register(ModuleId, token);
+            Assert.Equal(CytaNixPublisher.ACCESS_TOKEN_RESULT.SUCCESS, publisher.GetAccessToken(ModuleId, "merchant", "Secret1", ref token));
+            Assert.True(publisher.Register(ModuleId, token));
             Token = token;
         }
 
