@@ -16,12 +16,20 @@ namespace Enterprise.Tests.Publishing
 {
     /// <summary>
     /// Starts the publisher service stand-in (stubs/PublisherService), signs a module in and registers
-    /// it; the example plug-in's dialog answers OK by itself.
+    /// it; the example plug-in's dialog answers OK by itself. The module's service clients live in an
+    /// application domain of their own configured by this assembly's config: under Mono, once code
+    /// elsewhere in the run starts System.Web's runtime (HttpUtility), the test domain, which has no
+    /// entry assembly, reads no config file any more.
     /// </summary>
     public sealed class PublisherServiceFixture : IDisposable
     {
         private readonly BlockingCollection<string> _lines = new BlockingCollection<string>();
         private readonly ConcurrentBag<string> _installed = new ConcurrentBag<string>();
+        private readonly AppDomain _module = AppDomain.CreateDomain("module", null, new AppDomainSetup
+        {
+            ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+            ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile
+        });
 
         public PublisherServiceFixture()
         {
@@ -40,9 +48,8 @@ namespace Enterprise.Tests.Publishing
             Assert.NotNull(Next("listening", 20000));
 
             Environment.SetEnvironmentVariable("EXAMPLE_PLUGIN_ANSWER", "OK");
-            Log = new CommonCL.EventLog(Path.Combine(Path.GetTempPath(), "publishing-tests"), true);
             ModuleId = Guid.NewGuid().ToString("N");
-            CytaNixPublisher publisher = new CytaNixPublisher { EventLog = Log };
+            CytaNixPublisher publisher = Publisher();
             string token = null;
             Assert.Equal(CytaNixPublisher.ACCESS_TOKEN_RESULT.SUCCESS, publisher.GetAccessToken(ModuleId, "merchant", "Secret1", ref token));
             Assert.True(publisher.Register(ModuleId, token));
@@ -51,10 +58,37 @@ namespace Enterprise.Tests.Publishing
 
         public Process Service { get; }
         public string PluginFile { get; }
-        public IEventLog Log { get; }
+        public IEventLog Log { get; } = new TestLog();
         public string ModuleId { get; }
         public string Token { get; }
         public Settings Settings { get; } = new Settings();
+
+        /// <summary>
+        /// A publisher of the module, in the module's domain.
+        /// </summary>
+        public CytaNixPublisher Publisher()
+        {
+            CytaNixPublisher publisher = (CytaNixPublisher)_module.CreateInstanceAndUnwrap(typeof(CytaNixPublisher).Assembly.FullName, typeof(CytaNixPublisher).FullName);
+            publisher.ModuleId = ModuleId;
+            publisher.AccessToken = Token;
+            publisher.EventLog = Log;
+            publisher.Tracing = true;
+            return publisher;
+        }
+
+        /// <summary>
+        /// CytaNixPublisher.RemoveDataProviderFromCloud in the module's domain.
+        /// </summary>
+        public bool RemoveDataProviderFromCloud(string id)
+        {
+            _module.SetData("remove", new[] { ModuleId, Token, id });
+            _module.DoCallBack(() =>
+            {
+                string[] remove = (string[])AppDomain.CurrentDomain.GetData("remove");
+                AppDomain.CurrentDomain.SetData("removed", CytaNixPublisher.RemoveDataProviderFromCloud(remove[0], remove[1], remove[2]));
+            });
+            return (bool)_module.GetData("removed");
+        }
 
         /// <summary>
         /// Sends a console command to the stand-in.
@@ -120,17 +154,23 @@ namespace Enterprise.Tests.Publishing
         }
 
         /// <summary>
-        /// A configuration of extension <paramref name="id"/> with the service's contents loaded.
+        /// A configuration of extension <paramref name="id"/> with the service's contents loaded, in the
+        /// module's domain (its Contents come as copies).
         /// </summary>
         public PluginFactoryConfiguration Configuration(string id)
         {
-            PluginFactoryConfiguration configuration = new PluginFactoryConfiguration { AccessToken = Token, Identifier = ModuleId, DataProviderIdentifier = id, Log = Log };
+            PluginFactoryConfiguration configuration = (PluginFactoryConfiguration)_module.CreateInstanceAndUnwrap(typeof(PluginFactoryConfiguration).Assembly.FullName, typeof(PluginFactoryConfiguration).FullName);
+            configuration.AccessToken = Token;
+            configuration.Identifier = ModuleId;
+            configuration.DataProviderIdentifier = id;
+            configuration.Log = Log;
             configuration.GetMessages();
             return configuration;
         }
 
         public void Dispose()
         {
+            AppDomain.Unload(_module);
             Service.StandardInput.Close();
             Service.WaitForExit(5000);
             foreach (string id in _installed)
@@ -138,6 +178,19 @@ namespace Enterprise.Tests.Publishing
                 File.Delete(SettingsFile(id));
                 Directory.Delete(Path.Combine(Settings.DataExtensionPath, id), true);
             }
+        }
+    }
+
+    /// <summary>
+    /// The test log, written from either domain.
+    /// </summary>
+    public sealed class TestLog : MarshalByRefObject, IEventLog
+    {
+        private readonly CommonCL.EventLog _file = new CommonCL.EventLog(Path.Combine(Path.GetTempPath(), "publishing-tests"), true);
+
+        public void WriteEntry(string entry)
+        {
+            _file.WriteEntry(entry);
         }
     }
 
@@ -162,7 +215,7 @@ namespace Enterprise.Tests.Publishing
         public void SigningInGivesATokenThatRegistersTheModule(string user, string password, CytaNixPublisher.ACCESS_TOKEN_RESULT expected)
         {
             string moduleId = Guid.NewGuid().ToString("N");
-            CytaNixPublisher publisher = new CytaNixPublisher { EventLog = _service.Log };
+            CytaNixPublisher publisher = _service.Publisher();
             string token = "before";
 
             Assert.Equal(expected, publisher.GetAccessToken(moduleId, user, password, ref token));
@@ -187,7 +240,7 @@ namespace Enterprise.Tests.Publishing
         {
             string id = NewId();
             DataExtensionSetting setting = _service.Install(id, out _, out _);
-            CytaNixPublisher publisher = new CytaNixPublisher { ModuleId = _service.ModuleId, AccessToken = _service.Token, EventLog = _service.Log };
+            CytaNixPublisher publisher = _service.Publisher();
             CytaNixDataProvider provider = new CytaNixDataProvider { DataExtensionSetting = setting, ModuleId = _service.ModuleId, AccessToken = _service.Token, EventLog = _service.Log, Tracing = true };
             ManualResetEventSlim exited = new ManualResetEventSlim();
             provider.OnExited += (s, e) => exited.Set();
@@ -205,7 +258,7 @@ namespace Enterprise.Tests.Publishing
             Assert.True(exited.Wait(15000));
             Assert.Equal(0, publisher.Count);
 
-            Assert.True(CytaNixPublisher.RemoveDataProviderFromCloud(_service.ModuleId, _service.Token, id));
+            Assert.True(_service.RemoveDataProviderFromCloud(id));
             Assert.Empty(_service.Configuration(id).Contents);
         }
 
@@ -217,14 +270,8 @@ namespace Enterprise.Tests.Publishing
             setting.Enabled = true;
             setting.Settings = "Re: ";
             File.Delete(_service.SettingsFile(id));
-            CytaNixPublisher publisher = new CytaNixPublisher
-            {
-                ModuleId = _service.ModuleId,
-                AccessToken = _service.Token,
-                DataExtensionSettings = Serializer<DataExtensionSetting[]>.ToString(new[] { setting }),
-                EventLog = _service.Log,
-                Tracing = true
-            };
+            CytaNixPublisher publisher = _service.Publisher();
+            publisher.DataExtensionSettings = Serializer<DataExtensionSetting[]>.ToString(new[] { setting });
             _service.Send(string.Format("queue {0} {1} text/plain Language=en hello there", _service.ModuleId, id));
             string messageId = _service.Next("queued", 5000).Split(' ')[1];
 
@@ -311,13 +358,14 @@ namespace Enterprise.Tests.Publishing
             PluginFactoryConfiguration configuration = _service.Configuration(id);
             Assert.True(configuration.HasRoutes());
 
-            Header language = configuration.Contents[0].Headers[0];
+            Content[] contents = configuration.Contents;
             switch (removed)
             {
-                case "content": configuration.Contents[0].ContentType = "text/plain"; break;
-                case "header": language.Key = "Tongue"; break;
-                case "value": language.Data = "<L><I><V>en</V><T>English</T></I></L>"; break;
+                case "content": contents[0].ContentType = "text/plain"; break;
+                case "header": contents[0].Headers[0].Key = "Tongue"; break;
+                case "value": contents[0].Headers[0].Data = "<L><I><V>en</V><T>English</T></I></L>"; break;
             }
+            configuration.Contents = contents;
 
             if (message == null)
             {
