@@ -10,7 +10,10 @@
  * (FindWindow, WM_GETTEXT), "parent=N" makes it a child of window N (EnumChildWindows). A window that is
  * sent WM_CLOSE or SC_CLOSE is closed: its line is emptied (the handles of the others stay).
  * kernel32's SetLastError is here too (a <dllentry> maps it).
+ * mouse_event is not simulated: it presses and releases buttons on the X display the program runs on
+ * (XTest, loaded when there), where the pointer is, so a click lands on the window under it.
  */
+#include <dlfcn.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -174,4 +177,25 @@ int32_t SetLastError(int32_t code)
 {
     lastError = code;
     return 0;
+}
+
+/* Presses (LEFTDOWN 0x02, RIGHTDOWN 0x08) and releases (LEFTUP 0x04, RIGHTUP 0x10) buttons at the pointer
+   on the X display of DISPLAY; without a display or the X libraries it does nothing. */
+void mouse_event(uint32_t flags, uint32_t dx, uint32_t dy, uint32_t data, intptr_t extraInfo)
+{
+    void *x11 = dlopen("libX11.so.6", RTLD_LAZY);
+    void *xtst = dlopen("libXtst.so.6", RTLD_LAZY);
+    void *(*openDisplay)(const char *) = x11 != NULL ? (void *(*)(const char *))dlsym(x11, "XOpenDisplay") : NULL;
+    int (*closeDisplay)(void *) = x11 != NULL ? (int (*)(void *))dlsym(x11, "XCloseDisplay") : NULL;
+    int (*fakeButton)(void *, unsigned int, int, unsigned long) =
+        xtst != NULL ? (int (*)(void *, unsigned int, int, unsigned long))dlsym(xtst, "XTestFakeButtonEvent") : NULL;
+    void *display = openDisplay != NULL && closeDisplay != NULL && fakeButton != NULL ? openDisplay(NULL) : NULL;
+    if (display != NULL)
+    {
+        if (flags & 0x02) fakeButton(display, 1, 1, 0);
+        if (flags & 0x04) fakeButton(display, 1, 0, 0);
+        if (flags & 0x08) fakeButton(display, 3, 1, 0);
+        if (flags & 0x10) fakeButton(display, 3, 0, 0);
+        closeDisplay(display);
+    }
 }
