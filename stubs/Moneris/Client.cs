@@ -1,7 +1,7 @@
 // Stand-in for the card processor's .NET gateway API (namespace Moneris) as 016_Moneris320CL calls
 // it: a transaction is posted with the store's credentials to the gateway host, and the receipt is
 // read from the answer. The host names the code uses are led to the address of the setting
-// MonerisGatewayUrl (the program's App.config, or GatewayAddress.Url), where the gateway stand-in
+// ProcessorGatewayUrl (the program's App.config, or GatewayAddress.Url), where the gateway stand-in
 // (this assembly run as a program) answers.
 using System;
 using System.Collections.Generic;
@@ -17,7 +17,7 @@ namespace Moneris
     public static class GatewayAddress
     {
         /// <summary>Address of the gateway stand-in, e.g. http://127.0.0.1:18530/.</summary>
-        public static string Url { get; set; } = ConfigurationManager.AppSettings["MonerisGatewayUrl"];
+        public static string Url { get; set; } = ConfigurationManager.AppSettings["ProcessorGatewayUrl"];
     }
 
     /// <summary>A request to the gateway: its type and its fields.</summary>
@@ -115,7 +115,7 @@ namespace Moneris
             }
             if (string.IsNullOrEmpty(GatewayAddress.Url))
             {
-                throw new InvalidOperationException("No address for gateway host " + _host + " (setting MonerisGatewayUrl)");
+                throw new InvalidOperationException("No address for gateway host " + _host + " (setting ProcessorGatewayUrl)");
             }
             using (WebClient client = new WebClient())
             {

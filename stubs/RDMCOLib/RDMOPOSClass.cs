@@ -15,12 +15,12 @@ namespace RDMCOLib
     {
         /// <summary>
         /// Transit (routing) number on the check's MICR line; null while no check is fed. A run sets it
-        /// with the environment variable RDM_SCANNER_TRANSIT.
+        /// with the environment variable CHECK_SCANNER_TRANSIT.
         /// </summary>
-        public static string TransitNumber { get; set; } = Environment.GetEnvironmentVariable("RDM_SCANNER_TRANSIT");
+        public static string TransitNumber { get; set; } = Environment.GetEnvironmentVariable("CHECK_SCANNER_TRANSIT");
 
-        /// <summary>Account number on the MICR line (environment variable RDM_SCANNER_ACCOUNT for a run).</summary>
-        public static string AccountNumber { get; set; } = Environment.GetEnvironmentVariable("RDM_SCANNER_ACCOUNT");
+        /// <summary>Account number on the MICR line (environment variable CHECK_SCANNER_ACCOUNT for a run).</summary>
+        public static string AccountNumber { get; set; } = Environment.GetEnvironmentVariable("CHECK_SCANNER_ACCOUNT");
 
         /// <summary>Milliseconds the scanner takes to feed and read the check.</summary>
         public static int ScanMilliseconds { get; set; } = 500;
