@@ -11,7 +11,7 @@ using System.Xml;
 
 using CommonCL;
 using CreditCardCtrlCL;
-using NorvaRen.Client.Response_v1;
+using static NorvaRen.Client.Response_v1;
 
 namespace Moneris320CL
 {

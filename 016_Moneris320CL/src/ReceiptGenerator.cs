@@ -37,11 +37,11 @@ namespace Moneris320CL
                 XGraphics gfx = XGraphics.FromPdfPage(page);
 
                 // Create fonts
-                XFont baseFontReg = new XFont("Anonymous Pro", 16, XFontStyle.Regular);
-                XFont baseFontBold = new XFont("Anonymous Pro", 16, XFontStyle.Bold);
-                XFont baseFontBoldMerchName = new XFont("Anonymous Pro", 20, XFontStyle.Bold);
-                XFont baseFontBoldApp = new XFont("Anonymous Pro", 10, XFontStyle.Bold);
-                XFont baseFontBoldDisclaimer = new XFont("Anonymous Pro", 9, XFontStyle.Bold);
+                XFont baseFontReg = new XFont("Anonymous Pro", 16, XFontStyleEx.Regular);
+                XFont baseFontBold = new XFont("Anonymous Pro", 16, XFontStyleEx.Bold);
+                XFont baseFontBoldMerchName = new XFont("Anonymous Pro", 20, XFontStyleEx.Bold);
+                XFont baseFontBoldApp = new XFont("Anonymous Pro", 10, XFontStyleEx.Bold);
+                XFont baseFontBoldDisclaimer = new XFont("Anonymous Pro", 9, XFontStyleEx.Bold);
 
                 int nLeftSideSpacing = 80;
                 int ypos = 40;

@@ -18,7 +18,9 @@ namespace Gateway
     ///   "N" for CVV 000, "M" for any other, blank without one;
     /// - approved payments get a VAN reference, a six-digit auth code and a receipt;
     /// - the application profile names the requesting application with settings
-    ///   "default_country=US"; module registration succeeds and grants no feature.
+    ///   "default_country=US"; module registration succeeds and grants no feature;
+    /// - an account has one card terminal, whose processor store is "store" + merchant ID with
+    ///   the merchant key as its API token.
     /// </summary>
     public class Processor
     {
@@ -93,6 +95,7 @@ namespace Gateway
             account.Active = true;
             account.Services = new[] { "BANKCARD", "VIRTUALCHECK" };
             account.Company = new Request_v1.CompanyType() { Name = "Merchant " + merchant.MerchantID, Address = new Request_v1.AddressType() };
+            account.CreditCardTerminalConfigurations = new[] { new Response_v1.GatewayTerminalConfiguration() { TerminalNumber = "1", Settings = "store_id=store" + merchant.MerchantID + ";api_token=" + merchant.MerchantKey } };
             return account;
         }
 

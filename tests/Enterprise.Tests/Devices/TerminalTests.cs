@@ -1,0 +1,129 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using CommonCL;
+using CommonCtrl;
+using CreditCardCtrlCL;
+using Enterprise.Tests.Controls;
+using Moneris320CL;
+using NorvaRen.Client;
+using NorvaRen.VAN;
+using Nst;
+using Xunit;
+
+namespace Enterprise.Tests.Devices
+{
+    /// <summary>
+    /// Starts the processor's gateway host (stubs/Moneris, run as a program) and the payment gateway
+    /// (stubs/Gateway) that gives the merchant's terminal settings.
+    /// </summary>
+    public sealed class TerminalHostsFixture : IDisposable
+    {
+        private readonly Process _processor;
+        private readonly Process _van;
+
+        public TerminalHostsFixture()
+        {
+            DirectoryInfo bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
+            string stubs = Path.Combine(bin.Parent.Parent.Parent.Parent.Parent.FullName, "stubs");
+            string processor = Path.Combine(stubs, "Moneris", "bin", bin.Parent.Name, "net48", "Moneris.exe");
+            _processor = Process.Start(new ProcessStartInfo(processor) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+            Moneris.GatewayAddress.Url = _processor.StandardOutput.ReadLine().Substring("Listening on ".Length);
+            TcpListener port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            Van.Url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            _van = Process.Start(new ProcessStartInfo(Path.Combine(stubs, "Gateway", "bin", bin.Parent.Name, "net48", "Gateway.exe"), Van.Url) { UseShellExecute = false, RedirectStandardOutput = true });
+            _van.StandardOutput.ReadLine();
+        }
+
+        public void Dispose()
+        {
+            _processor.StandardInput.Close();
+            _processor.WaitForExit(5000);
+            _van.Kill();
+        }
+    }
+
+    [Collection("WinForms")]
+    public class TerminalTests : IClassFixture<TerminalHostsFixture>
+    {
+        static readonly string Receipts = Path.Combine(Path.GetTempPath(), "SED2.0 Receipts");
+
+        /// <summary>
+        /// What Connect does once it has the terminal's serial port: under Mono its port lookup
+        /// (WMI) throws NotImplementedException, so the terminal is set up here the same way.
+        /// </summary>
+        static Moneris320 Connected(string cardType = "V", string accountType = "4", bool cancels = false)
+        {
+            SimulatedTerminal.CardType = cardType;
+            SimulatedTerminal.AccountType = accountType;
+            SimulatedTerminal.CustomerCancels = cancels;
+            Moneris320 device = new Moneris320();
+            device.useQAHost(true);
+            BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            AutoResetEvent ready = new AutoResetEvent(false);
+            foreach (string name in new[] { "_terminalReady", "_terminalInitReceipt", "_terminalTrxReceipt" })
+            {
+                typeof(Moneris320).GetField(name, flags).SetValue(device, name == "_terminalReady" ? ready : new AutoResetEvent(false));
+            }
+            Terminal terminal = new Terminal(Language.French, (Action)Delegate.CreateDelegate(typeof(Action), device, "TerminalReady"));
+            terminal.Host = (string)typeof(Moneris320).GetProperty("HOST", flags).GetValue(device);
+            typeof(Moneris320).GetField("_terminal", flags).SetValue(device, terminal);
+            terminal.Initialize();
+            ready.WaitOne();
+            return device;
+        }
+
+        static VanRequest_v1.CreditCardPaymentType Payment(string type, double amount)
+        {
+            VanRequest_v1.CreditCardPaymentType payment = new VanRequest_v1.CreditCardPaymentType();
+            payment.TransactionBase.TransactionType = type;
+            payment.TransactionBase.Amount = amount;
+            payment.TransactionBase.Reference1 = "INV9";
+            payment.Merchant.MerchantID = "M5";
+            payment.Merchant.MerchantKey = "K5";
+            return payment;
+        }
+
+        [Fact]
+        public void TerminalSaleReadsTheCardAndPrintsBothReceipts()
+        {
+            GlobalVariables._settings = new Settings { AutomaticallyPrintEMVReceipt = true };
+            DateTime start = DateTime.Now.AddSeconds(-1);
+            ICreditCardDevice terminal = Connected();
+            VanRequest_v1.CreditCardPaymentType payment = Payment("11", 20);
+            SinglePaymentCtrl single = new SinglePaymentCtrl { UI = new Request_v1.UITransactionBaseType(), TransactionBase = payment.TransactionBase };
+            BillingInformationCtrl billing = new BillingInformationCtrl { Customer = new Request_v1.PersonType() };
+            CreditCardCtrl ctrl = new CreditCardCtrl
+            {
+                UI = new Request_v1.SinglePaymentUIType(),
+                CreditCardDevice = terminal,
+                TotalAmountControl = single,
+                Reference1Control = single,
+                BillingInformation = billing,
+                CreditCardPayment = payment
+            };
+            single.AddPaymentControl(ctrl);
+            using (Form form = Ui.Host(single))
+            {
+                GlobalVariables._settings.AutomaticallyPrintEMVReceipt = true;
+                Ui.Find<Button>(ctrl, "btnSwipe").PerformClick();
+
+                Assert.Equal("4111111111111111", payment.CardNumber);
+                Assert.Equal("1230", payment.CardExpirationDate);
+                Assert.Contains(",RC=000,", payment.ExternalDevice.Data);
+                Assert.Equal("APPROVED - THANK YOU", ((Response_v1.MonerisReceiptType)terminal.TerminalResponse).Message);
+            }
+            string[] pdfs = Directory.GetFiles(Receipts, "Merchant M5_*.pdf").Where(f => File.GetLastWriteTime(f) >= start).ToArray();
+            Assert.Equal(new[] { "C", "M" }, pdfs.Select(f => f.Substring(f.Length - 5, 1)).OrderBy(s => s));
+            Assert.All(pdfs, f => Assert.StartsWith("%PDF", File.ReadAllText(f).Substring(0, 4)));
+        }
+    }
+}
