@@ -18,8 +18,8 @@ namespace Moneris
     /// - a correction voids an approved, not yet voided purchase or completion for its whole amount; a
     ///   completion takes up to the amount of an approved pre-authorization, once; a refund takes up
     ///   to what is left of an approved purchase or completion; otherwise response code 477;
-    /// - tokenizing stores the card of an approved transaction and gives a data key; a lookup by data
-    ///   key gives the card number and expiry (YYMM).
+    /// - tokenizing stores the card of a transaction of this run and gives a data key; a lookup by
+    ///   data key gives the card number and expiry (YYMM).
     /// </summary>
     public class GatewayHost
     {
@@ -31,6 +31,7 @@ namespace Moneris
             public decimal Amount;
             public decimal Used;
             public bool Voided;
+            public bool Approved;
             public string Pan;
             public string ExpDate;
             public string CardType;
@@ -63,11 +64,11 @@ namespace Moneris
                     case "ind_refund":
                         return New(store, txn, "04");
                     case "purchase_correction":
-                        return FollowUp(store, txn, "11", o => !o.Voided && (o.TransType == "00" || o.TransType == "02") && o.Used == 0, o => o.Amount);
+                        return FollowUp(store, txn, "11", o => o.Approved && !o.Voided && (o.TransType == "00" || o.TransType == "02") && o.Used == 0, o => o.Amount);
                     case "completion":
-                        return FollowUp(store, txn, "02", o => o.TransType == "01" && o.Used == 0, o => Amount(txn) <= o.Amount ? Amount(txn) : -1);
+                        return FollowUp(store, txn, "02", o => o.Approved && o.TransType == "01" && o.Used == 0, o => Amount(txn) <= o.Amount ? Amount(txn) : -1);
                     case "refund":
-                        return FollowUp(store, txn, "04", o => !o.Voided && (o.TransType == "00" || o.TransType == "02"), o => Amount(txn) <= o.Amount - o.Used ? Amount(txn) : -1);
+                        return FollowUp(store, txn, "04", o => o.Approved && !o.Voided && (o.TransType == "00" || o.TransType == "02"), o => Amount(txn) <= o.Amount - o.Used ? Amount(txn) : -1);
                     case "res_tokenize_cc":
                         Txn paid;
                         if (!_transactions.TryGetValue(store + "/" + (string)txn.Element("txn_number"), out paid) || paid.OrderId != (string)txn.Element("order_id"))
@@ -131,14 +132,15 @@ namespace Moneris
             return Result(store, t, Amount(txn), original);
         }
 
-        /// <summary>Approves or declines by the cents of centsOf; an approval is kept and marks the original.</summary>
+        /// <summary>Approves or declines by the cents of centsOf; the transaction is kept, and an approval marks the original.</summary>
         private XElement Result(string store, Txn t, decimal centsOf, Txn original)
         {
             int cents = (int)(Math.Abs(centsOf) * 100 % 100);
             bool approved = cents <= 49;
+            t.Approved = approved;
+            _transactions[store + "/" + t.TxnNumber] = t;
             if (approved)
             {
-                _transactions[store + "/" + t.TxnNumber] = t;
                 if (original != null)
                 {
                     original.Voided |= t.TransType == "11";

@@ -125,5 +125,61 @@ namespace Enterprise.Tests.Devices
             Assert.Equal(new[] { "C", "M" }, pdfs.Select(f => f.Substring(f.Length - 5, 1)).OrderBy(s => s));
             Assert.All(pdfs, f => Assert.StartsWith("%PDF", File.ReadAllText(f).Substring(0, 4)));
         }
+        static string Capture(Moneris320 device, string amount, string code, out int result)
+        {
+            Assert.Equal(0, device.BeforeCaptureData(amount + "|" + code + "|M5|K5|INV9"));
+            result = device.CaptureData("");
+            return device.Data;
+        }
+
+        /// <summary>The device data of the terminal's answer to a follow-up on the transaction of data.</summary>
+        static string FollowUp(Func<string, string[], int> operation, string data, double amount)
+        {
+            VanRequest_v1.CreditCardPaymentType payment = Payment("11", amount);
+            payment.NetworkResponse = data;
+            string[] response = new string[1];
+            Assert.Equal(0, operation(Serializer<VanRequest_v1.CreditCardPaymentType>.ToString(payment), response));
+            return Serializer<VanRequest_v1.CreditCardPaymentType>.FromString(response[0]).ExternalDevice.Data;
+        }
+
+        [Fact]
+        public void TerminalVoidCaptureAndRefundFollowEarlierTransactions()
+        {
+            GlobalVariables._settings = new Settings();
+            Moneris320 device = Connected();
+            int result;
+            string sale = Capture(device, "20.00", "11", out result);
+            string preauth = Capture(device, "30.00", "12", out result);
+            string sale2 = Capture(device, "40.00", "11", out result);
+
+            string voided = FollowUp((r, o) => device.TerminalVoid(r, out o[0]), sale, 20);
+            Assert.Contains(",RC=000,", voided);
+            Assert.Contains(",TT=11,", voided);
+            string captured = FollowUp((r, o) => device.TerminalCapture(r, out o[0]), preauth, 25);
+            Assert.Contains("AMT=25.00,", captured);
+            Assert.Contains(",TT=02,", captured);
+            Assert.Contains(",RC=000,", captured);
+            string refunded = FollowUp((r, o) => device.TerminalOperation(r, out o[0]), sale2, 15);
+            Assert.Contains(",RC=000,", refunded);
+            Assert.Contains(",TT=04,", refunded);
+        }
+
+        [Theory]
+        [InlineData("20.51", "V", "4", false, 0, "TRANSACTION NOT APPROVED")]
+        [InlineData("20.51", "P", "1", false, 0, "TRANSACTION NOT APPROVED")]
+        [InlineData("20.60", "P", "1", false, 0, "TRANSACTION NOT COMPLETED")]
+        [InlineData("20.00", "V", "4", true, 1, "TRANSACTION CANCELLED")]
+        public void TerminalResponseCodesGiveTheReceiptMessage(string amount, string cardType, string accountType, bool cancels, int expected, string message)
+        {
+            GlobalVariables._settings = new Settings();
+            Moneris320 device = Connected(cardType, accountType, cancels);
+            int result;
+            Capture(device, amount, "11", out result);
+
+            Assert.Equal(expected, result);
+            Response_v1.MonerisReceiptType receipt = (Response_v1.MonerisReceiptType)device.TerminalResponse;
+            Assert.Equal(message, receipt.Message);
+            Assert.Equal(expected == 0 ? "" : null, receipt.AuthCode);
+        }
     }
 }
