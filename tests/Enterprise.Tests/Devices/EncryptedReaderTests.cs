@@ -107,9 +107,57 @@ namespace Enterprise.Tests.Devices
                 }
                 ctrl.Dispose();
             }
+            GlobalVariables.DeviceType = 0;
 
             Assert.Equal("Approved", response.Get("Transaction.Status"));
             Assert.Equal("1111", response.Get("Transaction.CardLast4"));
+        }
+
+        sealed class Controller : ICytaNixController
+        {
+            public bool Submitted { get; private set; }
+
+            public void SubmitRequest()
+            {
+                Submitted = true;
+            }
+
+            public void SubmitMacReversal(Response_v1.PaymentResponseType response)
+            {
+            }
+        }
+
+        [Fact]
+        public void CardVaultTakesTheSwipeOfTheEncryptingReader()
+        {
+            IEventLog log = new Log();
+            NonEMVSwipeDevice reader = Reader();
+            reader.EventLog = log;
+            VanRequest_v1.VaultProcessType vault = new VanRequest_v1.VaultProcessType
+            {
+                VaultOperation = new Request_v1.VaultOperationType { VaultStorage = new Request_v1.VaultStorageType { Service = Request_v1.VaultStorageType.VaultServiceType.Add } }
+            };
+            Controller controller = new Controller();
+            CreditCardCtrlCL.VaultCtrl ctrl = new CreditCardCtrlCL.VaultCtrl
+            {
+                UI = new Request_v1.VaultOperationUIType(),
+                VaultProcess = vault,
+                CreditCardDevice = reader,
+                _eventLog = log,
+                Controller = controller,
+                _wizardCtrl = new WizardCtrl()
+            };
+            GlobalVariables.DeviceType = GlobalVariables.enumDeviceType.P2PE | GlobalVariables.enumDeviceType.P2PEDevice | GlobalVariables.enumDeviceType.IDTECH_SREDKEY;
+            using (Ui.Host(ctrl))
+            {
+                Wedge.SwipeWhenShown<CreditCardCtrlCL.frmKeyboardCardSwipe>(Frame(""));
+                Ui.Find<Button>(ctrl, "btnUseCardReader").PerformClick();
+
+                Assert.True(controller.Submitted);
+                Assert.Equal(Frame(""), vault.EncryptedData);
+                Assert.Equal(VanRequest_v1.enumDeviceType.P2PEDevice, vault.DeviceCategory);
+            }
+            GlobalVariables.DeviceType = 0;
         }
 
         static ApiDictionary Dictionary(params string[] pairs)

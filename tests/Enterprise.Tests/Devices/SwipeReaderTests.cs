@@ -49,5 +49,18 @@ namespace Enterprise.Tests.Devices
                 Assert.Equal("1230", ctrl.CreditCardPayment.CardExpirationDate);
             }
         }
+        [Theory]
+        [InlineData(";5454545454545454=29011010000000000000?", 0, "5454545454545454", "0129", null)]
+        [InlineData("%B4111111111111112^DOE/JANE^30121010000000000000?", 2, null, null, "The card could not be read. Please swipe it again.")]
+        public void KeyboardReaderTakesTrackTwoAloneAndRefusesABadNumber(string swipe, int result, string number, string expiry, string message)
+        {
+            MagtekEncryptedCardReader reader = new MagtekEncryptedCardReader();
+            Wedge.SwipeWhenShown<MagtekEncryptedSwipeReaderCL.frmKeyboardCardSwipe>(swipe);
+
+            Assert.Equal(result, reader.CaptureData(""));
+            Assert.Equal(number, reader.CardNumber);
+            Assert.Equal(expiry, reader.ExpirationDate);
+            Assert.Equal(message, reader.Message);
+        }
     }
 }
