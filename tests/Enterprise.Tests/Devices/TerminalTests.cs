@@ -48,6 +48,7 @@ namespace Enterprise.Tests.Devices
             _processor.StandardInput.Close();
             _processor.WaitForExit(5000);
             _van.Kill();
+            Van.Url = null;
         }
     }
 
