@@ -8,7 +8,7 @@ using System.Xml.Linq;
 namespace Moneris
 {
     /// <summary>
-    /// Answers one request at a time, keeping the approved transactions and vaulted cards of this run
+    /// Answers one request at a time, keeping the transactions and vaulted cards of this run
     /// per store. Rules:
     /// - a request without store id or API token is refused (HTTP 401);
     /// - key exchange succeeds for any store;
