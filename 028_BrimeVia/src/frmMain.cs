@@ -84,7 +84,9 @@ namespace BrimeVia
             };
             _iso3166 = Iso3166.CreateInstance();
             LoadDevices();
+            StartEMVService();
             _publishing.EventLog = _eventLog;
+            StartPublishing();
             StartHttpService();
 
             this.Text = "Fenrerix Connect Desktop";
@@ -133,6 +135,7 @@ namespace BrimeVia
                     if (_creditCardDevice != null)
                     {
                         _creditCardDevice.EventLog = _eventLog;
+                        ConnectCardDevice();
                     }
                 }
                 if (!string.IsNullOrEmpty(GlobalVariables._settings.CheckDeviceAssemblyPath))
@@ -143,6 +146,68 @@ namespace BrimeVia
             catch (Exception ex)
             {
                 _eventLog.WriteEntry("Loading devices: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// A terminal plug-in is told its host and connected; a failure is logged and leaves the
+        /// check device to load.
+        /// </summary>
+        private void ConnectCardDevice()
+        {
+            try
+            {
+                _creditCardDevice.GetType().GetMethod("useQAHost")?.Invoke(_creditCardDevice, new object[] { GlobalVariables._settings.UseMonerisQAHost });
+                _creditCardDevice.Connect();
+            }
+            catch (Exception ex)
+            {
+                _eventLog.WriteEntry("Connecting the card device: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// When the settings name an EMV terminal module, the card-present service composes it
+        /// (from the Terminals folder beside the program) and becomes GlobalVariables.cardPresentEMVService.
+        /// </summary>
+        private void StartEMVService()
+        {
+            if (!GlobalVariables.IsEMV)
+            {
+                return;
+            }
+            CAPIFactoryProject.CAPIFactory.SetSEDLog(_eventLog);
+            TORDALOR.CardPresent.API.ApiDictionary credentials = new TORDALOR.CardPresent.API.ApiDictionary();
+            credentials.Add("ClientID", GlobalVariables.ClientID);
+            credentials.Add("ClientKey", GlobalVariables.ClientKey);
+            credentials.Add("MerchantID", GlobalVariables.MerchantID);
+            credentials.Add("MerchantKey", GlobalVariables.MerchantKey);
+            TORDALOR.CardPresent.API.ApiDictionary settings = new TORDALOR.CardPresent.API.ApiDictionary();
+            settings.Add("TerminalModule", GlobalVariables._settings.TerminalModuleName);
+            settings.Add("LogDirectory", GlobalVariables._settings.LogDirectory);
+            CAPIFactoryProject.CAPIFactory.CAPIInstance.Initialize(credentials, settings, new TORDALOR.CardPresent.API.ApiDictionary());
+        }
+
+        /// <summary>
+        /// Hands the publisher the module, its access token and the installed extensions, and
+        /// starts publishing when the settings allow it.
+        /// </summary>
+        private void StartPublishing()
+        {
+            _publishing.ModuleId = GlobalVariables._settings.ModuleID;
+            _publishing.AccessToken = GlobalVariables._settings.AccessToken;
+            _publishing.Tracing = GlobalVariables._settings.Trace;
+            try
+            {
+                _publishing.DataExtensionSettings = SettingsCtrlCL.PluginManifestFile.DataExtensions(GlobalVariables._settings.DataExtensionPath);
+                if (GlobalVariables._settings.AllowPublishing)
+                {
+                    _publishing.Start(false);
+                }
+            }
+            catch (Exception ex)
+            {
+                _eventLog.WriteEntry("Starting publishing: " + ex.Message);
             }
         }
 
