@@ -107,7 +107,6 @@ namespace BrimeVia
             menu.Items.Add(MenuItems.Settings, null, (s, e) => ShowSettings(false));
             menu.Items.Add(MenuItems.Plugins, null, (s, e) => ShowSettings(true));
             menu.Items.Add(tracing);
-            menu.Items.Add(MenuItems.Settings, null, (s, e) => ShowSettings());
             menu.Items.Add(MenuItems.Exit, null, (s, e) => this.Close());
             this.MainMenuStrip = menu;
             this.Controls.Add(menu);
@@ -152,17 +151,14 @@ namespace BrimeVia
         }
 
         /// <summary>
-        /// The settings dialog over the module's settings and features; for the plug-ins it opens
-        /// at the data extensions (the installed plug-ins once signed in).
+        /// The settings dialog over the module's settings, features and publishing; for the
+        /// plug-ins it opens at the data extensions (the installed plug-ins once signed in). OK
+        /// saves, and a change that needs it restarts the module.
         /// </summary>
         private void ShowSettings(bool plugins)
         {
-            using (frmSettings form = new frmSettings())
+            using (frmSettings form = new frmSettings { Settings = GlobalVariables._settings, CytaNixModule = GlobalVariables._module, ModuleFeatures = GlobalVariables._moduleFeatures, Log = _eventLog, Publishing = _publishing })
             {
-                form.Settings = GlobalVariables._settings;
-                form.Log = _eventLog;
-                form.CytaNixModule = GlobalVariables._module;
-                form.ModuleFeatures = GlobalVariables._moduleFeatures;
                 if (plugins)
                 {
                     form.Shown += (s, e) =>
@@ -175,7 +171,10 @@ namespace BrimeVia
                         }
                     };
                 }
-                form.ShowDialog(this);
+                if (form.ShowDialog(this) == DialogResult.OK && form.Restart)
+                {
+                    Application.Restart();
+                }
             }
         }
 
@@ -296,20 +295,6 @@ namespace BrimeVia
                 }
             }
             _eventLog.WriteEntry("No card device with ID " + deviceId);
-        }
-
-        /// <summary>
-        /// Opens the settings dialog; OK saves, and a change that needs it restarts the module.
-        /// </summary>
-        private void ShowSettings()
-        {
-            using (SettingsCtrlCL.frmSettings form = new SettingsCtrlCL.frmSettings { Settings = GlobalVariables._settings, CytaNixModule = GlobalVariables._module, ModuleFeatures = GlobalVariables._moduleFeatures, Log = _eventLog, Publishing = _publishing })
-            {
-                if (form.ShowDialog(this) == DialogResult.OK && form.Restart)
-                {
-                    Application.Restart();
-                }
-            }
         }
 
         /// <summary>
