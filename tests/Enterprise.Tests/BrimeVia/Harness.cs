@@ -122,45 +122,15 @@ namespace Enterprise.Tests.BrimeVia
         }
     }
 
-    /// <summary>
-    /// Runs posted work on the thread that made it, through that thread's window loop (Mono's
-    /// WindowsFormsSynchronizationContext posts to the thread that first made any control, which
-    /// may be another test's).
-    /// </summary>
-    sealed class ThisThreadContext : SynchronizationContext
-    {
-        private readonly Control _control = new Control();
-
-        public ThisThreadContext()
-        {
-            _control.CreateControl();
-        }
-
-        public override void Post(SendOrPostCallback d, object state)
-        {
-            _control.BeginInvoke(d, state);
-        }
-
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            _control.Invoke(d, state);
-        }
-
-        public override SynchronizationContext CreateCopy()
-        {
-            return this;
-        }
-    }
-
     static class Desk
     {
         /// <summary>
         /// The main window over fresh settings (no welcome screen unless asked for, no devices),
-        /// with background work completing on this thread as in the program.
+        /// with the window's synchronization context on this thread as in the program.
         /// </summary>
         public static frmMain Start(bool welcome = false)
         {
-            SynchronizationContext.SetSynchronizationContext(new ThisThreadContext());
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Failure = null;
             foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
             {

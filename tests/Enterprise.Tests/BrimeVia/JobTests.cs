@@ -200,7 +200,7 @@ namespace Enterprise.Tests.BrimeVia
             }
         }
 
-        [Theory(Skip = "Passes alone; after the other BrimeVia tests in one run the AVS/CVV prompt is not answered within 20 s under Mono (open).")]
+        [Theory]
         [InlineData(true, "Transaction has been voided")]
         [InlineData(false, "APPROVED")]
         public void CvvFailureIsVoidedOrKeptAsTheUserChooses(bool voidIt, string message)

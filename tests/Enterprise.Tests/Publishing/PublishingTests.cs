@@ -23,6 +23,11 @@ namespace Enterprise.Tests.Publishing
     /// </summary>
     public sealed class PublisherServiceFixture : IDisposable
     {
+        private sealed class InOrder : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => d(state);
+        }
+
         private readonly BlockingCollection<string> _lines = new BlockingCollection<string>();
         private readonly ConcurrentBag<string> _installed = new ConcurrentBag<string>();
         private readonly AppDomain _module = AppDomain.CreateDomain("module", null, new AppDomainSetup
@@ -133,7 +138,10 @@ namespace Enterprise.Tests.Publishing
             PluginInstaller installer = new PluginInstaller { DownloadURL = new Uri(package).AbsoluteUri, InstallPath = Settings.DataExtensionPath, Id = id };
             installer.InstallProgressChanged += e => progress = e.ProgressPercentage;
             installer.InstallCompleted += (s, e) => { failure = e.Error; done.Set(); };
+            // The events run in the order they are posted, as on the program's window thread.
+            SynchronizationContext.SetSynchronizationContext(new InOrder());
             installer.InstallAsync();
+            SynchronizationContext.SetSynchronizationContext(null);
             done.Wait(10000);
             File.Delete(package);
             lastProgress = progress;
