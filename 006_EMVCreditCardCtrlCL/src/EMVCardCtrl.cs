@@ -264,6 +264,11 @@ namespace EMVCreditCardCtrlCL
         /// </summary>
         protected void PrepareData()
         {
+            // SEDCAPI sends the transaction with these credentials.
+            GlobalVariables.ClientID = this.ClientID;
+            GlobalVariables.ClientKey = this.ClientKey;
+            GlobalVariables.MerchantID = this.CreditCardPayment.Merchant.MerchantID;
+            GlobalVariables.MerchantKey = this.CreditCardPayment.Merchant.MerchantKey;
             CAPIFactory.CAPIInstance.transactionData = new TransactionData()
             {
                 CreditCardPayment = this.CreditCardPayment,

@@ -225,6 +225,7 @@ namespace BrimeVia
         /// <summary>
         /// When the settings name an EMV terminal module, the card-present service composes it
         /// (from the Terminals folder beside the program) and becomes GlobalVariables.cardPresentEMVService.
+        /// The terminal's own settings (its serial line) are the appSettings named "Terminal.key".
         /// </summary>
         private void StartEMVService()
         {
@@ -241,7 +242,12 @@ namespace BrimeVia
             TORDALOR.CardPresent.API.ApiDictionary settings = new TORDALOR.CardPresent.API.ApiDictionary();
             settings.Add("TerminalModule", GlobalVariables._settings.TerminalModuleName);
             settings.Add("LogDirectory", GlobalVariables._settings.LogDirectory);
-            CAPIFactoryProject.CAPIFactory.CAPIInstance.Initialize(credentials, settings, new TORDALOR.CardPresent.API.ApiDictionary());
+            TORDALOR.CardPresent.API.ApiDictionary terminal = new TORDALOR.CardPresent.API.ApiDictionary();
+            foreach (string key in ConfigurationManager.AppSettings.AllKeys.Where(k => k.StartsWith("Terminal.")))
+            {
+                terminal.Add(key.Substring("Terminal.".Length), ConfigurationManager.AppSettings[key]);
+            }
+            CAPIFactoryProject.CAPIFactory.CAPIInstance.Initialize(credentials, settings, terminal);
         }
 
         /// <summary>
@@ -345,7 +351,8 @@ namespace BrimeVia
         /// <summary>
         /// A payment of the given operation for the default gateway account (else the first),
         /// entered in the payment window; its answer is shown in the quick-transaction response
-        /// window.
+        /// window. With an EMV terminal the card-present codes are sent (11 sale, 15 force, 17
+        /// refund), the only ones SEDCAPI processes.
         /// </summary>
         private void QuickTransaction(PAYMENT_OPERATIONS operation)
         {
@@ -354,11 +361,13 @@ namespace BrimeVia
                 : Serializer<GatewayAccountSetting[]>.FromString(GlobalVariables._settings.GatewayAccounts);
             GatewayAccountSetting account = accounts.FirstOrDefault(a => a.IsDefault) ?? accounts.FirstOrDefault() ?? new GatewayAccountSetting();
             Request_v1 request = new Request_v1();
+            // The module itself is the application asking, so that the gateway answers its profile.
+            request.Application.ApplicationID = GlobalVariables._module.AssetName;
             Request_v1.PaymentType payment = new Request_v1.PaymentType();
             payment.Merchant.MerchantID = account.GatewayID;
             payment.Merchant.MerchantKey = account.GatewayKey;
             payment.TransactionBase.TransactionID = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-            payment.TransactionBase.TransactionType = ((int)operation).ToString("D2");
+            payment.TransactionBase.TransactionType = ((int)operation + (GlobalVariables.cardPresentEMVService != null ? 10 : 0)).ToString("D2");
             request.Payments = new[] { payment };
             MessageState ms = ProcessRequest(request.ToXml());
             ThreadPool.RegisterWaitForSingleObject(ms.Complete, (state, timedOut) => this.BeginInvoke(new MethodInvoker(() => ShowQuickResponse(ms))), null, Timeout.Infinite, true);

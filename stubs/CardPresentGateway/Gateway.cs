@@ -11,7 +11,7 @@ namespace CardPresentGateway
     /// Answers one request (the form fields the card-present service posts, "Operation" naming it).
     /// Rules:
     /// <list type="bullet">
-    /// <item>Every request needs ClientID, ClientKey, MerchantID and MerchantKey, else Failed "Invalid credentials".</item>
+    /// <item>Every request needs the merchant's MerchantID and MerchantKey, else Failed "Invalid credentials" (as the payment gateway stand-in).</item>
     /// <item>Sale, PreAuthorization, Refund, Force: the amount must be above zero and a card must be found
     /// (Transaction.CardNumber + CardExpirationDate, EMV tag 57, tags 5A + 5F24, or track 1/2 text in
     /// Transaction.TrackData / EncryptedSwipeData), else Invalid. Force also needs Transaction.ApprovalCode.
@@ -43,7 +43,7 @@ namespace CardPresentGateway
                 bool batch = operation == "Batch" || operation == "BatchInquiry";
                 var answer = new Dictionary<string, string>();
                 string merchant = Field(request, "MerchantID");
-                if (new[] { "ClientID", "ClientKey", "MerchantID", "MerchantKey" }.Any(k => string.IsNullOrEmpty(Field(request, k))))
+                if (new[] { "MerchantID", "MerchantKey" }.Any(k => string.IsNullOrEmpty(Field(request, k))))
                 {
                     return Result(answer, batch ? "Batch.Status" : "Transaction.Status", "Failed", "Invalid credentials");
                 }
