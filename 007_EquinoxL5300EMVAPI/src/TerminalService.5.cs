@@ -32,8 +32,8 @@ namespace EquinoxL5300EMV.API
         /// <summary>
         /// Completes the terminal transaction with the gateway's answer: issuer scripts go to the
         /// card, the host's decision goes to the terminal (CompleteTerminalTransaction, with the
-        /// card's second decision and the signature), and the final tags come back in a
-        /// ProcessedTransactionResponse. A card that declines after the gateway approved rejects the
+        /// card's second decision and the signature), and the final tags come back in the
+        /// acknowledgment. A card that declines after the gateway approved rejects the
         /// transaction. A failure faults the task. Either way the terminal is then ready again.
         /// </summary>
         public Task<TransactionAcknowledgment> ProcessGatewayResponseAsync(IGatewayResponse response)
@@ -92,7 +92,11 @@ namespace EquinoxL5300EMV.API
                 _logService.LogDebug(LogHelper.PrepareTransactionAcknowledgmentObject(acknowledgment.TagData));
 
                 SetStatus(TerminalStatusCode.TransactionComplete, transStatus == ProcessedTransactionStatus.Accepted ? DeviceMessages.Approved : DeviceMessages.Declined);
-                completionSource.SetResult(acknowledgment);
+                // As the other terminal modules answer: a card that declines what the gateway
+                // approved rejects it; otherwise the terminal has gone along with the gateway.
+                completionSource.SetResult(acknowledgment.RejectionCode.HasValue
+                    ? (TransactionAcknowledgment)TransactionAcknowledgment.CreateRejectionResponse(acknowledgment.RejectionCode.Value, acknowledgment.RejectionMessage, acknowledgment.TagData)
+                    : TransactionAcknowledgment.CreateAcceptanceResponse(acknowledgment.TagData));
             }
             catch (Exception ex)
             {

@@ -139,7 +139,7 @@ namespace FPEINTERFACELib
             Debit = false;
             Pin = "1234";
             Pan = "4761739001010119";
-            Expiry = "2512";
+            Expiry = "3012";
             ServiceCode = "201";
             FallbackAtr = "";
             FpeMajorVersion = "3";

@@ -30,9 +30,8 @@ namespace Enterprise.Tests.Equinox
             Assert.Equal("000000002500", data.TagData["9F02"]);
 
             var answer = new GatewayResponse { Status = TransactionStatus.Approved, EmvTags = new Dictionary<string, string> { { "91", "1A2B3C4D5E6F7A8B" } } };
-            var ack = (ProcessedTransactionResponse)_terminal.ProcessGatewayResponseAsync(answer).Result;
+            var ack = (AcceptanceResponse)_terminal.ProcessGatewayResponseAsync(answer).Result;
 
-            Assert.Equal(ProcessedTransactionStatus.Accepted, ack.Status);
             Assert.Equal("40", ack.TagData["9F27"]);
             Assert.Equal("00", TerminalSimulator.GetVariable("Emv.Tag.EQ11"));
             Assert.Equal("91081A2B3C4D5E6F7A8B", TerminalSimulator.GetVariable("Emv.Tag.EQ12"));

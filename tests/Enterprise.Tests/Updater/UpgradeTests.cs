@@ -12,6 +12,7 @@ namespace Enterprise.Tests.Updater
     /// The updater's upgrade (frmMain.ProcessUpgrade) against the msiexec and user32 stand-ins in stubs/:
     /// the app is installed at 1.0.0.0 first, the package is downloaded from a file URL.
     /// </summary>
+    [Collection("WinForms")]
     public class UpgradeTests
     {
         private static readonly ResourceManager _messages = new ResourceManager("InstallSEDUpdateWnd.UpdateMessages", typeof(frmMain).Assembly);
