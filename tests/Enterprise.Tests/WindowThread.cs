@@ -21,8 +21,8 @@ namespace Enterprise.Tests
 
         public override void Before(MethodInfo methodUnderTest)
         {
-            // Only the window tests, which never run beside one another.
-            if (!methodUnderTest.DeclaringType.GetCustomAttributesData().Any(a => a.AttributeType == typeof(CollectionAttribute)
+            // Only the window tests, which never run beside one another, and only under Mono.
+            if (_control == null || !methodUnderTest.DeclaringType.GetCustomAttributesData().Any(a => a.AttributeType == typeof(CollectionAttribute)
                 && ((string)a.ConstructorArguments[0].Value == "WinForms" || (string)a.ConstructorArguments[0].Value == "Equinox terminal")))
             {
                 return;
