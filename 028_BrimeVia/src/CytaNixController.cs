@@ -17,6 +17,7 @@ namespace BrimeVia
     public class CytaNixController : ICytaNixController
     {
         private const string VOID = "04";
+        private const string CAPTURE = "03";
 
         private readonly ICytaNixView _view;
         private readonly IEventLog _eventLog;
@@ -94,7 +95,8 @@ namespace BrimeVia
         /// Several payments make a multi-payment; one payment opens the payment wizard, except a
         /// void, and a payment with a stored card, which go to the gateway at once (the stored card
         /// after the CVV prompt when the UI asks for it). Vault operations, signatures and terminal
-        /// item lists open their own steps; anything else (queries, batches) is sent as it is.
+        /// item lists open their own steps; anything else (queries, batches) is sent as it is. With
+        /// an EMV terminal a void, a capture (03) and a batch go to the card-present service instead.
         /// </summary>
         private void Dispatch()
         {
@@ -108,7 +110,21 @@ namespace BrimeVia
             {
                 Request_v1.PaymentType payment = _request.Payments[0];
                 bool storedCard = payment.VaultStorage != null && payment.VaultStorage.Service == Request_v1.VaultStorageType.VaultServiceType.RETRIEVE;
-                if (payment.TransactionBase.TransactionType.PadLeft(2, '0') == VOID || storedCard)
+                string type = payment.TransactionBase.TransactionType.PadLeft(2, '0');
+                if (GlobalVariables.cardPresentEMVService != null && (type == VOID || type == CAPTURE))
+                {
+                    _view.TransactionType = type;
+                    if (type == VOID)
+                    {
+                        _view.EMVVoid(payment);
+                    }
+                    else
+                    {
+                        _view.EMVCapture(payment);
+                    }
+                    Finish(new Response_v1 { PaymentResponses = (_view.PaymentsResponse ?? new List<Response_v1.PaymentResponseType>()).ToArray() });
+                }
+                else if (type == VOID || storedCard)
                 {
                     if (storedCard && _request.UI.SinglePayment.CVVPrompt)
                     {
@@ -133,6 +149,11 @@ namespace BrimeVia
             else if (_request.TerminalItemListDisplay != null)
             {
                 _view.ShowTerminalItemList(_request.TerminalItemListDisplay);
+            }
+            else if (GlobalVariables.cardPresentEMVService != null && _request.Batch != null)
+            {
+                _view.EMVBatch(_request.Batch);
+                Finish(new Response_v1 { BatchResponse = _view.EMVBatchResponse });
             }
             else
             {

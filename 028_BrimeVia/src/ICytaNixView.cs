@@ -36,6 +36,17 @@ namespace BrimeVia
         void PrintReceipt(Response_v1.ReceiptType receipt);
 
         /// <summary>
+        /// With an EMV terminal: the void, the capture and the batch that go to the card-present
+        /// service without a window (TransactionType set first), and their results.
+        /// </summary>
+        string TransactionType { get; set; }
+        void EMVVoid(Request_v1.PaymentType request);
+        void EMVCapture(Request_v1.PaymentType request);
+        void EMVBatch(Request_v1.BatchType request);
+        System.Collections.Generic.List<Response_v1.PaymentResponseType> PaymentsResponse { get; set; }
+        Response_v1.BatchResponseType EMVBatchResponse { get; set; }
+
+        /// <summary>
         /// Returns the result to the caller and closes the window.
         /// </summary>
         void ShowResponse(int responseCode, Response_v1 response);

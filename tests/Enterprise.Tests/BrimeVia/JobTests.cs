@@ -252,6 +252,53 @@ namespace Enterprise.Tests.BrimeVia
             }
         }
 
+        [Fact]
+        public void EmvVoidAndBatchCloseGoToTheCardPresentService()
+        {
+            using (TestGateway gateway = new TestGateway())
+            using (CardPresent.CardPresentFixture cardPresent = new CardPresent.CardPresentFixture())
+            using (frmMain main = Start())
+            {
+                // As BrimeVia's start composes it, with the stand-in's address and module folder.
+                string merchant = "M" + Guid.NewGuid().ToString("N");
+                CAPIFactoryProject.CAPIFactory.CAPIInstance.Initialize(Api("ClientID", "C1", "ClientKey", "CK1", "MerchantID", merchant, "MerchantKey", "K1"),
+                    Api("TerminalModule", "TORDALOR.SwipeTerminal", "TerminalModuleFolder", cardPresent.ModuleFolder, "GatewayUrl", cardPresent.GatewayUrl), Api());
+                TORDALOR.CardPresent.API.IApiDictionary sale = null;
+                GlobalVariables.cardPresentEMVService.OnTransactionResponseReceived += r => sale = sale ?? r;
+                System.Threading.Tasks.Task selling = GlobalVariables.cardPresentEMVService.Sale(Api("Transaction.Amount", "12.34",
+                    "Transaction.EncryptedSwipeData", "%B4111111111111111^CARD/TEST^3012101000000000000000000?;4111111111111111=30121010000000000000?"));
+                Pump(() => selling.IsCompleted);
+
+                Request_v1 voiding = Payment("04", 12.34);
+                voiding.Payments[0].Merchant.MerchantID = merchant;
+                voiding.Payments[0].TransactionBase.VANReference = sale.Get("Transaction.Reference");
+                frmMain.MessageState ms = main.ProcessRequest(voiding.ToXml());
+                Assert.True(Answered(ms));
+                Assert.Contains("VOIDED", Response(ms).PaymentResponses[0].Response.ResponseMessage);
+
+                Request_v1 closing = Payment("01", 0);
+                closing.Payments = null;
+                closing.Batch = new Request_v1.BatchType();
+                closing.Batch.Merchant.MerchantID = merchant;
+                closing.Batch.Merchant.MerchantKey = "K1";
+                ms = main.ProcessRequest(closing.ToXml());
+                Assert.True(Answered(ms));
+                Assert.Equal("NO TRANSACTIONS TO CLOSE", Response(ms).BatchResponse.Response.ResponseMessage);
+                Assert.Empty(gateway.Sent.Where(r => r.Batch != null || r.CreditCardPayments != null));
+                GlobalVariables.cardPresentEMVService = null;
+            }
+        }
+
+        private static TORDALOR.CardPresent.API.ApiDictionary Api(params string[] pairs)
+        {
+            TORDALOR.CardPresent.API.ApiDictionary dictionary = new TORDALOR.CardPresent.API.ApiDictionary();
+            for (int i = 0; i < pairs.Length; i += 2)
+            {
+                dictionary.Add(pairs[i], pairs[i + 1]);
+            }
+            return dictionary;
+        }
+
         [Theory]
         [InlineData("EN", "R/1:2", "R12_Customer.htm", "Customer copy")]
         [InlineData("FR-ca", "R<3>", "R3_Customer.htm", "Copie du client")]
