@@ -12,6 +12,7 @@ using NorvaRen.Client;
 using NorvaRen.VAN;
 using Xunit;
 using static Enterprise.Tests.BrimeVia.Desk;
+using static Enterprise.Tests.CardPresent.CardPresentFixture;
 
 namespace Enterprise.Tests.BrimeVia
 {
@@ -261,11 +262,11 @@ namespace Enterprise.Tests.BrimeVia
             {
                 // As BrimeVia's start composes it, with the stand-in's address and module folder.
                 string merchant = "M" + Guid.NewGuid().ToString("N");
-                CAPIFactoryProject.CAPIFactory.CAPIInstance.Initialize(Api("ClientID", "C1", "ClientKey", "CK1", "MerchantID", merchant, "MerchantKey", "K1"),
-                    Api("TerminalModule", "TORDALOR.SwipeTerminal", "TerminalModuleFolder", cardPresent.ModuleFolder, "GatewayUrl", cardPresent.GatewayUrl), Api());
+                CAPIFactoryProject.CAPIFactory.CAPIInstance.Initialize(Dictionary("ClientID", "C1", "ClientKey", "CK1", "MerchantID", merchant, "MerchantKey", "K1"),
+                    Dictionary("TerminalModule", "TORDALOR.SwipeTerminal", "TerminalModuleFolder", cardPresent.ModuleFolder, "GatewayUrl", cardPresent.GatewayUrl), Dictionary());
                 TORDALOR.CardPresent.API.IApiDictionary sale = null;
                 GlobalVariables.cardPresentEMVService.OnTransactionResponseReceived += r => sale = sale ?? r;
-                System.Threading.Tasks.Task selling = GlobalVariables.cardPresentEMVService.Sale(Api("Transaction.Amount", "12.34",
+                System.Threading.Tasks.Task selling = GlobalVariables.cardPresentEMVService.Sale(Dictionary("Transaction.Amount", "12.34",
                     "Transaction.EncryptedSwipeData", "%B4111111111111111^CARD/TEST^3012101000000000000000000?;4111111111111111=30121010000000000000?"));
                 Pump(() => selling.IsCompleted);
 
@@ -287,16 +288,6 @@ namespace Enterprise.Tests.BrimeVia
                 Assert.Empty(gateway.Sent.Where(r => r.Batch != null || r.CreditCardPayments != null));
                 GlobalVariables.cardPresentEMVService = null;
             }
-        }
-
-        private static TORDALOR.CardPresent.API.ApiDictionary Api(params string[] pairs)
-        {
-            TORDALOR.CardPresent.API.ApiDictionary dictionary = new TORDALOR.CardPresent.API.ApiDictionary();
-            for (int i = 0; i < pairs.Length; i += 2)
-            {
-                dictionary.Add(pairs[i], pairs[i + 1]);
-            }
-            return dictionary;
         }
 
         [Theory]

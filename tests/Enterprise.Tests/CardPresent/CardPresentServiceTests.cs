@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using TORDALOR.CardPresent.API;
 using TORDALOR.CardPresent.Terminals;
 using Xunit;
+using static Enterprise.Tests.CardPresent.CardPresentFixture;
 
 namespace Enterprise.Tests.CardPresent
 {
@@ -48,6 +49,17 @@ namespace Enterprise.Tests.CardPresent
             }
         }
 
+        /// <summary>A card-present dictionary of the given key, value pairs.</summary>
+        public static ApiDictionary Dictionary(params string[] pairs)
+        {
+            var dictionary = new ApiDictionary();
+            for (int i = 0; i < pairs.Length; i += 2)
+            {
+                dictionary.Add(pairs[i], pairs[i + 1]);
+            }
+            return dictionary;
+        }
+
         public string GatewayUrl { get; private set; }
 
         public string ModuleFolder { get; private set; }
@@ -76,16 +88,6 @@ namespace Enterprise.Tests.CardPresent
                 Dictionary("TerminalModule", module, "TerminalModuleFolder", _fixture.ModuleFolder, "GatewayUrl", gatewayUrl ?? _fixture.GatewayUrl),
                 new ApiDictionary());
             return service;
-        }
-
-        private static ApiDictionary Dictionary(params string[] pairs)
-        {
-            var dictionary = new ApiDictionary();
-            for (int i = 0; i < pairs.Length; i += 2)
-            {
-                dictionary.Add(pairs[i], pairs[i + 1]);
-            }
-            return dictionary;
         }
 
         [Fact]

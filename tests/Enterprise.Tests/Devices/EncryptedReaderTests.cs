@@ -13,6 +13,7 @@ using NorvaRen.Client;
 using NorvaRen.VAN;
 using TORDALOR.CardPresent.API;
 using Xunit;
+using static Enterprise.Tests.CardPresent.CardPresentFixture;
 
 namespace Enterprise.Tests.Devices
 {
@@ -158,16 +159,6 @@ namespace Enterprise.Tests.Devices
                 Assert.Equal(VanRequest_v1.enumDeviceType.P2PEDevice, vault.DeviceCategory);
             }
             GlobalVariables.DeviceType = 0;
-        }
-
-        static ApiDictionary Dictionary(params string[] pairs)
-        {
-            ApiDictionary dictionary = new ApiDictionary();
-            for (int i = 0; i < pairs.Length; i += 2)
-            {
-                dictionary.Add(pairs[i], pairs[i + 1]);
-            }
-            return dictionary;
         }
     }
 }

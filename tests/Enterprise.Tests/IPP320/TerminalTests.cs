@@ -8,6 +8,7 @@ using TORDALOR.CardPresent.API;
 using TORDALOR.CardPresent.Terminals;
 using TORDALOR.CardPresent.Terminals.Logging;
 using Xunit;
+using static Enterprise.Tests.CardPresent.CardPresentFixture;
 
 namespace Enterprise.Tests.IPP320
 {
@@ -29,16 +30,6 @@ namespace Enterprise.Tests.IPP320
             {
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TORDALOR.dll"), module);
             }
-        }
-
-        private static ApiDictionary Dictionary(params string[] pairs)
-        {
-            var dictionary = new ApiDictionary();
-            for (int i = 0; i < pairs.Length; i += 2)
-            {
-                dictionary.Add(pairs[i], pairs[i + 1]);
-            }
-            return dictionary;
         }
 
         private ITerminal Connect(Type module)
