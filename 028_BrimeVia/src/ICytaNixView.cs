@@ -43,8 +43,8 @@ namespace BrimeVia
         void EMVVoid(Request_v1.PaymentType request);
         void EMVCapture(Request_v1.PaymentType request);
         void EMVBatch(Request_v1.BatchType request);
-        System.Collections.Generic.List<Response_v1.PaymentResponseType> PaymentsResponse { get; set; }
-        Response_v1.BatchResponseType EMVBatchResponse { get; set; }
+        System.Collections.Generic.List<Response_v1.PaymentResponseType> PaymentsResponse { get; }
+        Response_v1.BatchResponseType EMVBatchResponse { get; }
 
         /// <summary>
         /// Returns the result to the caller and closes the window.
