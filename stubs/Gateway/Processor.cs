@@ -1,6 +1,7 @@
 // Stand-in for the payment gateway (the VAN): the rules it answers requests by.
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Globalization;
 using NorvaRen.Client;
 using NorvaRen.VAN;
@@ -17,8 +18,9 @@ namespace Gateway
     /// - AVS result "N" for ZIP code 00000, "Y" for any other ZIP, blank without one; CVV result
     ///   "N" for CVV 000, "M" for any other, blank without one;
     /// - approved payments get a VAN reference, a six-digit auth code and a receipt;
-    /// - the application profile names the requesting application with settings
-    ///   "default_country=US"; module registration succeeds and grants no feature;
+    /// - the application profile names the requesting application with the settings held for it
+    ///   in App.config ("Profile.{ApplicationID}"), else "default_country=US"; module
+    ///   registration succeeds and grants no feature;
     /// - an account has one card terminal, whose processor store is "store" + merchant ID with
     ///   the merchant key as its API token.
     /// </summary>
@@ -41,7 +43,7 @@ namespace Gateway
                 {
                     Application = request.ApplicationProfile.Application,
                     ApplicationName = request.ApplicationProfile.Application.ApplicationID,
-                    Settings = "default_country=US"
+                    Settings = ConfigurationManager.AppSettings["Profile." + request.ApplicationProfile.Application.ApplicationID] ?? "default_country=US"
                 };
             }
             if (request.CytaNixRegistration != null)
