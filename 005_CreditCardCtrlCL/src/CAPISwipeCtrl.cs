@@ -164,6 +164,9 @@ namespace CreditCardCtrlCL
                     // MerchantID is set by reflection on the device's runtime type, so any device
                     // class exposing a property of that name receives the payment's merchant ID.
                     CallProperty("MerchantID", CreditCardDevice);
+                    // SEDCAPI sends the transaction with the payment's merchant credentials.
+                    GlobalVariables.MerchantID = CreditCardPayment.Merchant.MerchantID;
+                    GlobalVariables.MerchantKey = CreditCardPayment.Merchant.MerchantKey;
 
                     // A fresh TransactionData is attached to the shared CAPI instance on every
                     // swipe, replacing the previous payment's data.
@@ -265,7 +268,10 @@ namespace CreditCardCtrlCL
         {
             try
             {
-                CAPIFactory.CAPIInstance.transactionData.BillingInformation.Customer.Address.ZipCode = zipcode;
+                // The billing step's customer is read from its fields, so it is set back with the zip code.
+                PersonType customer = CAPIFactory.CAPIInstance.transactionData.BillingInformation.Customer;
+                customer.Address.ZipCode = zipcode;
+                CAPIFactory.CAPIInstance.transactionData.BillingInformation.Customer = customer;
             }
             catch (System.Exception ex)
             {

@@ -187,11 +187,10 @@ namespace BrimeVia
             {
                 if (!string.IsNullOrEmpty(GlobalVariables._settings.CreditCardDeviceAssemblyPath))
                 {
-                    _creditCardDevice = new DeviceLoader<ICreditCardDevice>(GlobalVariables._settings.CreditCardDeviceAssemblyPath).CreateObject();
-                    if (_creditCardDevice != null)
+                    ICreditCardDevice device = new DeviceLoader<ICreditCardDevice>(GlobalVariables._settings.CreditCardDeviceAssemblyPath).CreateObject();
+                    if (device != null)
                     {
-                        _creditCardDevice.EventLog = _eventLog;
-                        ConnectCardDevice();
+                        UseCardDevice(device);
                     }
                 }
                 if (!string.IsNullOrEmpty(GlobalVariables._settings.CheckDeviceAssemblyPath))
@@ -206,6 +205,19 @@ namespace BrimeVia
         }
 
         /// <summary>
+        /// Makes the plug-in the card device in use: the kinds it states (its DeviceType, none
+        /// without one) become GlobalVariables.DeviceType, which the card steps read, and it is
+        /// connected.
+        /// </summary>
+        private void UseCardDevice(ICreditCardDevice device)
+        {
+            device.EventLog = _eventLog;
+            _creditCardDevice = device;
+            GlobalVariables.DeviceType = (device.GetType().GetProperty("DeviceType")?.GetValue(device) as GlobalVariables.enumDeviceType?) ?? 0;
+            ConnectCardDevice();
+        }
+
+        /// <summary>
         /// A terminal plug-in is told its host and connected; a failure is logged and leaves the
         /// check device to load.
         /// </summary>
@@ -214,7 +226,10 @@ namespace BrimeVia
             try
             {
                 _creditCardDevice.GetType().GetMethod("useQAHost")?.Invoke(_creditCardDevice, new object[] { GlobalVariables._settings.UseMonerisQAHost });
-                _creditCardDevice.Connect();
+                if (_creditCardDevice.Connect() != 0)
+                {
+                    _eventLog.WriteEntry("Connecting the card device: " + _creditCardDevice.DeviceName + " did not connect");
+                }
             }
             catch (Exception ex)
             {
@@ -274,8 +289,9 @@ namespace BrimeVia
         }
 
         /// <summary>
-        /// Makes the card plug-in with the given DeviceID (among the assemblies beside the program)
-        /// the device in use, unless it already is; without a match the device stays as it was.
+        /// Makes the card plug-in with the given DeviceID (among the plug-ins of Devices/CreditCard,
+        /// as the settings list them) the device in use, unless it already is; without a match the
+        /// device stays as it was.
         /// </summary>
         public void LoadCardSwipeDeviceById(string deviceId)
         {
@@ -283,15 +299,14 @@ namespace BrimeVia
             {
                 return;
             }
-            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+            foreach (string file in Directory.GetDirectories(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Devices", "CreditCard")).SelectMany(d => Directory.GetFiles(d, "*.dll")))
             {
                 try
                 {
                     ICreditCardDevice device = new DeviceLoader<ICreditCardDevice>(file).CreateObject();
                     if (device != null && device.DeviceID == deviceId)
                     {
-                        device.EventLog = _eventLog;
-                        _creditCardDevice = device;
+                        UseCardDevice(device);
                         return;
                     }
                 }

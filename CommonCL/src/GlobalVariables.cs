@@ -12,7 +12,9 @@ namespace CommonCL
     public static partial class GlobalVariables
     {
         /// <summary>
-        /// The kinds of card device in use, combined as flags.
+        /// The kinds of card device in use, combined as flags. The IDTech SREDKey reader is a P2PE
+        /// reader (its zip code, the vault's card-reader path) whose swipe goes to a swipe terminal
+        /// module.
         /// </summary>
         [Flags]
         public enum enumDeviceType
@@ -21,7 +23,7 @@ namespace CommonCL
             P2PE = 2,
             P2PEDevice = 4,
             SwipeTerminal = 8,
-            IDTECH_SREDKEY = 16
+            IDTECH_SREDKEY = 16 | P2PE | P2PEDevice | SwipeTerminal
         }
 
         /// <summary>
@@ -33,9 +35,11 @@ namespace CommonCL
         public const string IDTechAugustaName = "TORDALOR.IDTech.Augusta";
 
         /// <summary>
-        /// The terminal modules the settings offer, separated by ';'.
+        /// The terminals the settings offer, separated by ';': the terminal modules that are built,
+        /// and the Moneris iPP320, whose card device (device "5", loaded by the application
+        /// profile's device_id) runs the terminal itself.
         /// </summary>
-        public const string EMV_Devices = "TORDALOR.Ingenico.IPP320;TORDALOR.Ingenico.IPP320.AdvancedSecurity;" + IPP320P2PEName + ";TORDALOR.Equinox.5300.EMV;" + IDTechAugustaName + ";TORDALOR.SREDTerminal;TORDALOR.SwipeTerminal";
+        public const string EMV_Devices = "TORDALOR.Ingenico.IPP320;" + IPP320P2PEName + ";TORDALOR.Equinox.5300.EMV;" + IDTechAugustaName + ";TORDALOR.SREDTerminal;TORDALOR.SwipeTerminal;" + MonerisIPP320Name;
 
         private static List<OriginatorType> _originators;
 

@@ -125,10 +125,11 @@ namespace Enterprise.Tests.BrimeVia
     static class Desk
     {
         /// <summary>
-        /// The main window over fresh settings (no welcome screen unless asked for, no devices),
-        /// with the window's synchronization context on this thread as in the program.
+        /// The main window over fresh settings (no welcome screen unless asked for, no devices but
+        /// the card plug-in given), with the window's synchronization context on this thread as in
+        /// the program.
         /// </summary>
-        public static frmMain Start(bool welcome = false)
+        public static frmMain Start(bool welcome = false, string cardDevice = null)
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Failure = null;
@@ -142,7 +143,9 @@ namespace Enterprise.Tests.BrimeVia
             settings.DoNotDisplayFenrerixWelcomeScreen = !welcome;
             settings.LogDirectory = Path.Combine(Path.GetTempPath(), "brimevia-logs");
             settings.GatewayAccounts = Serializer<GatewayAccountSetting[]>.ToString(new[] { new GatewayAccountSetting { GatewayID = "M1", GatewayKey = "K1", IsDefault = true } });
+            settings.CreditCardDeviceAssemblyPath = cardDevice;
             settings.Save();
+            GlobalVariables.DeviceType = 0;
             frmMain._creditCardDevice = null;
             frmMain._virtualCheckDevice = null;
             GlobalVariables.cardPresentEMVService = null;

@@ -4,14 +4,13 @@ using System.Windows.Forms;
 using CAPIFactoryProject;
 using CAPIFactoryProject_CAPI;
 using CommonCL;
-using CommonCtrl;
+using BrimeVia;
 using CreditCardCtrlCL;
+using Enterprise.Tests.BrimeVia;
 using Enterprise.Tests.CardPresent;
-using Enterprise.Tests.Controls;
 using NonEMVSwipeDeviceBaseClass;
 using NorvaRen.Client;
 using NorvaRen.VAN;
-using TORDALOR.CardPresent.API;
 using Xunit;
 using static Enterprise.Tests.CardPresent.CardPresentFixture;
 
@@ -36,7 +35,7 @@ namespace Enterprise.Tests.Devices
 
         static NonEMVSwipeDevice Reader()
         {
-            return (NonEMVSwipeDevice)new DeviceLoader<ICreditCardDevice>(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IDTECH_SREDKey.dll")).CreateObject();
+            return (NonEMVSwipeDevice)new DeviceLoader<ICreditCardDevice>(Plugin).CreateObject();
         }
 
         sealed class Log : IEventLog
@@ -61,104 +60,60 @@ namespace Enterprise.Tests.Devices
             Assert.Equal(vault, string.IsNullOrEmpty(reader.Message));
         }
 
-        [Fact]
-        public void SaleSwipedOnTheEncryptingReaderGoesThroughTheCardPresentService()
+        static string Plugin
         {
-            IEventLog log = new Log();
-            CAPIFactory.SetSEDLog(log);
-            CAPIFactory.CAPIInstance = new SEDCAPI(log);
-            CAPIFactory.CAPIInstance.Initialize(Dictionary("ClientID", "C1", "ClientKey", "K1", "MerchantID", "M7", "MerchantKey", "MK7"),
-                Dictionary("TerminalModule", "TORDALOR.SwipeTerminal", "TerminalModuleFolder", _cardPresent.ModuleFolder, "GatewayUrl", _cardPresent.GatewayUrl),
-                new ApiDictionary());
-            GlobalVariables.ClientID = "C1";
-            GlobalVariables.ClientKey = "K1";
-            GlobalVariables.MerchantID = "M7";
-            GlobalVariables.MerchantKey = "MK7";
-            GlobalVariables.DeviceType = GlobalVariables.enumDeviceType.P2PE | GlobalVariables.enumDeviceType.IDTECH_SREDKEY;
-            VanRequest_v1.CreditCardPaymentType payment = new VanRequest_v1.CreditCardPaymentType();
-            payment.TransactionBase.TransactionType = "11";
-            payment.TransactionBase.Amount = 12.34;
-            payment.TransactionBase.Reference1 = "INV3";
-            payment.Merchant.MerchantID = "M7";
-            NonEMVSwipeDevice reader = Reader();
-            reader.EventLog = log;
-            SinglePaymentCtrl single = new SinglePaymentCtrl { UI = new Request_v1.UITransactionBaseType(), TransactionBase = payment.TransactionBase };
-            BillingInformationCtrl billing = new BillingInformationCtrl { Customer = new Request_v1.PersonType() };
-            CAPISwipeCtrl ctrl = new CAPISwipeCtrl
-            {
-                UI = new Request_v1.SinglePaymentUIType(),
-                CreditCardDevice = reader,
-                EventLog = log,
-                TotalAmountControl = single,
-                Reference1Control = single,
-                BillingInformation = billing,
-                CreditCardPayment = payment
-            };
-            single.AddPaymentControl(ctrl);
-            IApiDictionary response = null;
-            ctrl.OnCAPISwipeCompleted += (s, r) => response = r;
-            using (Ui.Host(single))
-            {
-                Wedge.SwipeWhenShown<NonEMVSwipeDeviceBaseClass.frmKeyboardCardSwipe>(Frame("=098765"));
-                Ui.Find<Button>(ctrl, "btnSwipe").PerformClick();
-                DateTime end = DateTime.Now.AddSeconds(20);
-                while (response == null && DateTime.Now < end)
-                {
-                    Application.DoEvents();
-                }
-                ctrl.Dispose();
-            }
-            GlobalVariables.DeviceType = 0;
-
-            Assert.Equal("Approved", response.Get("Transaction.Status"));
-            Assert.Equal("1111", response.Get("Transaction.CardLast4"));
+            get { return System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IDTECH_SREDKey.dll"); }
         }
 
-        sealed class Controller : ICytaNixController
+        [Fact]
+        public void SaleSwipedOnTheEncryptingReaderGoesThroughTheSredTerminalModuleWithTheReadersZipCode()
         {
-            public bool Submitted { get; private set; }
-
-            public void SubmitRequest()
+            using (TestGateway gateway = new TestGateway())
+            using (frmMain main = Desk.Start(cardDevice: Plugin))
             {
-                Submitted = true;
-            }
+                string merchant = "M" + Guid.NewGuid().ToString("N");
+                CAPIFactory.CAPIInstance = new SEDCAPI(new Log());
+                CAPIFactory.CAPIInstance.Initialize(Dictionary("ClientID", "C1", "ClientKey", "CK1", "MerchantID", merchant, "MerchantKey", "K1"),
+                    Dictionary("TerminalModule", "TORDALOR.SREDTerminal", "TerminalModuleFolder", _cardPresent.ModuleFolder, "GatewayUrl", _cardPresent.GatewayUrl), Dictionary());
+                Request_v1 request = Desk.Payment("11", 12.34);
+                request.Payments[0].Merchant.MerchantID = merchant;
+                frmMain.MessageState ms = main.ProcessRequest(request.ToXml());
+                frmWizardView view = Desk.Open<frmWizardView>();
+                Desk.Click(view, "btnNext");
+                Wedge.SwipeWhenShown<NonEMVSwipeDeviceBaseClass.frmKeyboardCardSwipe>(Frame("=098765"));
+                Desk.Click(Desk.First<CAPISwipeCtrl>(view), "btnSwipe");
 
-            public void SubmitMacReversal(Response_v1.PaymentResponseType response)
-            {
+                Assert.True(Desk.Answered(ms));
+                GlobalVariables.cardPresentEMVService = null;
+                Response_v1.PaymentResponseType answer = Desk.Response(ms).PaymentResponses[0];
+                Assert.Equal("A", answer.Response.ResponseIndicator);
+                Assert.Equal("98765", answer.Customer.Address.ZipCode);
             }
         }
 
         [Fact]
         public void CardVaultTakesTheSwipeOfTheEncryptingReader()
         {
-            IEventLog log = new Log();
-            NonEMVSwipeDevice reader = Reader();
-            reader.EventLog = log;
-            VanRequest_v1.VaultProcessType vault = new VanRequest_v1.VaultProcessType
+            using (TestGateway gateway = new TestGateway())
+            using (frmMain main = Desk.Start(cardDevice: Plugin))
             {
-                VaultOperation = new Request_v1.VaultOperationType { VaultStorage = new Request_v1.VaultStorageType { Service = Request_v1.VaultStorageType.VaultServiceType.Add } }
-            };
-            Controller controller = new Controller();
-            CreditCardCtrlCL.VaultCtrl ctrl = new CreditCardCtrlCL.VaultCtrl
-            {
-                UI = new Request_v1.VaultOperationUIType(),
-                VaultProcess = vault,
-                CreditCardDevice = reader,
-                _eventLog = log,
-                Controller = controller,
-                _wizardCtrl = new WizardCtrl()
-            };
-            GlobalVariables.DeviceType = GlobalVariables.enumDeviceType.P2PE | GlobalVariables.enumDeviceType.P2PEDevice | GlobalVariables.enumDeviceType.IDTECH_SREDKEY;
-            using (Ui.Host(ctrl))
-            {
+                Request_v1 request = Desk.Payment("01", 0);
+                request.Payments = null;
+                request.VaultOperation = new Request_v1.VaultOperationType { VaultStorage = new Request_v1.VaultStorageType { Service = Request_v1.VaultStorageType.VaultServiceType.Add } };
+                request.VaultOperation.Merchant.MerchantID = "M1";
+                request.VaultOperation.Merchant.MerchantKey = "K1";
+                frmMain.MessageState ms = main.ProcessRequest(request.ToXml());
+                frmWizardView view = Desk.Open<frmWizardView>();
+                Desk.Find<RadioButton>(view, "btnCreditCard").Checked = true;
+                Desk.Click(view, "btnNext");
                 Wedge.SwipeWhenShown<CreditCardCtrlCL.frmKeyboardCardSwipe>(Frame(""));
-                Ui.Find<Button>(ctrl, "btnUseCardReader").PerformClick();
+                Desk.Click(view, "btnUseCardReader");
 
-                Assert.True(controller.Submitted);
+                Assert.True(Desk.Answered(ms));
+                VanRequest_v1.VaultProcessType vault = gateway.Sent.Single().VaultProcess;
                 Assert.Equal(Frame(""), vault.EncryptedData);
                 Assert.Equal(VanRequest_v1.enumDeviceType.P2PEDevice, vault.DeviceCategory);
             }
-            GlobalVariables.DeviceType = 0;
         }
     }
 }

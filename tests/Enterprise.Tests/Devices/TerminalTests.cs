@@ -4,9 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using CommonCL;
 using CommonCtrl;
 using CreditCardCtrlCL;
@@ -41,7 +40,14 @@ namespace Enterprise.Tests.Devices
             port.Stop();
             _van = Process.Start(new ProcessStartInfo(Path.Combine(stubs, "Gateway", "bin", bin.Parent.Name, "net48", "Gateway.exe"), Van.Url) { UseShellExecute = false, RedirectStandardOutput = true });
             _van.StandardOutput.ReadLine();
+            File.WriteAllText(_devices, "__CLASS=Win32_PnPEntity\tDeviceID=" + DeviceId + "\tCaption=Telium USB (COM7)\n__CLASS=Win32_PnPEntity\tCaption=Telium\n");
+            Environment.SetEnvironmentVariable("WMI_OBJECTS", _devices);
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\System\CurrentControlSet\Enum\" + DeviceId + @"\Device Parameters", "PortName", "COM7");
         }
+
+        /// <summary>The terminal's Plug and Play device, in the stand-in's list and the registry.</summary>
+        public const string DeviceId = @"USB\VID_079B&PID_0028\TEST";
+        private readonly string _devices = Path.GetTempFileName();
 
         public void Dispose()
         {
@@ -49,6 +55,8 @@ namespace Enterprise.Tests.Devices
             _processor.WaitForExit(5000);
             _van.Kill();
             Van.Url = null;
+            Registry.LocalMachine.DeleteSubKeyTree(@"System\CurrentControlSet\Enum\" + DeviceId);
+            File.Delete(_devices);
         }
     }
 
@@ -58,8 +66,8 @@ namespace Enterprise.Tests.Devices
         static readonly string Receipts = Path.Combine(Path.GetTempPath(), "SED2.0 Receipts");
 
         /// <summary>
-        /// What Connect does once it has the terminal's serial port: under Mono its port lookup
-        /// (WMI) throws NotImplementedException, so the terminal is set up here the same way.
+        /// The device as BrimeVia connects it: WMI (the stand-in's list, WMI_OBJECTS) shows the
+        /// terminal's serial device, whose port is in the registry.
         /// </summary>
         static Moneris320 Connected(string cardType = "V", string accountType = "4", bool cancels = false)
         {
@@ -68,18 +76,26 @@ namespace Enterprise.Tests.Devices
             SimulatedTerminal.CustomerCancels = cancels;
             Moneris320 device = new Moneris320();
             device.useQAHost(true);
-            BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
-            AutoResetEvent ready = new AutoResetEvent(false);
-            foreach (string name in new[] { "_terminalReady", "_terminalInitReceipt", "_terminalTrxReceipt" })
-            {
-                typeof(Moneris320).GetField(name, flags).SetValue(device, name == "_terminalReady" ? ready : new AutoResetEvent(false));
-            }
-            Terminal terminal = new Terminal(Language.French, (Action)Delegate.CreateDelegate(typeof(Action), device, "TerminalReady"));
-            terminal.Host = (string)typeof(Moneris320).GetProperty("HOST", flags).GetValue(device);
-            typeof(Moneris320).GetField("_terminal", flags).SetValue(device, terminal);
-            terminal.Initialize();
-            ready.WaitOne();
+            Assert.Equal(0, device.Connect());
             return device;
+        }
+
+        [Fact]
+        public void ConnectFindsNoPortWithoutTheTerminalInTheDeviceList()
+        {
+            string list = Environment.GetEnvironmentVariable("WMI_OBJECTS");
+            string other = Path.GetTempFileName();
+            File.WriteAllText(other, "__CLASS=Win32_PnPEntity\tDeviceID=" + TerminalHostsFixture.DeviceId + "\tCaption=USB Serial Device (COM7)\n");
+            Environment.SetEnvironmentVariable("WMI_OBJECTS", other);
+            try
+            {
+                Assert.Equal(1, new Moneris320().Connect());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WMI_OBJECTS", list);
+                File.Delete(other);
+            }
         }
 
         static VanRequest_v1.CreditCardPaymentType Payment(string type, double amount)
