@@ -590,7 +590,9 @@ namespace BrimeVia
         {
 
             this._avsCvvVoidPayments = creditcardPaymentResponses;
-
+            // Sent without the wizard's Submit (a stored card or a void): nothing else opens the prompt.
+            if (!this.bgwSubmit.IsBusy)
+                this.bgwSubmit_RunWorkerCompleted(this, null);
         }
 
         /// <summary>

@@ -227,6 +227,25 @@ namespace Enterprise.Tests.BrimeVia
             }
         }
 
+        [Theory]
+        [InlineData(true, "Transaction has been voided")]
+        [InlineData(false, "APPROVED")]
+        public void StoredCardCvvFailureAsksWithoutTheWizard(bool voidIt, string message)
+        {
+            using (TestGateway gateway = new TestGateway { CvvResult = "N" })
+            using (frmMain main = Start())
+            {
+                Request_v1 request = Payment("01", 30);
+                request.Payments[0].VaultStorage = new Request_v1.VaultStorageType { GUID = "G1", Service = Request_v1.VaultStorageType.VaultServiceType.RETRIEVE };
+                WhenShown<frmAvsCvvVoid>(prompt => Click(prompt, voidIt ? "btnVoid" : "btnKeep"));
+                frmMain.MessageState ms = main.ProcessRequest(request.ToXml());
+
+                Assert.True(Answered(ms));
+                Assert.Equal(message, Response(ms).PaymentResponses[0].Response.ResponseMessage);
+                Assert.Equal(voidIt ? 2 : 1, gateway.Sent.Length);
+            }
+        }
+
         [Fact]
         public void QuickSaleFromTheMenuShowsTheGatewaysAnswer()
         {
