@@ -39,12 +39,6 @@ namespace BrimeVia
         /// </summary>
         public static Iso3166 _iso3166;
 
-        /// <summary>
-        /// The settings document under the local application data folder when App.config names
-        /// none (`SettingsFile`).
-        /// </summary>
-        private const string DefaultSettingsFile = "Contoso Merchant Services/CytaNix Desktop/CytaNixDesktop.settings";
-
         private readonly CommonCL.EventLog _eventLog;
         private HttpServiceCL.HttpService _httpService;
         private PublisherCL.CytaNixPublisher _publishing = new PublisherCL.CytaNixPublisher();
@@ -68,7 +62,7 @@ namespace BrimeVia
 
         public frmMain()
         {
-            string settingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ConfigurationManager.AppSettings["SettingsFile"] ?? DefaultSettingsFile);
+            string settingsFile = new Installer.SED2(new CommonCL.EventLog(null, false)).UserConfigFile;
             Directory.CreateDirectory(Path.GetDirectoryName(settingsFile));
             GlobalVariables._settings = CommonCL.Settings.Load(settingsFile);
             if (string.IsNullOrEmpty(GlobalVariables._settings.LogDirectory))

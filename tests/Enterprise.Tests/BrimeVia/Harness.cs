@@ -136,7 +136,7 @@ namespace Enterprise.Tests.BrimeVia
             {
                 open.Dispose();
             }
-            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Contoso Merchant Services", "CytaNix Desktop", "CytaNixDesktop.settings");
+            string file = new Installer.SED2(new CommonCL.EventLog(null, false)).UserConfigFile;
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             Settings settings = Settings.Load(file);
             settings.DoNotDisplayFenrerixWelcomeScreen = !welcome;

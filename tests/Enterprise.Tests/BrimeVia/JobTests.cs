@@ -332,7 +332,7 @@ namespace Enterprise.Tests.BrimeVia
                 Pump(() => shown && !Application.OpenForms.OfType<FenrerixWelcomeScreen>().Any());
 
                 Assert.True(shown);
-                Assert.True(Settings.Load(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Contoso Merchant Services", "CytaNix Desktop", "CytaNixDesktop.settings")).DoNotDisplayFenrerixWelcomeScreen);
+                Assert.True(Settings.Load(new Installer.SED2(new CommonCL.EventLog(null, false)).UserConfigFile).DoNotDisplayFenrerixWelcomeScreen);
             }
         }
 
