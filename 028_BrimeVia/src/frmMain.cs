@@ -381,6 +381,7 @@ namespace BrimeVia
                     form.Code = response.PaymentResponses[0].Response.ResponseCode;
                 }
             }
+            form.Controls["button1"].Click += (s, e) => form.Close();
             form.Show(this);
         }
 
