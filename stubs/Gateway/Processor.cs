@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using NorvaRen.Client;
 using NorvaRen.VAN;
 
@@ -21,6 +22,8 @@ namespace Gateway
     /// - the application profile names the requesting application with the settings held for it
     ///   in App.config ("Profile.{ApplicationID}"), else "default_country=US"; module
     ///   registration succeeds and grants no feature;
+    /// - a vault CREATE or Add stores under a new GUID (a reader's swipe as its track 2 card
+    ///   number and expiry), the other services need a stored GUID;
     /// - an account has one card terminal, whose processor store is "store" + merchant ID with
     ///   the merchant key as its API token.
     /// </summary>
@@ -192,7 +195,7 @@ namespace Gateway
                 return invalid;
             }
             string guid = storage.GUID;
-            if (storage.Service == Request_v1.VaultStorageType.VaultServiceType.CREATE)
+            if (storage.Service == Request_v1.VaultStorageType.VaultServiceType.CREATE || storage.Service == Request_v1.VaultStorageType.VaultServiceType.Add)
             {
                 guid = Guid.NewGuid().ToString("N");
             }
@@ -209,7 +212,10 @@ namespace Gateway
                 Set(deleted.Response, "A", "DELETED", "000000");
                 return deleted;
             }
-            string data = storage.Service == Request_v1.VaultStorageType.VaultServiceType.RETRIEVE ? _vault[guid] : (process.Data ?? process.EncryptedData ?? "");
+            // A reader's swipe (EncryptedData) is kept as "account|MMYY" from its track 2.
+            Match track = Regex.Match(process.EncryptedData ?? "", @";(\d+)=(\d\d)(\d\d)");
+            string swiped = track.Success ? track.Groups[1].Value + "|" + track.Groups[3].Value + track.Groups[2].Value : process.EncryptedData;
+            string data = storage.Service == Request_v1.VaultStorageType.VaultServiceType.RETRIEVE ? _vault[guid] : (process.Data ?? swiped ?? "");
             return Store(guid, data);
         }
 
