@@ -18,6 +18,8 @@ namespace BrimeVia
     {
         private const string VOID = "04";
         private const string CAPTURE = "03";
+        private const string CREDIT_BY_REFERENCE = "06";
+        private const string TERMINAL_DEVICE = "5";
 
         private readonly ICytaNixView _view;
         private readonly IEventLog _eventLog;
@@ -96,7 +98,9 @@ namespace BrimeVia
         /// void, and a payment with a stored card, which go to the gateway at once (the stored card
         /// after the CVV prompt when the UI asks for it). Vault operations, signatures and terminal
         /// item lists open their own steps; anything else (queries, batches) is sent as it is. With
-        /// an EMV terminal a void, a capture (03) and a batch go to the card-present service instead.
+        /// an EMV terminal a void, a capture (03) and a batch go to the card-present service instead;
+        /// with a terminal card device a void, a capture and a credit by reference (06) are first
+        /// run on the terminal, and what it gives is sent to the gateway.
         /// </summary>
         private void Dispatch()
         {
@@ -123,6 +127,26 @@ namespace BrimeVia
                         _view.EMVCapture(payment);
                     }
                     Finish(new Response_v1 { PaymentResponses = (_view.PaymentsResponse ?? new List<Response_v1.PaymentResponseType>()).ToArray() });
+                }
+                else if (_view.DeviceID == TERMINAL_DEVICE && (type == VOID || type == CAPTURE || type == CREDIT_BY_REFERENCE))
+                {
+                    // The terminal takes up the earlier transaction (same transaction ID) by the
+                    // device data the gateway keeps with it.
+                    Response_v1 status = Send(new VanRequest_v1 { TransactionStatusQueries = new[] { new Request_v1.TransactionStatusQueryType { Merchant = payment.Merchant, TransactionID = payment.TransactionBase.TransactionID } } });
+                    if (status == null)
+                    {
+                        return;
+                    }
+                    VanRequest_v1.CreditCardPaymentType sent = new VanRequest_v1.CreditCardPaymentType(payment);
+                    sent.NetworkResponse = (status.TransactionStatusQueryResponses ?? new Response_v1.TransactionStatusQueryResponseType[0]).Select(q => q.TransactionResponse.AuxiliaryData).FirstOrDefault();
+                    int result = type == VOID ? _view.TerminalVoid(ref sent) : type == CAPTURE ? _view.TerminalCapture(ref sent) : _view.TerminalCreditByReference(ref sent);
+                    if (result != 0)
+                    {
+                        _view.ShowResponse((int)(result == 2 ? ModuleResult.MODULE_RESULTS.CANCELLED : ModuleResult.MODULE_RESULTS.EXCEPTION_OCCURRED), null);
+                        return;
+                    }
+                    van.CreditCardPayments = new[] { sent };
+                    SubmitRequest();
                 }
                 else if (type == VOID || storedCard)
                 {

@@ -43,6 +43,14 @@ namespace BrimeVia
         void EMVVoid(Request_v1.PaymentType request);
         void EMVCapture(Request_v1.PaymentType request);
         void EMVBatch(Request_v1.BatchType request);
+        /// <summary>
+        /// The card device in use (null without one); a terminal device ("5") voids, captures and
+        /// credits by reference on the terminal, 0 giving the payment to send to the gateway.
+        /// </summary>
+        string DeviceID { get; }
+        int TerminalVoid(ref VanRequest_v1.CreditCardPaymentType payment);
+        int TerminalCapture(ref VanRequest_v1.CreditCardPaymentType payment);
+        int TerminalCreditByReference(ref VanRequest_v1.CreditCardPaymentType payment);
         System.Collections.Generic.List<Response_v1.PaymentResponseType> PaymentsResponse { get; }
         Response_v1.BatchResponseType EMVBatchResponse { get; }
 

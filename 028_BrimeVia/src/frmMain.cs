@@ -376,7 +376,7 @@ namespace BrimeVia
             payment.Merchant.MerchantID = account.GatewayID;
             payment.Merchant.MerchantKey = account.GatewayKey;
             payment.TransactionBase.TransactionID = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-            payment.TransactionBase.TransactionType = ((int)operation + (GlobalVariables.cardPresentEMVService != null ? 10 : 0)).ToString("D2");
+            payment.TransactionBase.TransactionType = ((int)operation + (GlobalVariables.IsEMV ? 10 : 0)).ToString("D2");
             request.Payments = new[] { payment };
             MessageState ms = ProcessRequest(request.ToXml());
             ThreadPool.RegisterWaitForSingleObject(ms.Complete, (state, timedOut) => this.BeginInvoke(new MethodInvoker(() => ShowQuickResponse(ms))), null, Timeout.Infinite, true);

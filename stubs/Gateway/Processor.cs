@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Globalization;
+using System.Linq;
 using System.Text.RegularExpressions;
 using NorvaRen.Client;
 using NorvaRen.VAN;
@@ -24,6 +25,10 @@ namespace Gateway
     ///   registration succeeds and grants no feature;
     /// - a vault CREATE or Add stores under a new GUID (a reader's swipe as its track 2 card
     ///   number and expiry), the other services need a stored GUID;
+    /// - a card payment keeps the device data it came with (ExternalDevice.Data) as its
+    ///   AuxiliaryData, and is declined when the terminal's response code there (RC=) is empty or
+    ///   50 and over; a transaction status query answers the last transaction of the run with its
+    ///   transaction ID;
     /// - an account has one card terminal, whose processor store is "store" + merchant ID with
     ///   the merchant key as its API token.
     /// </summary>
@@ -80,11 +85,39 @@ namespace Gateway
             {
                 response.Response.VaultResponse = Vault(request.VaultProcess);
             }
+            if (request.TransactionStatusQueries != null)
+            {
+                response.Response.TransactionStatusQueryResponses = request.TransactionStatusQueries.Select(Status).ToArray();
+            }
             if (request.EMVReceiptQuery != null)
             {
                 response.Response.EMVReceiptQueryResponse = ReceiptQuery(request.EMVReceiptQuery.TransactionReference);
             }
             return response;
+        }
+
+        /// <summary>
+        /// The last transaction of this run with the query's transaction ID.
+        /// </summary>
+        private Response_v1.TransactionStatusQueryResponseType Status(Request_v1.TransactionStatusQueryType query)
+        {
+            Response_v1.TransactionStatusQueryResponseType status = new Response_v1.TransactionStatusQueryResponseType();
+            Response_v1.PaymentResponseType found = _transactions.Values.LastOrDefault(t => t.TransactionResponse.TransactionID == query.TransactionID);
+            if (!ValidMerchant(query.Merchant))
+            {
+                Set(status.Response, "X", "INVALID MERCHANT", "000900");
+            }
+            else if (found == null)
+            {
+                Set(status.Response, "E", "TRANSACTION NOT FOUND", "000912");
+            }
+            else
+            {
+                status.Response = found.Response;
+                status.TransactionResponse = found.TransactionResponse;
+                status.Customer = found.Customer;
+            }
+            return status;
         }
 
         private Response_v1.AccountQueryResponseType AccountQuery(Request_v1.MerchantType merchant)
@@ -115,6 +148,9 @@ namespace Gateway
             result.TransactionResponse.Amount = tb.Amount;
             result.TransactionResponse.TransactionPaymentType = kind;
             result.TransactionResponse.TransactionDate = DateTime.Now.ToString("s", CultureInfo.InvariantCulture);
+            VanRequest_v1.CreditCardPaymentType card = payment as VanRequest_v1.CreditCardPaymentType;
+            result.TransactionResponse.AuxiliaryData = card != null && card.ExternalDevice != null ? card.ExternalDevice.Data : null;
+            Match deviceResult = Regex.Match(result.TransactionResponse.AuxiliaryData ?? "", @"(?:^|,)RC=(\d*)");
             if (payment.Level2 != null)
             {
                 result.TransactionResponse.TaxAmount = payment.Level2.TaxAmount;
@@ -146,7 +182,7 @@ namespace Gateway
                 Set(result.Response, "E", "INVALID REFERENCE", "000910");
                 return result;
             }
-            if (Math.Round(tb.Amount * 100) % 100 == 13)
+            if (Math.Round(tb.Amount * 100) % 100 == 13 || (deviceResult.Success && (deviceResult.Groups[1].Value.Length == 0 || int.Parse(deviceResult.Groups[1].Value) >= 50)))
             {
                 Set(result.Response, "E", "DECLINED", "000051");
                 return result;

@@ -9,6 +9,7 @@ using Microsoft.Win32;
 using CommonCL;
 using CommonCtrl;
 using CreditCardCtrlCL;
+using Enterprise.Tests.BrimeVia;
 using Enterprise.Tests.Controls;
 using Moneris320CL;
 using NorvaRen.Client;
@@ -197,6 +198,36 @@ namespace Enterprise.Tests.Devices
             Response_v1.MonerisReceiptType receipt = (Response_v1.MonerisReceiptType)device.TerminalResponse;
             Assert.Equal(message, receipt.Message);
             Assert.Equal(expected == 0 ? "" : null, receipt.AuthCode);
+        }
+
+        [Fact]
+        public void ClientsVoidRunsOnTheTerminalWithTheSalesDeviceData()
+        {
+            SimulatedTerminal.CardType = "V";
+            SimulatedTerminal.AccountType = "4";
+            SimulatedTerminal.CustomerCancels = false;
+            using (global::BrimeVia.frmMain main = Desk.Start(cardDevice: Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Moneris320CL.dll")))
+            {
+                GlobalVariables._settings.TerminalModuleName = GlobalVariables.MonerisIPP320Name;
+                Request_v1 sale = Desk.Payment("11", 20, "S9");
+                sale.Payments[0].Merchant.MerchantID = "M5";
+                sale.Payments[0].Merchant.MerchantKey = "K5";
+                global::BrimeVia.frmMain.MessageState ms = main.ProcessRequest(sale.ToXml());
+                Desk.Click(Desk.Open<global::BrimeVia.frmWizardView>(), "btnNext");
+                Desk.Click(Desk.Open<global::BrimeVia.frmWizardView>(), "btnSwipe");
+                Assert.True(Desk.Answered(ms));
+                Request_v1 voiding = Desk.Payment("04", 20, "S9");
+                voiding.Payments[0].Merchant = sale.Payments[0].Merchant;
+                voiding.Payments[0].TransactionBase.VANReference = Desk.Response(ms).PaymentResponses[0].TransactionResponse.VANReference;
+                ms = main.ProcessRequest(voiding.ToXml());
+
+                Assert.True(Desk.Answered(ms));
+                Response_v1.PaymentResponseType answer = Desk.Response(ms).PaymentResponses[0];
+                Assert.Equal("A", answer.Response.ResponseIndicator);
+                Assert.Contains(",TT=11,", answer.TransactionResponse.AuxiliaryData);
+                Assert.Equal("APPROVED - THANK YOU", answer.MonerisReceipt.Message);
+                GlobalVariables._settings.TerminalModuleName = "";
+            }
         }
     }
 }
