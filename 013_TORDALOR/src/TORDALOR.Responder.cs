@@ -52,9 +52,11 @@ namespace TORDALOR
             switch (TransStatus)
             {
                 case TransactionStatus.Approved:
+                case TransactionStatus.Accepted:
                     retVal = GetAcceptanceResponse();
                     break;
                 case TransactionStatus.Declined:
+                case TransactionStatus.DeclinedByAuthorizor:
                     retVal = GetRejectionResponse();
                     break;
                 case TransactionStatus.Error:

@@ -90,17 +90,18 @@ namespace TORDALOR.CardPresent.Terminals
 
     /// <summary>
     /// The outcome of a transaction, as the gateway, the terminal and the service report it. The
-    /// service writes it by name under "Transaction.Status" / "Batch.Status".
+    /// service writes it by name under "Transaction.Status" / "Batch.Status", so every name has a
+    /// value of its own (a shared value would read back under either name).
     /// </summary>
     public enum TransactionStatus
     {
         None = 0,
         Approved = 1,
-        Accepted = 1,
+        Accepted = 8,
         Declined = 2,
-        DeclinedByAuthorizor = 2,
+        DeclinedByAuthorizor = 9,
         Cancelled = 3,
-        CancelledByTerminalOperator = 3,
+        CancelledByTerminalOperator = 10,
         Error = 4,
         Unknown = 5,
         Failed = 6,

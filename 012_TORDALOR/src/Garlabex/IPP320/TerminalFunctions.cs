@@ -969,7 +969,7 @@ namespace TORDALOR.Garlabex.IPP320
 			{
 				SetStatus(TerminalStatusCode.Approved, Messages.Approved);
 			}
-			else if (response.Status == TransactionStatus.DeclinedByAuthorizor)
+			else if (response.Status == TransactionStatus.Declined)
 			{
 				SetStatus(TerminalStatusCode.Declined, Messages.Decline);
 			}

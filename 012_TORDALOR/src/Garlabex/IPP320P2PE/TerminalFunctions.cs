@@ -1213,7 +1213,7 @@ namespace TORDALOR.Garlabex.IPP320P2PE
             transResponder.TransStatus = response.Status;
             DeviceFormManager.InstanceCreation().CreateProcessingForm(response.Status.ToString());
             BeepOnDemand();
-            if(response.Status==TransactionStatus.Accepted)
+            if(response.Status==TransactionStatus.Approved)
                 SetStatus(TerminalStatusCode.Approved, Messages.Approved);
             else if (response.Status == TransactionStatus.Declined)
                 SetStatus(TerminalStatusCode.Declined, Messages.Decline);
@@ -1333,7 +1333,7 @@ namespace TORDALOR.Garlabex.IPP320P2PE
                 if (!EmvTags.ContainsKey("8A"))
                 {
                     //Its ok to add an 8A if we dont have one
-                    if (stat == TransactionStatus.Accepted)
+                    if (stat == TransactionStatus.Approved)
                     {
                         EmvTags.Add("8A", "00");
                     }
@@ -1374,7 +1374,7 @@ namespace TORDALOR.Garlabex.IPP320P2PE
             if (!fallBack.FallbackNeeded)
             {
 
-                if (stat == TransactionStatus.Accepted)
+                if (stat == TransactionStatus.Approved)
                 {
                     Device.LogInfo("Value of tag 91 from TSYS is:" + Tag91);
                     if(issScripts.Script71.Length>0)
