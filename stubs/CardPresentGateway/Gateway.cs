@@ -23,6 +23,9 @@ namespace CardPresentGateway
     /// Else Failed.</item>
     /// <item>BatchInquiry: count and net of the merchant's open batch. Batch: closes it (Approved, next batch
     /// number), None when it is empty.</item>
+    /// <item>ReceiptQuery (the payment gateway stand-in asks it for the receipt of a card-present transaction):
+    /// the answer given to the merchant's open transaction named by Transaction.Reference, with the EMV tags
+    /// the terminal sent; else Failed.</item>
     /// </list>
     /// </summary>
     public class Gateway
@@ -61,6 +64,8 @@ namespace CardPresentGateway
                     case "BatchInquiry":
                     case "Batch":
                         return Settle(operation == "Batch", merchant, answer);
+                    case "ReceiptQuery":
+                        return Receipt(merchant, request, answer);
                     default:
                         return Result(answer, "Transaction.Status", "Invalid", "Unknown operation " + operation);
                 }
@@ -130,7 +135,9 @@ namespace CardPresentGateway
                 Merchant = merchant,
                 Amount = operation == "Refund" ? -amount : amount,
                 Authorization = operation == "PreAuthorization",
-                InBatch = operation != "PreAuthorization"
+                InBatch = operation != "PreAuthorization",
+                Request = request,
+                Answer = answer
             });
             return Result(answer, "Transaction.Status", "Approved", "APPROVED");
         }
@@ -169,6 +176,22 @@ namespace CardPresentGateway
             _records.Remove(record);
             answer["Transaction.Amount"] = Math.Abs(record.Amount).ToString("0.00", CultureInfo.InvariantCulture);
             return Result(answer, "Transaction.Status", "Approved", "APPROVED - VOIDED");
+        }
+
+        private Dictionary<string, string> Receipt(string merchant, Dictionary<string, string> request, Dictionary<string, string> answer)
+        {
+            string reference = Field(request, "Transaction.Reference");
+            Record record = _records.FirstOrDefault(r => r.Reference == reference && r.Merchant == merchant);
+            if (record == null)
+            {
+                answer["Transaction.Reference"] = reference;
+                return Result(answer, "Transaction.Status", "Failed", "No open transaction " + reference);
+            }
+            foreach (KeyValuePair<string, string> field in record.Request.Where(f => f.Key.StartsWith("EMV.Tag.")).Concat(record.Answer))
+            {
+                answer[field.Key] = field.Value;
+            }
+            return answer;
         }
 
         private Dictionary<string, string> Settle(bool close, string merchant, Dictionary<string, string> answer)
@@ -285,6 +308,8 @@ namespace CardPresentGateway
             public decimal Amount;
             public bool Authorization;
             public bool InBatch;
+            public Dictionary<string, string> Request;
+            public Dictionary<string, string> Answer;
         }
     }
 }

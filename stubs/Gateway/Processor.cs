@@ -1,8 +1,12 @@
 // Stand-in for the payment gateway (the VAN): the rules it answers requests by.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Configuration;
 using System.Globalization;
+using System.Net;
+using System.Text;
+using System.Web;
 using NorvaRen.Client;
 using NorvaRen.VAN;
 
@@ -18,6 +22,8 @@ namespace Gateway
     /// - AVS result "N" for ZIP code 00000, "Y" for any other ZIP, blank without one; CVV result
     ///   "N" for CVV 000, "M" for any other, blank without one;
     /// - approved payments get a VAN reference, a six-digit auth code and a receipt;
+    /// - the EMV receipt query finds them, else asks the same provider's card-present gateway
+    ///   (App.config "CardPresent.GatewayUrl") for its transaction of that reference;
     /// - the application profile names the requesting application with the settings held for it
     ///   in App.config ("Profile.{ApplicationID}"), else "default_country=US"; module
     ///   registration succeeds and grants no feature;
@@ -79,7 +85,7 @@ namespace Gateway
             }
             if (request.EMVReceiptQuery != null)
             {
-                response.Response.EMVReceiptQueryResponse = ReceiptQuery(request.EMVReceiptQuery.TransactionReference);
+                response.Response.EMVReceiptQueryResponse = ReceiptQuery(request.EMVReceiptQuery.Merchant, request.EMVReceiptQuery.TransactionReference);
             }
             return response;
         }
@@ -231,11 +237,12 @@ namespace Gateway
             return vault;
         }
 
-        private Response_v1.EMVReceiptQueryResponseType ReceiptQuery(string reference)
+        private Response_v1.EMVReceiptQueryResponseType ReceiptQuery(Request_v1.MerchantType merchant, string reference)
         {
             Response_v1.EMVReceiptQueryResponseType answer = new Response_v1.EMVReceiptQueryResponseType();
             Response_v1.PaymentResponseType payment;
-            if (reference == null || !_transactions.TryGetValue(reference, out payment))
+            Response_v1.EMVReceiptData cardPresent = null;
+            if (reference == null || !_transactions.TryGetValue(reference, out payment) && (cardPresent = CardPresentReceipt(merchant, reference)) == null)
             {
                 Set(answer.Response, "E", "NO RECEIPT", "000912");
                 return answer;
@@ -243,7 +250,7 @@ namespace Gateway
             Set(answer.Response, "A", "RECEIPT FOUND", "000000");
             answer.EMVReceipts = new[]
             {
-                new Response_v1.EMVReceiptData()
+                cardPresent ?? new Response_v1.EMVReceiptData()
                 {
                     TransactionDateTime = DateTime.Parse(payment.TransactionResponse.TransactionDate, CultureInfo.InvariantCulture),
                     TransactionResult = payment.Response.ResponseMessage,
@@ -255,6 +262,46 @@ namespace Gateway
                 }
             };
             return answer;
+        }
+
+        /// <summary>
+        /// The receipt of a transaction of the card-present gateway: its answer to the sale and the
+        /// EMV tags the terminal sent (AID 4F or 84, preferred name 9F12 or label 50, TVR 95, TSI 9B).
+        /// Null when the card-present gateway has no such transaction of the merchant.
+        /// </summary>
+        private static Response_v1.EMVReceiptData CardPresentReceipt(Request_v1.MerchantType merchant, string reference)
+        {
+            NameValueCollection query = new NameValueCollection()
+            {
+                { "Operation", "ReceiptQuery" },
+                { "MerchantID", merchant.MerchantID },
+                { "MerchantKey", merchant.MerchantKey },
+                { "Transaction.Reference", reference }
+            };
+            NameValueCollection found;
+            using (WebClient client = new WebClient())
+            {
+                found = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(client.UploadValues(ConfigurationManager.AppSettings["CardPresent.GatewayUrl"], query)));
+            }
+            if (found["Transaction.Status"] != "Approved")
+            {
+                return null;
+            }
+            return new Response_v1.EMVReceiptData()
+            {
+                MerchantName = "Merchant " + merchant.MerchantID,
+                TransactionDateTime = DateTime.Parse(found["Transaction.DateTime"], CultureInfo.InvariantCulture),
+                TransactionResult = found["Transaction.Message"],
+                VANReference = reference,
+                CardNumber = "XXXXXXXXXXXX" + found["Transaction.CardLast4"],
+                CardType = found["Transaction.CardType"],
+                AuthCode = found["Transaction.Code"],
+                TotalAmount = double.Parse(found["Transaction.Amount"], CultureInfo.InvariantCulture),
+                AID = found["EMV.Tag.4F"] ?? found["EMV.Tag.84"],
+                APN = found["EMV.Tag.9F12"] ?? found["EMV.Tag.50"],
+                TVR = found["EMV.Tag.95"],
+                TSI = found["EMV.Tag.9B"]
+            };
         }
 
         private static bool ValidMerchant(Request_v1.MerchantType merchant)

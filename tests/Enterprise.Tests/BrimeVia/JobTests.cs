@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using BrimeVia;
 using CommonCL;
 using CommonCtrl;
@@ -314,6 +318,68 @@ namespace Enterprise.Tests.BrimeVia
                 Assert.Equal("BATCH CLOSED", Response(ms).BatchResponse.Response.ResponseMessage);
                 Assert.Equal("A", Response(ms).BatchResponse.Response.ResponseIndicator);
                 GlobalVariables.cardPresentEMVService = null;
+            }
+        }
+
+        [Fact]
+        public void ChipSaleOnTheIpp320WritesTheEmvReceiptOfTheCardPresentTransaction()
+        {
+            DateTime start = DateTime.Now.AddSeconds(-1);
+            using (TestGateway gateway = new TestGateway())
+            using (CardPresent.CardPresentFixture cardPresent = new CardPresent.CardPresentFixture())
+            using (frmMain main = Start())
+            {
+                // The payment gateway stand-in, run from a copy whose App.config names this card-present stand-in.
+                DirectoryInfo bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
+                string copy = Path.Combine(Path.GetTempPath(), "gateway-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(copy);
+                foreach (string file in Directory.GetFiles(Path.Combine(bin.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", "Gateway", "bin", bin.Parent.Name, "net48")))
+                {
+                    File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
+                }
+                XDocument config = XDocument.Load(Path.Combine(copy, "Gateway.exe.config"));
+                config.Descendants("add").Single(a => (string)a.Attribute("key") == "CardPresent.GatewayUrl").SetAttributeValue("value", cardPresent.GatewayUrl);
+                config.Save(Path.Combine(copy, "Gateway.exe.config"));
+                TcpListener port = new TcpListener(IPAddress.Loopback, 0);
+                port.Start();
+                string vanUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+                port.Stop();
+                Process van = Process.Start(new ProcessStartInfo(Path.Combine(copy, "Gateway.exe"), vanUrl) { UseShellExecute = false, RedirectStandardOutput = true });
+                try
+                {
+                    van.StandardOutput.ReadLine();
+                    GlobalVariables._settings.AutomaticallyPrintEMVReceipt = true;
+                    RBA_SDK.SimulatedPad.Settings = new RBA_SDK.PadSettings();
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TORDALOR.dll"), Path.Combine(cardPresent.ModuleFolder, "TORDALOR.dll"));
+                    CAPIFactoryProject.CAPIFactory.CAPIInstance.Initialize(Dictionary("ClientID", "C1", "ClientKey", "CK1", "MerchantID", "M1", "MerchantKey", "K1"),
+                        Dictionary("TerminalModule", "TORDALOR.Ingenico.IPP320", "TerminalModuleFolder", cardPresent.ModuleFolder, "GatewayUrl", cardPresent.GatewayUrl),
+                        Dictionary("ComPort", "COM1", "BaudRate", "19200", "DataBits", "8", "Parity", "0", "StopBits", "1", "FlowControl", "0"));
+                    frmMain.MessageState ms = main.ProcessRequest(Payment("11", 23.45).ToXml());
+                    frmWizardView view = Open<frmWizardView>();
+                    // The window has its application profile from the test's gateway; the receipt
+                    // query goes to the stand-in.
+                    Van.Url = vanUrl;
+                    Click(view, "btnNext");
+                    Click(view, "btnSwipe");
+
+                    Assert.True(Answered(ms));
+                    string reference = Response(ms).PaymentResponses[0].TransactionResponse.VANReference;
+                    Assert.StartsWith("CP", reference);
+                    string receipt = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Contoso Merchant Services", "CytaNix", "Receipts", reference + "_EMV.htm");
+                    Assert.True(File.GetLastWriteTime(receipt) >= start);
+                    string html = File.ReadAllText(receipt);
+                    Assert.Contains("<td>" + reference + "</td>", html);
+                    Assert.Contains("<td>23.45</td>", html);
+                    // AID (tag 84), application label (50) and TVR (95) as the pad sent them.
+                    Assert.Contains("<td>a0000000031010</td>", html);
+                    Assert.Contains("<td>CREDIT</td>", html);
+                    Assert.Contains("<td>0000000000</td>", html);
+                }
+                finally
+                {
+                    van.Kill();
+                    GlobalVariables.cardPresentEMVService = null;
+                }
             }
         }
 

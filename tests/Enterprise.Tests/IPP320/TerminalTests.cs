@@ -14,8 +14,10 @@ namespace Enterprise.Tests.IPP320
 {
     /// <summary>
     /// The two iPP320 terminal modules of TORDALOR.dll on the simulated pad of stubs/RBA_SDK. The pad
-    /// is one per process, so these tests share one class and run one after another.
+    /// is one per process, so these tests share one class and run one after another, and not beside
+    /// the window tests (BrimeVia's chip sale uses the pad too).
     /// </summary>
+    [Collection("WinForms")]
     public class TerminalTests : IClassFixture<CardPresentFixture>
     {
         private readonly CardPresentFixture _fixture;
