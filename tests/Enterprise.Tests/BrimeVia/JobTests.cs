@@ -370,6 +370,7 @@ namespace Enterprise.Tests.BrimeVia
                     GlobalVariables._settings.AutomaticallyPrintEMVReceipt = true;
                     RBA_SDK.SimulatedPad.Settings = new RBA_SDK.PadSettings();
                     File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TORDALOR.dll"), Path.Combine(cardPresent.ModuleFolder, "TORDALOR.dll"));
+                    CAPIFactoryProject.CAPIFactory.CAPIInstance = new CAPIFactoryProject_CAPI.SEDCAPI(new CommonCL.EventLog(null, false));
                     CAPIFactoryProject.CAPIFactory.CAPIInstance.Initialize(Dictionary("ClientID", "C1", "ClientKey", "CK1", "MerchantID", "M1", "MerchantKey", "K1"),
                         Dictionary("TerminalModule", "TORDALOR.Ingenico.IPP320", "TerminalModuleFolder", cardPresent.ModuleFolder, "GatewayUrl", cardPresent.GatewayUrl),
                         Dictionary("ComPort", "COM1", "BaudRate", "19200", "DataBits", "8", "Parity", "0", "StopBits", "1", "FlowControl", "0"));
