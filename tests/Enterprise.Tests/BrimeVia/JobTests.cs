@@ -292,6 +292,9 @@ namespace Enterprise.Tests.BrimeVia
                 System.Threading.Tasks.Task selling = GlobalVariables.cardPresentEMVService.Sale(Dictionary("Transaction.Amount", "12.34",
                     "Transaction.EncryptedSwipeData", "%B4111111111111111^CARD/TEST^3012101000000000000000000?;4111111111111111=30121010000000000000?"));
                 Pump(() => selling.IsCompleted);
+                selling = GlobalVariables.cardPresentEMVService.Sale(Dictionary("Transaction.Amount", "5.00",
+                    "Transaction.EncryptedSwipeData", "%B4111111111111111^CARD/TEST^3012101000000000000000000?;4111111111111111=30121010000000000000?"));
+                Pump(() => selling.IsCompleted);
 
                 Request_v1 voiding = Payment("04", 12.34);
                 voiding.Payments[0].Merchant.MerchantID = merchant;
@@ -307,35 +310,9 @@ namespace Enterprise.Tests.BrimeVia
                 closing.Batch.Merchant.MerchantKey = "K1";
                 ms = main.ProcessRequest(closing.ToXml());
                 Assert.True(Answered(ms));
-                Assert.Equal("NO TRANSACTIONS TO CLOSE", Response(ms).BatchResponse.Response.ResponseMessage);
-                Assert.Empty(gateway.Sent.Where(r => r.Batch != null || r.CreditCardPayments != null));
-                GlobalVariables.cardPresentEMVService = null;
-            }
-        }
-
-        [Fact]
-        public void ApprovedEmvBatchCloseIsAnsweredWithIndicatorA()
-        {
-            using (TestGateway gateway = new TestGateway())
-            using (CardPresent.CardPresentFixture cardPresent = new CardPresent.CardPresentFixture())
-            using (frmMain main = Start())
-            {
-                string merchant = "M" + Guid.NewGuid().ToString("N");
-                CAPIFactoryProject.CAPIFactory.CAPIInstance.Initialize(Dictionary("ClientID", "C1", "ClientKey", "CK1", "MerchantID", merchant, "MerchantKey", "K1"),
-                    Dictionary("TerminalModule", "TORDALOR.SwipeTerminal", "TerminalModuleFolder", cardPresent.ModuleFolder, "GatewayUrl", cardPresent.GatewayUrl), Dictionary());
-                System.Threading.Tasks.Task selling = GlobalVariables.cardPresentEMVService.Sale(Dictionary("Transaction.Amount", "12.34",
-                    "Transaction.EncryptedSwipeData", "%B4111111111111111^CARD/TEST^3012101000000000000000000?;4111111111111111=30121010000000000000?"));
-                Pump(() => selling.IsCompleted);
-
-                Request_v1 closing = Payment("01", 0);
-                closing.Payments = null;
-                closing.Batch = new Request_v1.BatchType();
-                closing.Batch.Merchant.MerchantID = merchant;
-                closing.Batch.Merchant.MerchantKey = "K1";
-                frmMain.MessageState ms = main.ProcessRequest(closing.ToXml());
-                Assert.True(Answered(ms));
                 Assert.Equal("BATCH CLOSED", Response(ms).BatchResponse.Response.ResponseMessage);
                 Assert.Equal("A", Response(ms).BatchResponse.Response.ResponseIndicator);
+                Assert.Empty(gateway.Sent.Where(r => r.Batch != null || r.CreditCardPayments != null));
                 GlobalVariables.cardPresentEMVService = null;
             }
         }

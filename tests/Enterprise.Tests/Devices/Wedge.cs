@@ -33,10 +33,18 @@ namespace Enterprise.Tests.Devices
         public static void SwipeWhenShown<TForm>(string swipe) where TForm : Form
         {
             Timer timer = new Timer { Interval = 300 };
+            DateTime? seen = null;
             timer.Tick += (s, e) =>
             {
                 TForm form = Application.OpenForms.OfType<TForm>().FirstOrDefault(f => f.Visible);
                 if (form == null)
+                {
+                    return;
+                }
+                // The dialogs take the input focus with a click of their own before it is sure
+                // they are mapped, and take it back every second: typing starts after that.
+                seen = seen ?? DateTime.Now;
+                if (DateTime.Now - seen.Value < TimeSpan.FromSeconds(1.5))
                 {
                     return;
                 }

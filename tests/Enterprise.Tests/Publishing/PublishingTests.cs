@@ -202,6 +202,11 @@ namespace Enterprise.Tests.Publishing
         }
     }
 
+    /// <summary>
+    /// In the WinForms collection: the helper process shows the plug-in's window on the same
+    /// display, where it would take the keys typed into another test's swipe dialog.
+    /// </summary>
+    [Collection("WinForms")]
     public class PublishingTests : IClassFixture<PublisherServiceFixture>
     {
         private readonly PublisherServiceFixture _service;
