@@ -23,30 +23,44 @@ namespace Enterprise.Tests.HttpService
     /// </summary>
     public sealed class HttpServiceFixture : IDisposable
     {
-        private readonly string _certificate;
+        private string _certificate;
 
         public HttpServiceFixture()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
-            Directory.CreateDirectory(folder);
-            _certificate = Path.Combine(folder, port.ToString());
-            Process.Start(new ProcessStartInfo("makecert", $"-r -eku 1.3.6.1.5.5.7.3.1 -n CN=localhost -sv {_certificate}.pvk {_certificate}.cer") { UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
-
-            Service = new HttpServiceCL.HttpService();
-            Service.OnMessageReceived += (sender, message) => message.Response = "<Response>" + message.Request + "</Response>";
-            Service.Start(port);
-            Client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => true })
+            // Now and then Mono's listener on a new port resets every TLS handshake (once in some
+            // runs): such a port is left for another.
+            for (int attempt = 0; ; attempt++)
             {
-                BaseAddress = new Uri($"https://localhost:{port}/api/")
-            };
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
+                Directory.CreateDirectory(folder);
+                _certificate = Path.Combine(folder, port.ToString());
+                Process.Start(new ProcessStartInfo("makecert", $"-r -eku 1.3.6.1.5.5.7.3.1 -n CN=localhost -sv {_certificate}.pvk {_certificate}.cer") { UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
+
+                Service = new HttpServiceCL.HttpService();
+                Service.OnMessageReceived += (sender, message) => message.Response = "<Response>" + message.Request + "</Response>";
+                Service.Start(port);
+                Client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => true })
+                {
+                    BaseAddress = new Uri($"https://localhost:{port}/api/")
+                };
+                try
+                {
+                    Client.GetAsync("emv").Wait();
+                    return;
+                }
+                catch (AggregateException) when (attempt < 2)
+                {
+                    Dispose();
+                }
+            }
         }
 
-        public HttpServiceCL.HttpService Service { get; }
-        public HttpClient Client { get; }
+        public HttpServiceCL.HttpService Service { get; private set; }
+        public HttpClient Client { get; private set; }
 
         public void Dispose()
         {
