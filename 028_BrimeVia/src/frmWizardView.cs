@@ -174,10 +174,18 @@ namespace BrimeVia
             }
         }
 
+        /// <summary>
+        /// The card device in use; the profile's device is loaded first, as the Collect methods load
+        /// it, so that the controller decides on it before any of them has run.
+        /// </summary>
         public string DeviceID
         {
             get
             {
+                if (!GlobalVariables._settings.UseUserSettings && ApplicationProfileSettings["device_id"] != null && this.frmMain != null)
+                {
+                    this.frmMain.LoadCardSwipeDeviceById(ApplicationProfileSettings["device_id"]);
+                }
                 if (frmMain._creditCardDevice == null)
                 {
                     return null;

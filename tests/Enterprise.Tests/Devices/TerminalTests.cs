@@ -200,33 +200,54 @@ namespace Enterprise.Tests.Devices
             Assert.Equal(expected == 0 ? "" : null, receipt.AuthCode);
         }
 
+        /// <summary>
+        /// The terminal comes from the calling application's profile (device_id=5 in the gateway
+        /// stand-in's Profile.MonerisTerminal); the void is the first request after a new start.
+        /// </summary>
         [Fact]
         public void ClientsVoidRunsOnTheTerminalWithTheSalesDeviceData()
         {
             SimulatedTerminal.CardType = "V";
             SimulatedTerminal.AccountType = "4";
             SimulatedTerminal.CustomerCancels = false;
-            using (global::BrimeVia.frmMain main = Desk.Start(cardDevice: Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Moneris320CL.dll")))
+            Request_v1 sale = Desk.Payment("11", 20, "S9");
+            sale.Application.ApplicationID = "MonerisTerminal";
+            sale.Payments[0].Merchant.MerchantID = "M5";
+            sale.Payments[0].Merchant.MerchantKey = "K5";
+            string plugIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Devices", "CreditCard", "Moneris320CL", "Moneris320CL.dll");
+            Directory.CreateDirectory(Path.GetDirectoryName(plugIn));
+            File.Copy(typeof(Moneris320).Assembly.Location, plugIn, true);
+            try
             {
-                GlobalVariables._settings.TerminalModuleName = GlobalVariables.MonerisIPP320Name;
-                Request_v1 sale = Desk.Payment("11", 20, "S9");
-                sale.Payments[0].Merchant.MerchantID = "M5";
-                sale.Payments[0].Merchant.MerchantKey = "K5";
-                global::BrimeVia.frmMain.MessageState ms = main.ProcessRequest(sale.ToXml());
-                Desk.Click(Desk.Open<global::BrimeVia.frmWizardView>(), "btnNext");
-                Desk.Click(Desk.Open<global::BrimeVia.frmWizardView>(), "btnSwipe");
-                Assert.True(Desk.Answered(ms));
-                Request_v1 voiding = Desk.Payment("04", 20, "S9");
-                voiding.Payments[0].Merchant = sale.Payments[0].Merchant;
-                voiding.Payments[0].TransactionBase.VANReference = Desk.Response(ms).PaymentResponses[0].TransactionResponse.VANReference;
-                ms = main.ProcessRequest(voiding.ToXml());
+                global::BrimeVia.frmMain.MessageState ms;
+                using (global::BrimeVia.frmMain main = Desk.Start())
+                {
+                    GlobalVariables._settings.TerminalModuleName = GlobalVariables.MonerisIPP320Name;
+                    ms = main.ProcessRequest(sale.ToXml());
+                    Desk.Click(Desk.Open<global::BrimeVia.frmWizardView>(), "btnNext");
+                    Desk.Click(Desk.Open<global::BrimeVia.frmWizardView>(), "btnSwipe");
+                    Assert.True(Desk.Answered(ms));
+                }
+                using (global::BrimeVia.frmMain main = Desk.Start())
+                {
+                    GlobalVariables._settings.TerminalModuleName = GlobalVariables.MonerisIPP320Name;
+                    Request_v1 voiding = Desk.Payment("04", 20, "S9");
+                    voiding.Application = sale.Application;
+                    voiding.Payments[0].Merchant = sale.Payments[0].Merchant;
+                    voiding.Payments[0].TransactionBase.VANReference = Desk.Response(ms).PaymentResponses[0].TransactionResponse.VANReference;
+                    ms = main.ProcessRequest(voiding.ToXml());
 
-                Assert.True(Desk.Answered(ms));
-                Response_v1.PaymentResponseType answer = Desk.Response(ms).PaymentResponses[0];
-                Assert.Equal("A", answer.Response.ResponseIndicator);
-                Assert.Contains(",TT=11,", answer.TransactionResponse.AuxiliaryData);
-                Assert.Equal("APPROVED - THANK YOU", answer.MonerisReceipt.Message);
-                GlobalVariables._settings.TerminalModuleName = "";
+                    Assert.True(Desk.Answered(ms));
+                    Response_v1.PaymentResponseType answer = Desk.Response(ms).PaymentResponses[0];
+                    Assert.Equal("A", answer.Response.ResponseIndicator);
+                    Assert.Contains(",TT=11,", answer.TransactionResponse.AuxiliaryData);
+                    Assert.Equal("APPROVED - THANK YOU", answer.MonerisReceipt.Message);
+                    GlobalVariables._settings.TerminalModuleName = "";
+                }
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(plugIn), true);
             }
         }
     }
