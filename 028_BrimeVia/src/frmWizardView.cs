@@ -175,6 +175,19 @@ namespace BrimeVia
         }
 
         /// <summary>
+        /// Loads the device the application profile names by device_id, only when user settings are
+        /// not in force. The frmMain check matters because frmMain can be unset on child forms.
+        /// </summary>
+        private void LoadProfileDevice()
+        {
+            if (!GlobalVariables._settings.UseUserSettings && ApplicationProfileSettings["device_id"] != null && this.frmMain != null)
+            {
+                // Load device specified by the AppProfile?
+                this.frmMain.LoadCardSwipeDeviceById(ApplicationProfileSettings["device_id"]);
+            }
+        }
+
+        /// <summary>
         /// The card device in use; the profile's device is loaded first, as the Collect methods load
         /// it, so that the controller decides on it before any of them has run.
         /// </summary>
@@ -182,10 +195,7 @@ namespace BrimeVia
         {
             get
             {
-                if (!GlobalVariables._settings.UseUserSettings && ApplicationProfileSettings["device_id"] != null && this.frmMain != null)
-                {
-                    this.frmMain.LoadCardSwipeDeviceById(ApplicationProfileSettings["device_id"]);
-                }
+                LoadProfileDevice();
                 if (frmMain._creditCardDevice == null)
                 {
                     return null;
@@ -394,13 +404,7 @@ namespace BrimeVia
             this._viewType = frmWizardView.VIEW_TYPE.PAYMENT;
             this.Size = new Size(WIZARD_FORM_WIDTH, WIZARD_FORM_HEIGHT);
             this._payment = payment;
-            // The profile's device is loaded only when user settings are not in force. The frmMain
-            // check matters because frmMain can be unset on child forms.
-            if (!GlobalVariables._settings.UseUserSettings && ApplicationProfileSettings["device_id"] != null && this.frmMain != null)
-            {
-                // Load device specified by the AppProfile?
-                this.frmMain.LoadCardSwipeDeviceById(ApplicationProfileSettings["device_id"]);
-            }
+            LoadProfileDevice();
 
             WizardCtrl wiz = new WizardCtrl();
             wiz.SubmitClicked += wizard_SubmitClicked;
@@ -478,11 +482,7 @@ namespace BrimeVia
             this._vanRequest.CreditCardPayments[0] = payment;
             this._paymentType = PAYMENT_TYPE.CREDIT_CARD;
 
-            if (!GlobalVariables._settings.UseUserSettings && ApplicationProfileSettings["device_id"] != null && this.frmMain != null)
-            {
-                // Load device specified by the AppProfile?
-                this.frmMain.LoadCardSwipeDeviceById(ApplicationProfileSettings["device_id"]);
-            }
+            LoadProfileDevice();
 
             WizardCtrl wiz = new WizardCtrl();
             wiz.SubmitClicked += wizard_SubmitClicked;
