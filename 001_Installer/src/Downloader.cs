@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Installer
@@ -105,6 +106,11 @@ namespace Installer
                 try
                 {
                     signingCert = X509Certificate.CreateFromSignedFile(exe);
+                    if (!IsFileSignatureIntact(exe))
+                    {
+                        Log.WriteEntry("Bootstrapper signature verification failed: file hash does not match signature");
+                        return false;
+                    }
                     certificate = new X509Certificate2(signingCert);
                 }
                 catch (Exception ex)
@@ -232,6 +238,63 @@ namespace Installer
             }
 
             return true;
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WinTrustFileInfo
+        {
+            public uint cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public uint cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public uint dwUIChoice;
+            public uint fdwRevocationChecks;
+            public uint dwUnionChoice;
+            public IntPtr pFile;
+            public uint dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public uint dwProvFlags;
+            public uint dwUIContext;
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WinTrustData pWVTData);
+
+        // Checks that the file contents match the hash in its Authenticode signature.
+        private static bool IsFileSignatureIntact(string path)
+        {
+            WinTrustFileInfo fileInfo = new WinTrustFileInfo();
+            fileInfo.cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustFileInfo));
+            fileInfo.pcwszFilePath = path;
+            IntPtr pFile = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WinTrustFileInfo)));
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, pFile, false);
+                WinTrustData data = new WinTrustData();
+                data.cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustData));
+                data.dwUIChoice = 2;          // WTD_UI_NONE
+                data.fdwRevocationChecks = 0; // WTD_REVOKE_NONE
+                data.dwUnionChoice = 1;       // WTD_CHOICE_FILE
+                data.pFile = pFile;
+                data.dwStateAction = 0;       // WTD_STATEACTION_IGNORE
+                data.dwProvFlags = 0x200;     // WTD_HASH_ONLY_FLAG
+                Guid action = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"); // WINTRUST_ACTION_GENERIC_VERIFY_V2
+                return WinVerifyTrust(IntPtr.Zero, action, ref data) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(pFile, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(pFile);
+            }
         }
     }
 }
