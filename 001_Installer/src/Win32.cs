@@ -30,6 +30,7 @@ namespace Installer
         [DllImport("user32.dll", SetLastError = true)]
         public static extern Int32 SendMessage(IntPtr hWnd, Int32 Msg, Int32 wParam, Int32 lParam);
 
+        [UnmanagedFunctionPointer(CallingConvention.Winapi, CharSet = CharSet.Auto)]
         public delegate bool WindowEnumProc(IntPtr hwnd, string lparam);
 
         public delegate Int32 EnumWindowsProc(IntPtr hwnd, Int32 lParam);
