@@ -114,19 +114,19 @@ namespace CommonCtrl
 		private IsoCountryWorker _isoWorker;
 
 		/// <summary>
-		/// Starts the worker before the cache path is set; the completion handler reads that path,
-		/// so it relies on the handler running after this constructor returns.
+		/// Sets the cache path before starting the worker; the completion handler reads that path
+		/// and runs on a pool thread, so it never needs the creating thread to be free.
 		/// </summary>
 		public Iso3166()
 		{
 			_evtComplete = new ManualResetEvent(false);
 
+			if (string.IsNullOrWhiteSpace(_iso3166FilePath))
+				_iso3166FilePath = GetISOFilePath();
+
 			_isoWorker = new IsoCountryWorker();
 			_isoWorker.RunWorkerCompleted += _isoWorker_RunWorkerCompleted;
 			_isoWorker.RunWorkerAsync();
-
-			if (string.IsNullOrWhiteSpace(_iso3166FilePath))
-				_iso3166FilePath = GetISOFilePath();
 		}
 
 		private string GetISOFilePath()
@@ -140,6 +140,8 @@ namespace CommonCtrl
 		/// </summary>
 		void _isoWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
+			try
+			{
 			var ds = _isoWorker.Result;
 
 			// If the web request failed, we try to read the data from the 
@@ -172,13 +174,22 @@ namespace CommonCtrl
 			}
 			else
 			{
-				ds.WriteXml(_iso3166FilePath);
+				try
+				{
+					ds.WriteXml(_iso3166FilePath);
+				}
+				catch (Exception)
+				{
+				}
 			}
 
 			PopulateData(ds);
-			// Releases every lookup blocked on the event; if an exception escapes before this
-			// line, those callers wait forever.
+			}
+			finally
+			{
+			// Releases every lookup blocked on the event, even when loading fails.
 			_evtComplete.Set();
+			}
 		}
 
 		/// <summary>
