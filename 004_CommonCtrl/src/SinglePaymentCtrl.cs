@@ -14,6 +14,7 @@ namespace CommonCtrl
 		private Level3Type					_level3 = null;
 
 		private Control _paymentControl = null;
+		private double _subtotalBase = 0;
 
 		public NorvaRen.Client.Request_v1.PaymentType Payment
 		{
@@ -313,6 +314,8 @@ namespace CommonCtrl
 				double.TryParse(f.Value, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out subTotal);
 			}
 
+			_subtotalBase = shipping-(tax+subTotal);
+
 			f = (FormFieldCtrl)GetRightControl("ffSubtotal");
 			if ( f != null )
 			{
@@ -343,7 +346,7 @@ namespace CommonCtrl
 				f = (FormFieldCtrl) GetRightControl("ffGrandTotal");
 				if ( f != null )
 				{
-					double.TryParse(f.Value, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out subTotal);
+					subTotal = _subtotalBase;
 				}										
 			}
 
