@@ -302,7 +302,7 @@ namespace CreditCardCtrlCL
             else
             {
                 llblEdit.Text = FieldNames.Edit;
-                ffCardNumber.Value = ToMaskedString(_vaultProcess.Data.Split('|')[0]);
+                ffCardNumber.Value = ToMaskedString(_vaultProcess.Data == null ? null : _vaultProcess.Data.Split('|')[0]);
                 ffCardNumber.Enabled = false;
             }
         }
