@@ -210,6 +210,11 @@ namespace EMVCreditCardCtrlCL
                 {
                     PrepareData();
 
+                    if (!CAPIFactory.CAPIInstance.IsTransactionTypeAllowed() || CAPIFactory.CAPIInstance.IsRecurringPayment())
+                    {
+                        return;
+                    }
+
                     CAPIFactory.CAPIInstance.ProcessTransaction(this.CreditCardPayment.TransactionBase.TransactionType);
                 }
                 else
@@ -281,8 +286,8 @@ namespace EMVCreditCardCtrlCL
             {
                 CAPIFactory.CAPIInstance.transactionData.VaultStorage = this.CreditCardPayment.VaultStorage;
             }
-            // Both checks only set a message and show OK; the caller still goes on to submit the
-            // transaction afterwards.
+            // Both checks only set a message and show OK; the caller checks them again before
+            // submitting the transaction.
             if (!CAPIFactory.CAPIInstance.IsTransactionTypeAllowed())
             {
                 EventLog.WriteEntry("Swipe : Invalid transaction for this device");
