@@ -19,7 +19,10 @@ namespace EMVCreditCardCtrlCL
 
             memoryStream.Position = 0;
 
-            bmpReturn = (Bitmap)Bitmap.FromStream(memoryStream);
+            using (Image decoded = Bitmap.FromStream(memoryStream))
+            {
+                bmpReturn = new Bitmap(decoded);
+            }
 
             memoryStream.Dispose();
 
