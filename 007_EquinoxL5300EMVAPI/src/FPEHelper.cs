@@ -482,9 +482,9 @@ namespace EquinoxL5300EMV.API {
         /// <param name="decAmount"></param>
         public static String DecimalToTerminalAmount(decimal decAmount) {
             // Formats with exactly two decimals and removes the separator, so the result is in
-            // cents. Example: 12.3 gives "12.30" and then "1230". Removing the current UI culture
+            // cents. Example: 12.3 gives "12.30" and then "1230". Removing the current culture
             // separator also covers a comma when the process culture is not the invariant one.
-            return decAmount.ToString("0.00").Replace(".", "").Replace(System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator, "");
+            return decAmount.ToString("0.00").Replace(".", "").Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, "");
         }
 
         public static decimal TerminalAmountToDecimal(String sTerminalAmout) {
