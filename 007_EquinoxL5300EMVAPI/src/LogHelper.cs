@@ -78,7 +78,8 @@ namespace EquinoxL5300EMV.API
                     var mask = source.ToMask(EmvTagsToMask[key]);
                     // Replace swaps every copy of the value text anywhere in the log, not just the
                     // one after this key.
-                    sData = sData.Replace(source, mask);
+                    if (source.Length > 0)
+                        sData = sData.Replace(source, mask);
                 }
             }
             return sData;
