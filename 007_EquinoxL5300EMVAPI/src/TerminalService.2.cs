@@ -473,6 +473,14 @@ namespace EquinoxL5300EMV.API
                                 SetStatus(TerminalStatusCode.Error, DeviceMessages.Error);
                             }
                         }
+                        else if (ex.GetType() == typeof(TaskCanceledException) || ex.GetType() == typeof(TimeoutException))
+                        {
+                            response.TrySetCanceled();
+                        }
+                        else
+                        {
+                            response.TrySetException(ex);
+                        }
                     }
                     catch (Exception newException)
                     {
