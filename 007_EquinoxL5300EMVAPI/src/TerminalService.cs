@@ -103,9 +103,8 @@ namespace EquinoxL5300EMV.API
         /// </summary>
         ~TerminalService()
         {
-            // Runs on the finalizer thread; it disconnects only while the shared _fpe is still
-            // set.
-            Dispose();
+            // Runs on the finalizer thread; the shared _fpe is left to an explicit Dispose or
+            // Disconnect, since other instances may still be using it.
         }
 
 
@@ -163,6 +162,7 @@ namespace EquinoxL5300EMV.API
                 this.Disconnect(true);
                 _fpe = null;
             }
+            GC.SuppressFinalize(this);
         }
         #endregion
 
