@@ -111,7 +111,7 @@ namespace EquinoxL5300EMV.API
                     this.Invoke(new Action(() => txtDetails.Text = "No errors"));
                     // The connect step is deferred through the timer rather than run inside the
                     // COM event callback, so that callback can return without timing out.
-                    this.DelayedConnect();
+                    this.Invoke(new Action(() => this.DelayedConnect()));
                     break;
                 case FPEINTERFACELib.tagTERMINALCONNECTIONSTATUS.TERMINAL_CONNECTING:
                 case FPEINTERFACELib.tagTERMINALCONNECTIONSTATUS.TERMINAL_UNABLETOCONNECT:
@@ -190,7 +190,7 @@ namespace EquinoxL5300EMV.API
             if (_fpe.TerminalConnectionStatus == 0)
             {
                 WriteErrDetails(Properties.Resources.textUnableToCommunicate + " " + _fpe.serialPort);
-                IconsNoConnection();
+                this.Invoke(new Action(() => IconsNoConnection()));
             }
         }
 
@@ -391,14 +391,14 @@ namespace EquinoxL5300EMV.API
             }
 
             // The icon is optional so callers that only need the result can skip the icon update.
-            // The icon is written directly, so this must run on the UI thread when an icon is
-            // passed.
+            // The icon is written through Invoke, so this may also run off the UI thread when an
+            // icon is passed.
             if (pbIcon != null)
             {
                 if (bHasError)
-                    pbIcon.Image = imageList.Images["warning.gif"];
+                    this.Invoke(new Action(() => pbIcon.Image = imageList.Images["warning.gif"]));
                 else
-                    pbIcon.Image = imageList.Images["Verified.png"];
+                    this.Invoke(new Action(() => pbIcon.Image = imageList.Images["Verified.png"]));
             }
             return !bHasError;
         }
