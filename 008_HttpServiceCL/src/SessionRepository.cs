@@ -34,7 +34,7 @@ namespace HttpServiceCL
 
         public void Update(Session model)
         {
-            this.cache[model.Id] = model;
+            this.cache.Set(model.Id, model, new CacheItemPolicy() { AbsoluteExpiration = DateTime.Now.AddMinutes(30) });
             var handler = this.OnSessionUpdated;
             if (handler != null)
             {
