@@ -27,7 +27,7 @@ namespace InstallSEDUpdateWnd
                     Logger.Write("Wait for distr msi to finish");
                     bool Exited = newProcess.WaitForExit(Settings1.Default.WaitForDistrMSIToFinishInMilliSeconds);
                     Logger.Write("Did the distr msi finish before we exit? " + Exited);
-                    ExitCode = newProcess.ExitCode;
+                    if (Exited) ExitCode = newProcess.ExitCode;
                     Logger.Write("Closing process object");
                     newProcess.Close();
                 }
