@@ -203,6 +203,10 @@ namespace TORDALOR.Garlabex.IPP320
 						}
 				}
 			}
+			else
+			{
+				tcsTerm.TrySetException(new InvalidOperationException("Terminal connection failed: " + errorCode));
+			}
 			return tcsTerm.Task;
 		}
 		/// <summary>
@@ -417,7 +421,10 @@ namespace TORDALOR.Garlabex.IPP320
 				string tagDataString = ByteArrayToString(tagData);
 				if (tagnumber.ToString("X") == "5A" || tagnumber.ToString("X") == "57")
 				{
-					CurrentPan = ByteArrayToString(tagData);
+					if (tagnumber.ToString("X") == "5A" || string.IsNullOrEmpty(CurrentPan))
+					{
+						CurrentPan = ByteArrayToString(tagData);
+					}
 					// The mask list is replaced rather than added to, so only the most recent
 					// value is masked in later log lines.
 					Misc.StringsToMaskBeforeLogging = new List<string>();
@@ -457,7 +464,7 @@ namespace TORDALOR.Garlabex.IPP320
 				yy.SerialNumber = Device.deviceData.FirstOrDefault(x => x.Key == "SerialNumber").Value;
 				// The amount string is divided by 100, so "1250" yields 12.50.
 				yy.Amount = Convert.ToDecimal(paymentFuncs.TransactionAmount) / 100;
-				yy.TagData = listOfTagsPre.ToDictionary(x => x.Key, y => y.Value);
+				yy.TagData = listOfTags.ToDictionary(x => x.Key, y => y.Value);
 				ChangeTags(yy.TagData);
 				tcsTerm.TrySetResult(yy);
 				SetStatus(TerminalStatusCode.Connected, "");
@@ -683,7 +690,10 @@ namespace TORDALOR.Garlabex.IPP320
 				listOfTagsPre.Add(new KeyValuePair<string, string>(iTagNumber.ToString("X"), ByteArrayToString(tagData)));
 				if (iTagNumber.ToString("X") == "5A" || iTagNumber.ToString("X") == "57")
 				{
-					CurrentPan = ByteArrayToString(tagData);
+					if (iTagNumber.ToString("X") == "5A" || string.IsNullOrEmpty(CurrentPan))
+					{
+						CurrentPan = ByteArrayToString(tagData);
+					}
 					Misc.StringsToMaskBeforeLogging = new List<string>();
 					Misc.StringsToMaskBeforeLogging.Add(CurrentPan);
 					Device.LogInfo("Card number tag received: " + iTagNumber.ToString("X"), 0);
@@ -1555,6 +1565,7 @@ namespace TORDALOR.Garlabex.IPP320
 			}
 			else if (errorVal == "C")
 			{
+				CardSource = EntryMode.Contactless;
 				yy.IsContactlessMagStripe = true;
 				Device.LogInfo("This is a contactless magstripe");
 				ProcessSwipe();
