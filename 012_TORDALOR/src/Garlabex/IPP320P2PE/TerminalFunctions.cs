@@ -609,7 +609,10 @@ namespace TORDALOR.Garlabex.IPP320P2PE
                 // list before it is written to the log.
                 if (Value.ToString("X") == "5A" || Value.ToString("X") == "57")
                 {
-                    CurrentPan = ByteArrayToString(data);
+                    if (Value.ToString("X") == "5A" || string.IsNullOrEmpty(CurrentPan))
+                    {
+                        CurrentPan = ByteArrayToString(data);
+                    }
                     Misc.StringsToMaskBeforeLogging = new List<string>();
                     Misc.StringsToMaskBeforeLogging.Add(CurrentPan);
                     Device.LogInfo("Value of Current PAN is:  " + CurrentPan, showConsoleWriteLine:false);
@@ -923,7 +926,10 @@ namespace TORDALOR.Garlabex.IPP320P2PE
 
                 if (Value.ToString("X") == "5A" || Value.ToString("X") == "57")
                 {
-                    CurrentPan = ByteArrayToString(data);
+                    if (Value.ToString("X") == "5A" || string.IsNullOrEmpty(CurrentPan))
+                    {
+                        CurrentPan = ByteArrayToString(data);
+                    }
                     Misc.StringsToMaskBeforeLogging = new List<string>();
                     Misc.StringsToMaskBeforeLogging.Add(CurrentPan);
                     Device.LogInfo("Value of Current PAN is:  " + CurrentPan, showConsoleWriteLine:false);
@@ -1946,6 +1952,7 @@ namespace TORDALOR.Garlabex.IPP320P2PE
             }
             else if (ReaderType == "C")
             { //This is a contactless magstripe we need to bypass card entry. 
+                CardSource = EntryMode.Contactless;
                 _cardData.IsContactlessMagStripe = true;
                 Device.LogInfo("This is a contactless magstripe");
                 ProcessSwipe();
