@@ -124,8 +124,9 @@ namespace TORDALOR.Garlabex.IPP320
             // A refund always forces type 3, replacing whatever TransactionType the caller set.
             TransactionType = 3;
             SetTransactionType();
+            TransactionAmount = (System.Convert.ToDecimal(TransactionAmount) * 100).ToString("0000");
             SetPaymentType();
-            SetTransactionAmount(true);
+            SetTransactionAmount(false);
         }
 
         internal void Refund_STEP2()
