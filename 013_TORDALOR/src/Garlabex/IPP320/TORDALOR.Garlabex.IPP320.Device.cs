@@ -163,11 +163,11 @@ namespace TORDALOR.Garlabex.IPP320
             Log.LogInfo(Sanitize(sTextToLog), args);
         }
         /// <summary>
-        /// This overload logs the text as given, without masking StringsToMaskBeforeLogging.
+        /// This overload logs the text after masking StringsToMaskBeforeLogging.
         /// </summary>
         public static void LogInfo(string sTextToLog)
         {
-            Log.LogInfo(sTextToLog);
+            Log.LogInfo(Sanitize(sTextToLog));
         }
 
         public static void LogError(string sTextToLog, params object[] args)
@@ -197,6 +197,8 @@ namespace TORDALOR.Garlabex.IPP320
             if (Misc.StringsToMaskBeforeLogging != null)
                 foreach (var sBefore in Misc.StringsToMaskBeforeLogging)
                 {
+                    if (string.IsNullOrEmpty(sBefore))
+                        continue;
                     string sAfter = sBefore.ToMask("2:4");
                     sText = sText.Replace(sBefore, sAfter);
                 }
