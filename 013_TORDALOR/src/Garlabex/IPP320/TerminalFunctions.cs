@@ -398,11 +398,14 @@ namespace TORDALOR.Garlabex.IPP320
                 int result = RBA_API.GetTagParam(MESSAGE_ID.M_33_EMV_TAG_2, out result_r);
                 string hellokitty = ByteArrayToString(result_r);
 
-                // Tags 5A and 57 both hold the PAN. The later one of the two overwrites
-                // CurrentPan.
+                // Tags 5A and 57 both hold the PAN. Tag 5A takes precedence; tag 57 sets
+                // CurrentPan only when no PAN has been read yet.
                 if (result.ToString("X") == "5A" || result.ToString("X") == "57")
                 {
-                    CurrentPan = ByteArrayToString(result_r);
+                    if (result.ToString("X") == "5A" || string.IsNullOrEmpty(CurrentPan))
+                    {
+                        CurrentPan = ByteArrayToString(result_r);
+                    }
                     // The mask list is replaced rather than added to, so only the latest PAN is
                     // masked in logs.
                     Misc.StringsToMaskBeforeLogging =  new List<string>();
@@ -597,7 +600,10 @@ namespace TORDALOR.Garlabex.IPP320
                 listOfTagsPre.Add(new KeyValuePair<string, string>(result.ToString("X"), ByteArrayToString(result_r)));
                 if (result.ToString("X") == "5A" || result.ToString("X") == "57")
                 {
-                    CurrentPan = ByteArrayToString(result_r);
+                    if (result.ToString("X") == "5A" || string.IsNullOrEmpty(CurrentPan))
+                    {
+                        CurrentPan = ByteArrayToString(result_r);
+                    }
                     Misc.StringsToMaskBeforeLogging = new List<string>();
                     Misc.StringsToMaskBeforeLogging.Add(CurrentPan);
                     Device.LogInfo("Card number received", 0);
@@ -1458,6 +1464,7 @@ namespace TORDALOR.Garlabex.IPP320
             else if (status == "C")
             {
                 
+                CardSource = EntryMode.Contactless;
                 _cardData.IsContactlessMagStripe = true;
                 Device.LogInfo("This is a contactless magstripe");
                 ProcessSwipe();
