@@ -92,6 +92,7 @@ namespace Moneris320CL
                 if (_receipt.ErrorCode != 0)
                 {
                     AddLogEntry("Unable to exchange keys, " + TerminalException.GetErrorMessage(_receipt.ErrorCode));
+                    _storeId = null;
                     return 1;
                 }
             }
@@ -240,6 +241,7 @@ namespace Moneris320CL
                 if (_receipt.ErrorCode != 0)
                 {
                     AddLogEntry("Unable to exchange keys, " + TerminalException.GetErrorMessage(_receipt.ErrorCode));
+                    _storeId = null;
                     return 1;
                 }
             }
@@ -368,6 +370,7 @@ namespace Moneris320CL
                 if (_receipt.ErrorCode != 0)
                 {
                     AddLogEntry("Unable to exchange keys, " + TerminalException.GetErrorMessage(_receipt.ErrorCode));
+                    _storeId = null;
                     return 1;
                 }
             }
@@ -550,6 +553,7 @@ namespace Moneris320CL
                 if (_receipt != null && _receipt.ErrorCode != 0)
                 {
                     _frmCardSwipe.Close();
+                    _storeId = null;
                     _message = GlobalMessages.KeyExchangeError;
                     AddLogEntry(string.Format(
                       "Unable to exchange keys with host, {0} {1}",
