@@ -167,14 +167,13 @@ namespace Moneris320CL
                 else sCustOrMerch = "M";
                 // The millisecond timestamp and the C or M suffix keep names from colliding when
                 // both copies are made in the same second. The merchant name goes into the file
-                // name as it stands, so characters not allowed in paths make Save throw, which the
-                // catch logs.
-                string sFile = receiptData.Merchant.Name + "_" + DateTime.Now.ToString("MM-dd-yyyy_HH.mm.ss.fff", System.Globalization.CultureInfo.InvariantCulture) + "_" + sCustOrMerch + ".pdf";
+                // name with characters not allowed in file names replaced by underscores.
+                string sFile = String.Join("_", (receiptData.Merchant.Name ?? "").Split(Path.GetInvalidFileNameChars())) + "_" + DateTime.Now.ToString("MM-dd-yyyy_HH.mm.ss.fff", System.Globalization.CultureInfo.InvariantCulture) + "_" + sCustOrMerch + ".pdf";
                 pdfRcpt.Save(Path.Combine(_sTempFolderPath, sFile));
 
-                // Starting the .pdf by file name opens it in the shell's default viewer. The
-                // process is kept in _displayedPdfReceipts so its Exited handler stays attached
-                // and can remove the file when the viewer closes.
+                // Starting the .pdf by file name opens it in the shell's default viewer. When a
+                // process is returned, it is kept in _displayedPdfReceipts so its Exited handler
+                // stays attached and can remove the file when the viewer closes.
                 Process pdfViewer = Process.Start(new ProcessStartInfo()
                 {
                     CreateNoWindow = false,
@@ -182,9 +181,12 @@ namespace Moneris320CL
                 });
                 // Exited is raised only when EnableRaisingEvents is true, so it must be set before
                 // the handler can run.
-                pdfViewer.EnableRaisingEvents = true;
-                pdfViewer.Exited += new EventHandler(pdfViewer_Exited);
-                _displayedPdfReceipts.Add(pdfViewer);
+                if (pdfViewer != null)
+                {
+                    pdfViewer.EnableRaisingEvents = true;
+                    pdfViewer.Exited += new EventHandler(pdfViewer_Exited);
+                    _displayedPdfReceipts.Add(pdfViewer);
+                }
 
                 bRet = true;
             }
@@ -243,8 +245,7 @@ namespace Moneris320CL
         }
         /// <summary>
         /// Deletes every .pdf in the receipt folder that was last accessed over a minute ago. The
-        /// first failure stops the loop and is logged; eventLog must be non-null here, because the
-        /// error message is written without a null check.
+        /// first failure stops the loop and is logged when eventLog is non-null.
         /// </summary>
         private static void PurgeOldReceipts(IEventLog eventLog)
         {
@@ -260,7 +261,7 @@ namespace Moneris320CL
                     }
                 }
             }
-            catch (Exception e) { eventLog.WriteEntry("PurgeOldReceipts ERROR: " + e.ToString()); }
+            catch (Exception e) { if (eventLog != null) eventLog.WriteEntry("PurgeOldReceipts ERROR: " + e.ToString()); }
         }
     }
 
