@@ -78,9 +78,9 @@ namespace NonEMVSwipeDeviceBaseClass
                     switch (form.ShowDialog())
                     {
                         case DialogResult.OK:
-                            // KeyboardData trims the text box content; an empty string still
-                            // passes this check.
-                            if (form.KeyboardData == null)
+                            // KeyboardData trims the text box content; an empty string is
+                            // rejected here as well.
+                            if (string.IsNullOrEmpty(form.KeyboardData))
                             {                                
                                 ret = InvalidSwipe("Data returned is null");
                                 break;
