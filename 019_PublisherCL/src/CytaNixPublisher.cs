@@ -77,6 +77,8 @@ namespace PublisherCL
         {
             var notify = (bool)e.Argument;
 
+            try
+            {
             lock (_dataProviders)
             {
                 CommonCL.DataExtensionSetting[] dataExtensions = null;
@@ -189,9 +191,13 @@ namespace PublisherCL
                 }
             }
 
-            // Set outside the lock and after all extensions, releasing anyone waiting in
-            // WaitForStart or GetDataProvider.
-            _start.Set();
+            }
+            finally
+            {
+                // Set outside the lock once the pass ends, even if it throws, releasing anyone
+                // waiting in WaitForStart or GetDataProvider.
+                _start.Set();
+            }
         }
 
         public bool WaitForStart(int timeoutMilliseconds)
