@@ -30,6 +30,14 @@ namespace PublisherCL
 
       #endregion
 
+      /// <summary>
+      /// Keeps the proxy alive for as long as the owning domain holds it.
+      /// </summary>
+      public override object InitializeLifetimeService ()
+      {
+        return null;
+      }
+
       #region iPluginFactory implementation
 
       public int Configure (IPluginFactoryConfiguration factoryConfiguration)
