@@ -123,7 +123,11 @@ namespace FentaNix
         {
             // Waits for any health check in progress, so the timer is not disposed while it is
             // pinging.
-            _busy.WaitOne();
+            lock (_busy)
+            {
+                _busy.WaitOne();
+                _busy.Reset();
+            }
 
             // Disposing through using stops further callbacks; the field is cleared so the timer
             // is not touched again.
@@ -135,6 +139,8 @@ namespace FentaNix
                 // Cleared so no later health check pings containers that are going away.
                 _containers.Clear();
             }
+
+            _busy.Set();
 
             return _main.Shutdown();
         }
@@ -149,7 +155,17 @@ namespace FentaNix
             
             // A 1 ms wait skips this tick when a previous check or Shutdown holds the event,
             // rather than letting ticks pile up.
-            if (_busy.WaitOne(1))
+            bool taken = false;
+            lock (_busy)
+            {
+                if (_busy.WaitOne(1))
+                {
+                    _busy.Reset();
+                    taken = true;
+                }
+            }
+
+            if (taken)
             {
                 lock (_containers)
                 {
@@ -171,8 +187,11 @@ namespace FentaNix
                                 // Only the last failed attempt closes the form.
                                 if (i == (attempts - 1))
                                 {
-                                    _main.DialogResult = DialogResult.Cancel;
-                                    _main.Close();
+                                    _main.BeginInvoke(new MethodInvoker(() =>
+                                    {
+                                        _main.DialogResult = DialogResult.Cancel;
+                                        _main.Close();
+                                    }));
                                 }
                                 else System.Threading.Thread.Sleep(1000);
                             }
