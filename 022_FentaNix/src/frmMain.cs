@@ -225,6 +225,8 @@ namespace FentaNix
                 catch(Exception exception)
                 {
                     WriteEntry(string.Format("Failed initializing data extension, {0}", exception));
+                    // 3 tells the caller initialization failed.
+                    c.Result = 3;
                 }
 
             });            
@@ -280,12 +282,17 @@ namespace FentaNix
                 using (_timer)
                     _timer = null;
 
-                Result = _dataExtensionFactoryProxy.Shutdown();
+                try
+                {
+                    Result = _dataExtensionFactoryProxy.Shutdown();
 
-                // Cleared so closing the form does not shut the plugin down a second time.
-                _initialized = false;
-
-                _busy.ReleaseMutex();
+                    // Cleared so closing the form does not shut the plugin down a second time.
+                    _initialized = false;
+                }
+                finally
+                {
+                    _busy.ReleaseMutex();
+                }
 
                 WriteEntry(string.Format("Shut down data extension, {0}", Result));
             });
@@ -516,7 +523,16 @@ namespace FentaNix
             {
                 // Shutdown our component
                 if (_initialized)
-                    Shutdown();
+                {
+                    try
+                    {
+                        Shutdown();
+                    }
+                    catch (Exception exception)
+                    {
+                        WriteEntry(string.Format("Shutting down data extension failed, {0}", exception.Message));
+                    }
+                }
 
                 // Release our proxy
                 using (_dataExtensionFactoryProxy)
@@ -570,8 +586,14 @@ namespace FentaNix
             }
             catch (Exception exception)
             {
-                // A failed start is only logged; the form stays open.
+                // A failed start is logged and the form is closed.
                 WriteEntry (string .Format ("Starting data extension server failed, {0}", exception.Message));
+
+                this.InvokeIfRequired((c) =>
+                {
+                    c.DialogResult = DialogResult.Cancel;
+                    c.Close();
+                });
             }
         }
 
