@@ -576,22 +576,22 @@ namespace SettingsCtrlCL
 
 
             // Reset to false first, then take the value only from the panel for the active device
-            // type. If neither device panel was ever opened, automatic start stays off.
+            // type. If the EMV panel was never opened, a terminal keeps the value read in Load.
             Settings.AutomaticallyStartCreditCardDevice = false;
             if (!string.IsNullOrEmpty(GlobalVariables._settings.CreditCardDeviceAssemblyPath) && _creditCardDevices != null)
             {
                 Settings.AutomaticallyStartCreditCardDevice = _creditCardDevices.IsAutoSelectChecked;
             }
-            else if (!string.IsNullOrEmpty(GlobalVariables._settings.TerminalModuleName) && _emvDevices != null)
+            else if (!string.IsNullOrEmpty(GlobalVariables._settings.TerminalModuleName))
             {
-                Settings.AutomaticallyStartCreditCardDevice = _emvDevices.IsAutoSelectChecked;
+                Settings.AutomaticallyStartCreditCardDevice = _emvDevices != null ? _emvDevices.IsAutoSelectChecked : _autoStartSwipe;
             }
             Settings.Save();
 
             // Restart is requested when any device choice differs from the snapshot taken in Load,
-            // or when DeviceSettingsUpdated is true. The nullable auto-start flags are compared
-            // with plain bools, so a null setting counts as changed.
-            if (Settings.CheckDeviceAssemblyPath != _checkDevicePath || Settings.CreditCardDeviceAssemblyPath != _creditCardDevicePath || Settings.TerminalModuleName != _emvDeviceName || Settings.AutomaticallyStartCheckDevice != _autoStartCheckScan || Settings.AutomaticallyStartCreditCardDevice != _autoStartSwipe || Settings.DeviceSettingsUpdated==true)
+            // or when DeviceSettingsUpdated is true. A null device setting is compared as the empty
+            // name the device pages save, and a null auto-start setting as false, matching the snapshot.
+            if ((Settings.CheckDeviceAssemblyPath ?? "") != (_checkDevicePath ?? "") || (Settings.CreditCardDeviceAssemblyPath ?? "") != (_creditCardDevicePath ?? "") || (Settings.TerminalModuleName ?? "") != (_emvDeviceName ?? "") || (Settings.AutomaticallyStartCheckDevice ?? false) != _autoStartCheckScan || Settings.AutomaticallyStartCreditCardDevice != _autoStartSwipe || Settings.DeviceSettingsUpdated==true)
             {
                 MessageBox.Show(GlobalMessages.SettingsRestartRequired, "Fenrerix Connect Desktop", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 Restart = true;
