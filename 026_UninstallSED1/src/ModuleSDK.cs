@@ -50,6 +50,7 @@ namespace UninstallSED1
             if (this.Installed)
             {
                 string msi = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Sage Payment Solutions"), "CytaNix Desktop","setup.msi");
+                Directory.CreateDirectory(Path.GetDirectoryName(msi));
                 DownloadMSI("https://downloads.vendor.example/install/payment%20module%20sdk/setup.msi", msi);
                 Uninstall(msi);
                 DeleteMSI(msi);
