@@ -1812,7 +1812,7 @@ namespace BrimeVia
         private void VoidEMVMultiPayments()
         {
             if (GlobalVariables.cardPresentEMVService != null)
-                if (this.MultiPaymentsResponse != null)
+                if (this.MultiPaymentsResponse != null && this.MultiPaymentsResponse.Any(r => r != null))
                 {
                     // Re-subscribes the transaction handler, because OnLoad removes it for a
                     // multi-payment parent. Without it, the void responses would never release
@@ -2501,16 +2501,16 @@ namespace BrimeVia
                     else if (CardExpDate.Length == 4)
                     {
                         int sExpMM, sExpYY;
-                        // The four-digit form is rebuilt from ints, so leading zeros are dropped.
-                        // For example, "0126" yields "126", not "0126".
+                        // The four-digit form is rebuilt from ints padded to two digits each.
+                        // For example, "0126" yields "0126".
                         sExpMM = int.Parse(CardExpDate.Substring(0, 2));
                         sExpYY = int.Parse(CardExpDate.Substring(2, 2));
                         if (sExpMM > sExpYY)
                         {
-                            cardExpDate = sExpYY.ToString() + sExpMM.ToString();
+                            cardExpDate = sExpYY.ToString("00") + sExpMM.ToString("00");
                         }
                         else {
-                            cardExpDate = sExpMM.ToString() + sExpYY.ToString();
+                            cardExpDate = sExpMM.ToString("00") + sExpYY.ToString("00");
                         }
                     }
                 }
