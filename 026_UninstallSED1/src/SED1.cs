@@ -199,6 +199,7 @@ namespace UninstallSED1
         [DllImport("user32.dll")]
         public static extern int SendMessage(IntPtr hWnd, int Msg, int wParam, int lParam);
         // delegate to pass to EnumChildWindows and EnumWindows
+        [UnmanagedFunctionPointer(CallingConvention.Winapi, CharSet = CharSet.Auto)]
         public delegate bool WindowEnumProc(IntPtr hwnd, string lparam);
         public delegate int EnumWindowsProc(IntPtr hwnd, int lParam);
     }
