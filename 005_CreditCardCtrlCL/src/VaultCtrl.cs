@@ -340,7 +340,7 @@ namespace CreditCardCtrlCL
                     switch (swpForm.ShowDialog())
                     {
                         case DialogResult.OK:
-                            if (swpForm.KeyboardData == null)
+                            if (string.IsNullOrEmpty(swpForm.KeyboardData))
                             {
                                 InvalidSwipe("Data returned from input form null"); 
                             }

@@ -45,9 +45,9 @@ namespace KeyBoardEmulatorDeviceCL
                     {
                         case DialogResult.OK:
                         {
-                            // KeyboardData trims the text box contents, so an empty swipe returns
-                            // an empty string rather than null and still counts as success.
-                            if (frm.KeyboardData == null)
+                            // KeyboardData trims the text box contents; an empty swipe is
+                            // rejected here as well.
+                            if (string.IsNullOrEmpty(frm.KeyboardData))
                             {
                                 retValue = InvalidCardRead("Data returned from card read is null");
                             }
