@@ -138,7 +138,7 @@ namespace VirtualCheckCtrlCL
             }
 
             ffAccountNumber.Enabled = _ui.AccountNumber.Enabled;
-            if (!_ui.AccountNumber.Visible)
+            if (!_ui.AccountNumber.Visible && _vaultProcess.Data != null)
             {
                 ffAccountNumber.Value = ToMaskedString(_vaultProcess.Data.Split(new char[] { '|' })[1]);
             }
@@ -264,7 +264,7 @@ namespace VirtualCheckCtrlCL
             else
             {
                 llblEdit.Text = FieldNames.Edit;
-                ffAccountNumber.Value = ToMaskedString(_vaultProcess.Data.Split(new char[] { '|' })[1]);
+                ffAccountNumber.Value = ToMaskedString(_vaultProcess.Data == null ? null : _vaultProcess.Data.Split(new char[] { '|' })[1]);
                 ffAccountNumber.Enabled = false;
             }
         }
