@@ -86,6 +86,12 @@ namespace EMVCreditCardCtrlCL
             {
                 _lastReceivedResponse = null;
                 PrepareData();
+
+                if (!CAPIFactory.CAPIInstance.IsTransactionTypeAllowed() || CAPIFactory.CAPIInstance.IsRecurringPayment())
+                {
+                    return;
+                }
+
                 ProcessTransaction(Messages.CardReadInstructions);
             }
             catch (Exception ex)
