@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Windows.Forms;
 using CommonCtrl;
 using CreditCardCtrlCL;
@@ -96,6 +97,19 @@ namespace Enterprise.Tests.Controls
                 number.Value = "4012-8888-8888-1881";
                 Assert.True(ctrl.IsValid());
                 Assert.Equal("4012888888881881|" + expiry, ctrl.VaultProcess.Data);
+            }
+
+            // A hidden number with nothing stored: Edit, then Cancel, leaves the field empty.
+            Request_v1.VaultOperationUIType ui = new Request_v1.VaultOperationUIType();
+            ui.AccountNumber.Visible = false;
+            ctrl = new CreditCardCtrlCL.VaultCtrl { UI = ui, VaultProcess = new VanRequest_v1.VaultProcessType { VaultOperation = vault.VaultOperation } };
+            using (Ui.Host(ctrl))
+            {
+                LinkLabel edit = Ui.Find<LinkLabel>(ctrl, "llblEdit");
+                MethodInfo click = typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance);
+                click.Invoke(edit, new object[] { new LinkLabelLinkClickedEventArgs(edit.Links[0]) });
+                click.Invoke(edit, new object[] { new LinkLabelLinkClickedEventArgs(edit.Links[0]) });
+                Assert.Equal("", Ui.Find<FormFieldCtrl>(ctrl, "ffCardNumber").Value);
             }
         }
 

@@ -36,6 +36,18 @@ namespace Enterprise.Tests.Controls
                 subtotal.Value = "-10";
                 Assert.False(wizard.IsValid());
             }
+
+            // With the subtotal hidden, tax and shipping are added to the amount less its parts.
+            Request_v1.UITransactionBaseType ui = new Request_v1.UITransactionBaseType();
+            ui.Amount.Visible = false;
+            single = new SinglePaymentCtrl { UI = ui, TransactionBase = new Request_v1.TransactionBaseType { Amount = 110 }, Level3 = level3 };
+            single.AddPaymentControl(new FormFieldCtrl());
+            using (Ui.Host(single))
+            {
+                Assert.Equal("110.00", single.TotalAmount);
+                Ui.Find<FormFieldCtrl>(single, "ffTax").Value = "10";
+                Assert.Equal("112.00", single.TotalAmount);
+            }
         }
 
         [Fact]

@@ -53,6 +53,17 @@ namespace Enterprise.Tests.Equinox
         }
 
         [Fact]
+        public void SaleAfterTheLinkIsClosedEndsCancelled()
+        {
+            _terminal.Dispose();
+
+            var reading = _terminal.GetTransactionDataAsync(10.00m, null, TransactionCode.Sale);
+
+            Assert.True(((System.IAsyncResult)reading).AsyncWaitHandle.WaitOne(10000));
+            Assert.True(reading.IsCanceled);
+        }
+
+        [Fact]
         public void FallbackToTheStripeWithDebitPin()
         {
             TerminalSimulator.Card = SimulatedCard.Fallback;

@@ -99,6 +99,8 @@ namespace Enterprise.Tests.HttpService
             }
             Assert.Equal("<Response><Sale/></Response>", message.Value<string>("Response"));
             Assert.Null(message.Value<string>("Request"));
+            // The session still ends within its 30 minutes after a message.
+            Assert.InRange(Expire(id) - DateTime.UtcNow, TimeSpan.FromMinutes(29), TimeSpan.FromMinutes(30));
         }
 
         [Theory]
