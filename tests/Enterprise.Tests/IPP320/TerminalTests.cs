@@ -81,6 +81,17 @@ namespace Enterprise.Tests.IPP320
             Assert.StartsWith("4111111111111111=3012201", card.TrackData);
         }
 
+        [Fact]
+        public async Task ChipRefundCarriesTheTagsTheCardGave()
+        {
+            ITerminal terminal = Connect(typeof(TORDALOR.Garlabex.IPP320.TerminalFunctions));
+
+            Task<ITransactionDataResponse> reading = terminal.GetTransactionDataAsync(12.50m, null, TransactionCode.Return);
+
+            Assert.Same(reading, await Task.WhenAny(reading, Task.Delay(10000)));
+            Assert.Contains("57", (await reading).TagData.Keys);
+        }
+
         [Theory]
         [InlineData(typeof(TORDALOR.Garlabex.IPP320.TerminalFunctions))]
         [InlineData(typeof(TORDALOR.Garlabex.IPP320P2PE.TerminalFunctions))]
