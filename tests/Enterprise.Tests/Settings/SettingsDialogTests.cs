@@ -81,6 +81,8 @@ namespace Enterprise.Tests.SettingsDialog
                 Page<Button>(form, "btnRemove").PerformClick();
 
                 Answering(() => Page<Button>(form, "btnOk").PerformClick());
+                // No device changed on fresh settings: no restart is asked for.
+                Assert.False(form.Restart);
             }
 
             GatewayAccountSetting[] saved = Serializer<GatewayAccountSetting[]>.FromString(CommonCL.Settings.Load(_file).GatewayAccounts);
