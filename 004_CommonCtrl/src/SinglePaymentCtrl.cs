@@ -292,14 +292,14 @@ namespace CommonCtrl
 		/// </summary>
 		private void CalcSubtotal()
 		{
-			double	subTotal = 0;
-			double	tax = 0;
 			double	shipping = 0;
+			double	tax = 0;
+			double	grandTotal = 0;
 
 			FormFieldCtrl	f = (FormFieldCtrl)GetRightControl("ffGrandTotal");
 			if ( f != null )
 			{
-				double.TryParse(f.Value, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out shipping);
+				double.TryParse(f.Value, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out grandTotal);
 			}
 
 			f = (FormFieldCtrl)GetRightControl("ffTax");
@@ -311,16 +311,16 @@ namespace CommonCtrl
 			f = (FormFieldCtrl)GetRightControl("ffShipping");
 			if ( f != null )
 			{
-				double.TryParse(f.Value, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out subTotal);
+				double.TryParse(f.Value, NumberStyles.Any, NumberFormatInfo.InvariantInfo, out shipping);
 			}
 
-			_subtotalBase = shipping-(tax+subTotal);
+			_subtotalBase = grandTotal-(tax+shipping);
 
 			f = (FormFieldCtrl)GetRightControl("ffSubtotal");
 			if ( f != null )
 			{
 				CultureInfo _ci = new CultureInfo("en-US");
-				f.Value = string.Format(_ci, "{0:f2}", shipping-(tax+subTotal));
+				f.Value = string.Format(_ci, "{0:f2}", grandTotal-(tax+shipping));
 			}
 		}
 
