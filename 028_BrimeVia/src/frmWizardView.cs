@@ -1682,9 +1682,9 @@ namespace BrimeVia
             double.TryParse(e.Get("Transaction.Amount"), out tAmount);
             double taxAmount;
             double.TryParse(e.Get("Transaction.TaxAmount"), out taxAmount);
-            double shippingAmount;
+            double tipAmount;
             // The tip amount is reported in the ShippingAmount field.
-            double.TryParse(e.Get("Transaction.TipAmount"), out shippingAmount);
+            double.TryParse(e.Get("Transaction.TipAmount"), out tipAmount);
             string cardType = GetCardType(e, tags);
             bool? isDebit = IsDebit(e, tags);
 
@@ -1722,7 +1722,7 @@ namespace BrimeVia
                     PaymentDescription = paymentdescription,
                     CardExpirationDate = cardExp,
                     CurrencyCode = e.Get("Transaction.CurrencyCode"),
-                    ShippingAmount = shippingAmount,
+                    ShippingAmount = tipAmount,
                     NetworkID = e.Get("Transaction.NetworkID")
                 },
 
