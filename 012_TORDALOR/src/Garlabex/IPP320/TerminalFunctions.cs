@@ -50,7 +50,7 @@ namespace TORDALOR.Garlabex.IPP320
 		private string CardErrorMessage = "";
 		int CardRetryCounter = 0;
 		EntryMode CardSource;
-		CardData yy;
+		CardData _cardData;
 		string cardStat;
 		Fallback fallBack = Fallback.InstanceCreation();
 		Payments paymentFuncs = Payments.InstanceCreation();
@@ -126,10 +126,10 @@ namespace TORDALOR.Garlabex.IPP320
 			ChipCardSwipe = false;
 			transResponder = new Responder();
 			paymentFuncs.TransactionAmount = "";
-			yy = new CardData();
-			yy.IsFallback = false;
-			yy.IsDebit = false;
-			yy.IsContactlessMagStripe = false;
+			_cardData = new CardData();
+			_cardData.IsFallback = false;
+			_cardData.IsDebit = false;
+			_cardData.IsContactlessMagStripe = false;
 			CardRetryCounter = 0;
 			CardErrorMessage = "";
 		}
@@ -340,7 +340,7 @@ namespace TORDALOR.Garlabex.IPP320
 				{
 					//This is debit we need to set that to true and then process the pin block
 					ProcessSwipe();
-					yy.IsDebit = true;
+					_cardData.IsDebit = true;
 					ProcessPinEntry();
 				}
 				else if (userSelectedOnAmtForm == "C")
@@ -349,12 +349,12 @@ namespace TORDALOR.Garlabex.IPP320
 					ProcessSwipe();
 					this.ResetOnDemand("6");
 					DeviceFormManager.InstanceCreation().CreateProcessingForm("Processing...");
-					tcsTerm.SetResult(this.yy);
+					tcsTerm.SetResult(this._cardData);
 				}
 			}
 			else if (this.CardSource == EntryMode.Chip)
 			{
-				if (!yy.IsContactlessMagStripe)
+				if (!_cardData.IsContactlessMagStripe)
 				{
 					this.EMVTransInitiation(paymentFuncs.TransactionAmount, "", "");
 					ProcessMessage33_01("");
@@ -450,23 +450,23 @@ namespace TORDALOR.Garlabex.IPP320
 				if (Track2.Key != null)
 				{
 					//The card processor can't handle the d as a seperator they need the = so we will do that here.   If the track data ends with a token value of f is needs trimmed off??????
-					yy.TrackData = Track2.Value.Replace("d", "=");
-					if (yy.TrackData.EndsWith("f"))
+					_cardData.TrackData = Track2.Value.Replace("d", "=");
+					if (_cardData.TrackData.EndsWith("f"))
 					{
 						Device.LogInfo("The track data end with a F");
 						// TrimEnd with a char removes every trailing copy of it, not only one, so
 						// a value ending "ff" loses both.
-						yy.TrackData = yy.TrackData.TrimEnd(yy.TrackData[yy.TrackData.Length - 1]);
+						_cardData.TrackData = _cardData.TrackData.TrimEnd(_cardData.TrackData[_cardData.TrackData.Length - 1]);
 					}
 
 				}
-				yy.KernelVersion = Device.deviceData.FirstOrDefault(x => x.Key == "EMVDCKERNEL").Value;
-				yy.SerialNumber = Device.deviceData.FirstOrDefault(x => x.Key == "SerialNumber").Value;
+				_cardData.KernelVersion = Device.deviceData.FirstOrDefault(x => x.Key == "EMVDCKERNEL").Value;
+				_cardData.SerialNumber = Device.deviceData.FirstOrDefault(x => x.Key == "SerialNumber").Value;
 				// The amount string is divided by 100, so "1250" yields 12.50.
-				yy.Amount = Convert.ToDecimal(paymentFuncs.TransactionAmount) / 100;
-				yy.TagData = listOfTags.ToDictionary(x => x.Key, y => y.Value);
-				ChangeTags(yy.TagData);
-				tcsTerm.TrySetResult(yy);
+				_cardData.Amount = Convert.ToDecimal(paymentFuncs.TransactionAmount) / 100;
+				_cardData.TagData = listOfTags.ToDictionary(x => x.Key, y => y.Value);
+				ChangeTags(_cardData.TagData);
+				tcsTerm.TrySetResult(_cardData);
 				SetStatus(TerminalStatusCode.Connected, "");
 			}
 		}
@@ -668,10 +668,10 @@ namespace TORDALOR.Garlabex.IPP320
 			RBA_SDK.ERROR_ID errorCode;
 			string fxStatus = RBA_SDK.RBA_API.GetParam(RBA_SDK.PARAMETER_ID.PL_STATUS);
 			string pinBlock = RBA_SDK.RBA_API.GetParam(RBA_SDK.PARAMETER_ID.PL_PIN_BLOCK);
-			yy.DebitPIN = Device.GetEncryptedDebitPIN(pinBlock);
+			_cardData.DebitPIN = Device.GetEncryptedDebitPIN(pinBlock);
 			Device.LogInfo("Debit pin block generated");
-			yy.IsDebit = true;
-			tcsTerm.SetResult(yy);
+			_cardData.IsDebit = true;
+			tcsTerm.SetResult(_cardData);
 			DeviceFormManager.InstanceCreation().CreateProcessingForm("Processing...");
 		}
 
@@ -707,18 +707,18 @@ namespace TORDALOR.Garlabex.IPP320
 
 			// GetEntryMode runs before the dictionary is built because it may add the 9F39, 9F06,
 			// 9F40 and 9F33 tags, and those must be part of TagData.
-			yy.EntryMode = GetEntryMode();
+			_cardData.EntryMode = GetEntryMode();
 			// ToDictionary throws if the card sends the same tag twice.
-			yy.TagData = listOfTagsPre.ToDictionary(x => x.Key, y => y.Value);
+			_cardData.TagData = listOfTagsPre.ToDictionary(x => x.Key, y => y.Value);
 			string tag99 = "";
-			if (yy.TagData.ContainsKey("99"))
+			if (_cardData.TagData.ContainsKey("99"))
 			{
 				//The card processor needs the pin block with the ffff for the card types they support.   The tsys and WorldpayUS just need it without the ffff.
-				yy.TagData.TryGetValue("99", out tag99);
+				_cardData.TagData.TryGetValue("99", out tag99);
 
 				if (tag99.Length > 0)
 				{
-					yy.EncryptedEmvPIN = Device.GetEncryptedPIN(tag99);
+					_cardData.EncryptedEmvPIN = Device.GetEncryptedPIN(tag99);
 					Device.LogInfo("Pin block stripped of FFFF");
 				}
 				// PinRetryFail is only set when a previous gateway answer carried D1011 "55". In
@@ -739,28 +739,28 @@ namespace TORDALOR.Garlabex.IPP320
 			if (Track2.Key != null)
 			{
 				//The card processor can't handle the d as a seperator they need the = so we will do that here.   If the track data ends with a token value of f is needs trimmed off??????
-				yy.TrackData = Track2.Value.Replace("d", "=");
-				if (yy.TrackData.EndsWith("f"))
+				_cardData.TrackData = Track2.Value.Replace("d", "=");
+				if (_cardData.TrackData.EndsWith("f"))
 				{
 					Device.LogInfo("The track data end with a F");
-					yy.TrackData = yy.TrackData.TrimEnd(yy.TrackData[yy.TrackData.Length - 1]);
+					_cardData.TrackData = _cardData.TrackData.TrimEnd(_cardData.TrackData[_cardData.TrackData.Length - 1]);
 				}
 			}
 			Misc.StringsToMaskBeforeLogging = new List<string>();
-			Misc.StringsToMaskBeforeLogging.Add(yy.TrackData);
+			Misc.StringsToMaskBeforeLogging.Add(_cardData.TrackData);
 			Device.LogInfo("Track data separators replaced", 0);
 
 
 			//Setting other card data parameters.
-			yy.IsFallback = fallBack.FallbackNeeded;
+			_cardData.IsFallback = fallBack.FallbackNeeded;
 			// The example value shown here ends in "=f". Remove drops the "f", then TrimEnd drops
 			// every trailing copy of the new last character, here the "=", which leaves "…798".
 			// Any repeated trailing digits would be trimmed as well.
-			if (yy.TrackData.EndsWith("f"))
+			if (_cardData.TrackData.EndsWith("f"))
 			{
 				//The track data comes with a terminating f  ex 4761739001010119D251210132523798=f.  This needs to be removed before submitting to the gateway.
-				yy.TrackData = yy.TrackData.Remove(yy.TrackData.Length - 1, 1);
-				yy.TrackData = yy.TrackData.TrimEnd(yy.TrackData[yy.TrackData.Length - 1]);
+				_cardData.TrackData = _cardData.TrackData.Remove(_cardData.TrackData.Length - 1, 1);
+				_cardData.TrackData = _cardData.TrackData.TrimEnd(_cardData.TrackData[_cardData.TrackData.Length - 1]);
 			}
 			if (CurrentPan.EndsWith("f"))
 			{
@@ -768,20 +768,20 @@ namespace TORDALOR.Garlabex.IPP320
 				Misc.StringsToMaskBeforeLogging.Add(CurrentPan);
 				Device.LogInfo("Current pan ends with a F", 0);
 				string tempcc = CurrentPan.TrimEnd(CurrentPan[CurrentPan.Length - 1]);
-				yy.CardNumber = tempcc;
+				_cardData.CardNumber = tempcc;
 			}
-			yy.CardNumber = CurrentPan;
-			if (yy.CardNumber.EndsWith("f"))
+			_cardData.CardNumber = CurrentPan;
+			if (_cardData.CardNumber.EndsWith("f"))
 			{
-				yy.CardNumber = yy.CardNumber.TrimEnd(yy.CardNumber[yy.CardNumber.Length - 1]);
+				_cardData.CardNumber = _cardData.CardNumber.TrimEnd(_cardData.CardNumber[_cardData.CardNumber.Length - 1]);
 			}
 			// The first PAN digit is used as the card type; an empty PAN would throw here.
-			yy.CardType = CurrentPan.ToArray().First().ToString();
-			yy.KernelVersion = Device.deviceData.FirstOrDefault(x => x.Key == "EMVDCKERNEL").Value;
-			yy.SerialNumber = Device.deviceData.FirstOrDefault(x => x.Key == "SerialNumber").Value;
-			yy.Amount = Convert.ToDecimal(paymentFuncs.TransactionAmount) / 100;
-			ChangeTags(yy.TagData);
-			tcsTerm.TrySetResult(yy);
+			_cardData.CardType = CurrentPan.ToArray().First().ToString();
+			_cardData.KernelVersion = Device.deviceData.FirstOrDefault(x => x.Key == "EMVDCKERNEL").Value;
+			_cardData.SerialNumber = Device.deviceData.FirstOrDefault(x => x.Key == "SerialNumber").Value;
+			_cardData.Amount = Convert.ToDecimal(paymentFuncs.TransactionAmount) / 100;
+			ChangeTags(_cardData.TagData);
+			tcsTerm.TrySetResult(_cardData);
 		}
 		private EntryMode GetEntryMode()
 		{
@@ -874,7 +874,7 @@ namespace TORDALOR.Garlabex.IPP320
 			RBA_SDK.ERROR_ID errorCode;
 			// An unknown result on a chip read is passed to the card with marker 0x1004 and the
 			// pad is taken offline.
-			if ((response.Status == TransactionStatus.Unknown) && (yy.EntryMode == EntryMode.Chip))
+			if ((response.Status == TransactionStatus.Unknown) && (_cardData.EntryMode == EntryMode.Chip))
 			{
 				errorCode = RBA_SDK.RBA_API.SetParam(RBA_SDK.PARAMETER_ID.PL_SETPARAM_EMV_INIT_RCDE, "00");
 				errorCode = RBA_SDK.RBA_API.SetParam(RBA_SDK.PARAMETER_ID.PL_SETPARAM_EMV_INIT_TCDE, "0");
@@ -891,7 +891,7 @@ namespace TORDALOR.Garlabex.IPP320
 			{
 				// Swipe reads with an unknown result and manual entries show the status, beep and
 				// go offline before the normal handling below runs.
-				if (((response.Status == TransactionStatus.Unknown) && (yy.EntryMode == EntryMode.Swipe)) || yy.EntryMode == EntryMode.TapCredit)
+				if (((response.Status == TransactionStatus.Unknown) && (_cardData.EntryMode == EntryMode.Swipe)) || _cardData.EntryMode == EntryMode.TapCredit)
 				{
 
 					TransactionStatus st = response.Status;
@@ -910,7 +910,7 @@ namespace TORDALOR.Garlabex.IPP320
 						{
 							if (CardSource == EntryMode.Contactless | CardSource == EntryMode.Chip)
 							{
-								if (!yy.IsContactlessMagStripe)
+								if (!_cardData.IsContactlessMagStripe)
 								{
 									if (response.EmvTags != null)
 									{
@@ -1222,15 +1222,15 @@ namespace TORDALOR.Garlabex.IPP320
 
 		internal void ProcessSwipe()
 		{
-			yy.Amount = Convert.ToDecimal(paymentFuncs.TransactionAmount) / 100;
-			yy.TrackData = this.SwipeTrack2;
+			_cardData.Amount = Convert.ToDecimal(paymentFuncs.TransactionAmount) / 100;
+			_cardData.TrackData = this.SwipeTrack2;
 			// Everything before "=" is the PAN. A null SwipeTrack2 throws here.
 			string[] CC = SwipeTrack2.Split(new string[] { "=" }, StringSplitOptions.None);
 			this.CurrentPan = CC[0];
-			yy.KernelVersion = Device.deviceData.FirstOrDefault(x => x.Key == "EMVDCKERNEL").Value;
-			yy.SerialNumber = Device.deviceData.FirstOrDefault(x => x.Key == "SerialNumber").Value;
-			Device.LogInfo("Amount = " + yy.Amount.ToString());
-			Device.LogInfo("Fallback = " + yy.IsFallback.ToString());
+			_cardData.KernelVersion = Device.deviceData.FirstOrDefault(x => x.Key == "EMVDCKERNEL").Value;
+			_cardData.SerialNumber = Device.deviceData.FirstOrDefault(x => x.Key == "SerialNumber").Value;
+			Device.LogInfo("Amount = " + _cardData.Amount.ToString());
+			Device.LogInfo("Fallback = " + _cardData.IsFallback.ToString());
 		}
 
 		private void SetEMVData_33_09(string sData, string sCommand)
@@ -1560,25 +1560,25 @@ namespace TORDALOR.Garlabex.IPP320
 			if (errorVal == "E")
 			{
 				CardSource = EntryMode.Contactless;
-				yy.EntryMode = EntryMode.Contactless;
+				_cardData.EntryMode = EntryMode.Contactless;
 				returnVal = tcsFormResult.TrySetResult(errorVal);
 			}
 			else if (errorVal == "C")
 			{
 				CardSource = EntryMode.Contactless;
-				yy.IsContactlessMagStripe = true;
+				_cardData.IsContactlessMagStripe = true;
 				Device.LogInfo("This is a contactless magstripe");
 				ProcessSwipe();
 				ProcessMessage70();
 				DeviceFormManager.InstanceCreation().CreateProcessingForm("Processing...");
 				Device.LogInfo("Processing this transactionns as a swipe");
-				tcsTerm.TrySetResult(yy);
+				tcsTerm.TrySetResult(_cardData);
 				returnVal = tcsFormResult.TrySetResult(errorVal);
 			}
 			else if (errorVal == "S")
 			{
 				CardSource = EntryMode.Chip;
-				yy.EntryMode = EntryMode.Chip;
+				_cardData.EntryMode = EntryMode.Chip;
 				if (CardErrorMessage == "CDIV")
 				{
 					//Send 33.01 to the EMV KERNAL
@@ -1590,12 +1590,12 @@ namespace TORDALOR.Garlabex.IPP320
 			else if (errorVal == "H")
 			{
 				CardSource = EntryMode.TapCredit;
-				yy.EntryMode = EntryMode.TapCredit;
+				_cardData.EntryMode = EntryMode.TapCredit;
 				ProcessSwipe();
 				DeviceFormManager.InstanceCreation().CreateProcessingForm("Processing...");
 				Device.LogInfo("Processing this transactionns as a swipe even though this is a manual entry");
 				transResponder.TransactionTags = new Dictionary<string, string>();
-				tcsTerm.TrySetResult(yy);
+				tcsTerm.TrySetResult(_cardData);
 				returnVal = tcsFormResult.TrySetResult(errorVal);
 			}
 			else if (errorVal == "M")
@@ -1603,7 +1603,7 @@ namespace TORDALOR.Garlabex.IPP320
 				SetStatus(TerminalStatusCode.Processing, Messages.CardSwipeSuccess);
 				CardSource = EntryMode.Swipe;
 				transResponder.Swipe = true;
-				yy.EntryMode = EntryMode.Swipe;
+				_cardData.EntryMode = EntryMode.Swipe;
 				ServiceCode = GetServiceCode(SwipeTrack2);
 				if (fallBack.FallbackNeeded)
 				{
@@ -1611,28 +1611,28 @@ namespace TORDALOR.Garlabex.IPP320
 					// accepted here as fallback after the chip path has failed.
 					if (ServiceCode.StartsWith("2") || ServiceCode.StartsWith("6"))
 					{
-						yy.EntryMode = EntryMode.Fallback;
+						_cardData.EntryMode = EntryMode.Fallback;
 						fallBack.ReasonforFallBack = fallBack.ReasonforFallBack;
-						yy.Fallback = fallBack.ReasonforFallBack;
-						yy.IsFallback = true;
+						_cardData.Fallback = fallBack.ReasonforFallBack;
+						_cardData.IsFallback = true;
 						Device.LogInfo("Fallback is needed going to process swipe");
 						ProcessSwipe();
 						ProcessMessage70();
 						DeviceFormManager.InstanceCreation().CreateProcessingForm("Processing...");
 						transResponder.TransactionTags = new Dictionary<string, string>();
-						tcsTerm.TrySetResult(yy);
+						tcsTerm.TrySetResult(_cardData);
 						returnVal = tcsFormResult.TrySetResult(errorVal);
 					}
 					else if (ServiceCode.StartsWith("1"))
 					{
-						yy.IsFallback = false;
+						_cardData.IsFallback = false;
 						// A service code starting with 1 has no chip, so the swipe is sent as a
 						// plain swipe without fallback flags.
 						Device.LogInfo("Even though we got a message of CNSUP we are still going to do a swipe but no fallabcks");
 						ProcessSwipe();
 						DeviceFormManager.InstanceCreation().CreateProcessingForm("Processing...");
 						transResponder.TransactionTags = new Dictionary<string, string>();
-						tcsTerm.TrySetResult(yy);
+						tcsTerm.TrySetResult(_cardData);
 						returnVal = tcsFormResult.TrySetResult(errorVal);
 					}
 				}
@@ -1650,8 +1650,8 @@ namespace TORDALOR.Garlabex.IPP320
 					}
 					else if (ServiceCode.StartsWith("1"))
 					{
-						yy.EntryMode = EntryMode.Swipe;
-						yy.IsFallback = false;
+						_cardData.EntryMode = EntryMode.Swipe;
+						_cardData.IsFallback = false;
 					}
 				}
 
