@@ -43,7 +43,6 @@ namespace KeyBoardEmulatorDeviceCL
             }
         }
 
-//Issue #30 start  of changes
 //Handle emulator invalid data.
 
         [DllImport("user32.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
@@ -65,7 +64,6 @@ namespace KeyBoardEmulatorDeviceCL
             mouse_event(MOUSEEVENTF_LEFTUP, 0, 0, 0, IntPtr.Zero);
         }
 
-//Issue #30 end ofd changes.
 
         private string instructions = "";
 
@@ -158,7 +156,6 @@ namespace KeyBoardEmulatorDeviceCL
             this.txtKeyboardData.Focus();
         }
 
-//Issue #30 start  of changes
 //Handle emulator invalid data.
 
         private void frmKeyboardCardSwipe_Shown_1(object sender, EventArgs e)
@@ -185,7 +182,6 @@ namespace KeyBoardEmulatorDeviceCL
             this.txtKeyboardData.Focus();
         }
 
-//Issue #30 edn  of changes
 
 
     }
