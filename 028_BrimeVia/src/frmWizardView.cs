@@ -1651,16 +1651,15 @@ namespace BrimeVia
             if (!string.IsNullOrEmpty(e.Get("EMV.Tag.57")))
             {
                 // Tag 57 is split at the 'D' separator. The part before it is the PAN and the
-                // first four digits after it are YYMM. The code reads these as MM then YY and
-                // swaps them, so the value is sent as MMYY. If tag 57 has no 'D', indexing [1]
-                // throws.
+                // first four digits after it are YYMM, sent as MMYY. If tag 57 has no 'D',
+                // indexing [1] throws.
                 string[] sTag57Parts = e.Get("EMV.Tag.57").ToUpper().Split('D');
                 cardLast4 = sTag57Parts[0];
                 string sExp = sTag57Parts[1];
-                string sExpYY = sExp.Substring(2, 2);
-                string sExpMM = sExp.Substring(0, 2);
+                string sExpMM = sExp.Substring(2, 2);
+                string sExpYY = sExp.Substring(0, 2);
                 //we need the card expired date to be MMYY for PayeezyJS to flag it as a transaction with expired card
-                cardExp = sExpYY + sExpMM;
+                cardExp = sExpMM + sExpYY;
             }
             if (cardExp == "")
             {
