@@ -21,24 +21,24 @@ namespace TORDALOR.Garlabex.IPP320
         {
             deviceData.Clear();
             //"AB21-KS30-NFD10"            
-            string szParam = RBA_API.GetParam(RBA_SDK.PARAMETER_ID.RBA_PARAM_DEVICE);
-            deviceData.Add(new KeyValuePair<string, string>("Device", szParam));
+            string deviceModel = RBA_API.GetParam(RBA_SDK.PARAMETER_ID.RBA_PARAM_DEVICE);
+            deviceData.Add(new KeyValuePair<string, string>("Device", deviceModel));
 
             //SN:2100000              
-            string szParam6 = RBA_API.GetParam(RBA_SDK.PARAMETER_ID.RBA_PARAM_DEVICE_SERIAL);
-            deviceData.Add(new KeyValuePair<string, string>("SerialNumber", szParam6));
+            string serialNumber = RBA_API.GetParam(RBA_SDK.PARAMETER_ID.RBA_PARAM_DEVICE_SERIAL);
+            deviceData.Add(new KeyValuePair<string, string>("SerialNumber", serialNumber));
 
             //AB21 OS V7.6.4          
-            string szParam2 = RBA_API.GetParam(RBA_SDK.PARAMETER_ID.RBA_PARAM_PRODUCTION_OP_LEVEL);
-            deviceData.Add(new KeyValuePair<string, string>("OS Version", szParam2));
+            string osVersion = RBA_API.GetParam(RBA_SDK.PARAMETER_ID.RBA_PARAM_PRODUCTION_OP_LEVEL);
+            deviceData.Add(new KeyValuePair<string, string>("OS Version", osVersion));
                        
             //"EMV DCC L2 KERNEL_V3_0_10_User.3_0_5"
-            string szParam7 = RBA_API.GetParam(RBA_SDK.PARAMETER_ID.RBA_PARAM_EMV_KERNEL_INFORMATION);
-            deviceData.Add(new KeyValuePair<string, string>("EMVDCKERNEL", szParam7));
+            string kernelInformation = RBA_API.GetParam(RBA_SDK.PARAMETER_ID.RBA_PARAM_EMV_KERNEL_INFORMATION);
+            deviceData.Add(new KeyValuePair<string, string>("EMVDCKERNEL", kernelInformation));
 
             //PAYPASS 
-            string szParam8 = RBA_API.GetParam(RBA_SDK.PARAMETER_ID.RBA_PARAM_EMV_ENGINE_KERNEL_TYPE);
-            deviceData.Add(new KeyValuePair<string, string>("EMV_ENGINE_KERNEL_TYPE", szParam8));
+            string kernelType = RBA_API.GetParam(RBA_SDK.PARAMETER_ID.RBA_PARAM_EMV_ENGINE_KERNEL_TYPE);
+            deviceData.Add(new KeyValuePair<string, string>("EMV_ENGINE_KERNEL_TYPE", kernelType));
                      
 
         }
