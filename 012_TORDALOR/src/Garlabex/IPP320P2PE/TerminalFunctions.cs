@@ -1562,8 +1562,8 @@ namespace TORDALOR.Garlabex.IPP320P2PE
             _cardData.Amount = Convert.ToDecimal(paymentFuncs.TransactionAmount) / 100;
             // Only the FS character (0x1C) is removed from the stored track. The PAN split below
             // still uses the raw string.
-            string GS = '\x1C'.ToString(); //This is the FS delimiter 
-            _cardData.TrackData = SwipeTrack2.Replace(GS, "");
+            string fieldSeparator = '\x1C'.ToString(); //This is the FS delimiter 
+            _cardData.TrackData = SwipeTrack2.Replace(fieldSeparator, "");
             string[] pan = SwipeTrack2.Split(new string[] { "=" }, StringSplitOptions.None);
             CurrentPan = pan[0];
             _cardData.KernelVersion = Device.deviceData.FirstOrDefault(x => x.Key == "EMVDCKERNEL").Value;
@@ -2009,8 +2009,8 @@ namespace TORDALOR.Garlabex.IPP320P2PE
                 CardSource = EntryMode.Swipe;
                 transResponder.Swipe = true;
                 _cardData.EntryMode = EntryMode.Swipe;
-                string GS = '\x1C'.ToString(); //This is the FS delimiter 
-                string temp = SwipeTrack2.Replace(GS, "");
+                string fieldSeparator = '\x1C'.ToString(); //This is the FS delimiter 
+                string temp = SwipeTrack2.Replace(fieldSeparator, "");
                 // GetServiceCode receives the raw track, still with FS characters. The stripped
                 // copy in temp is not used.
                 ServiceCode = GetServiceCode(SwipeTrack2);
