@@ -396,7 +396,6 @@ namespace TORDALOR.Garlabex.IPP320
                 if (v2Len <= 0) { break; }
 
                 int result = RBA_API.GetTagParam(MESSAGE_ID.M_33_EMV_TAG_2, out result_r);
-                string hellokitty = ByteArrayToString(result_r);
 
                 // Tags 5A and 57 both hold the PAN. Tag 5A takes precedence; tag 57 sets
                 // CurrentPan only when no PAN has been read yet.
