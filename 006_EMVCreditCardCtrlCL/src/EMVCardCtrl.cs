@@ -208,9 +208,7 @@ namespace EMVCreditCardCtrlCL
                 // Status 1 is the only state in which a transaction is sent.
                 if (GlobalVariables.cardPresentEMVService.TerminalStatus.StatusCode == 1)
                 {
-                    PrepareData();
-
-                    if (!CAPIFactory.CAPIInstance.IsTransactionTypeAllowed() || CAPIFactory.CAPIInstance.IsRecurringPayment())
+                    if (!PrepareData())
                     {
                         return;
                     }
@@ -267,7 +265,7 @@ namespace EMVCreditCardCtrlCL
         /// Builds the transaction data for the shared API instance; the payment control is taken
         /// from the grandparent, and is null if that is not a SinglePaymentCtrl.
         /// </summary>
-        protected void PrepareData()
+        protected bool PrepareData()
         {
             // SEDCAPI sends the transaction with these credentials.
             GlobalVariables.ClientID = this.ClientID;
@@ -286,8 +284,8 @@ namespace EMVCreditCardCtrlCL
             {
                 CAPIFactory.CAPIInstance.transactionData.VaultStorage = this.CreditCardPayment.VaultStorage;
             }
-            // Both checks only set a message and show OK; the caller checks them again before
-            // submitting the transaction.
+            // Both checks set a message and show OK, and return false so the caller does not
+            // submit the transaction.
             if (!CAPIFactory.CAPIInstance.IsTransactionTypeAllowed())
             {
                 EventLog.WriteEntry("Swipe : Invalid transaction for this device");
@@ -295,7 +293,7 @@ namespace EMVCreditCardCtrlCL
                 ShadowText(null, Messages.InvalidTransaction);
                 ShadowShowOK();
 
-                return;
+                return false;
             }
 
             if (CAPIFactory.CAPIInstance.IsRecurringPayment())
@@ -303,8 +301,9 @@ namespace EMVCreditCardCtrlCL
                 EventLog.WriteEntry(string.Format("Transaction ID: {0}, Order ID: {1}. Recurring payments cannot be setup through CytaNix requests for EMV devices.", this.CreditCardPayment.TransactionBase.TransactionID, (Reference1Control == null) ? string.Empty : Reference1Control.Reference1));
                 ShadowText(null, "Recurring payments cannot be set here");
                 ShadowShowOK();
-                return;
+                return false;
             }
+            return true;
         }
 
         /// <summary>

@@ -85,9 +85,7 @@ namespace EMVCreditCardCtrlCL
             try
             {
                 _lastReceivedResponse = null;
-                PrepareData();
-
-                if (!CAPIFactory.CAPIInstance.IsTransactionTypeAllowed() || CAPIFactory.CAPIInstance.IsRecurringPayment())
+                if (!PrepareData())
                 {
                     return;
                 }
