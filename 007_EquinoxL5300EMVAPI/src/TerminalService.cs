@@ -98,15 +98,6 @@ namespace EquinoxL5300EMV.API
             }
         }
 
-        /// <summary>
-        /// Clean up resources if user code before disposing
-        /// </summary>
-        ~TerminalService()
-        {
-            // Runs on the finalizer thread; the shared _fpe is left to an explicit Dispose or
-            // Disconnect, since other instances may still be using it.
-        }
-
 
         /// <summary>
         /// Runs the method scheduled on the delayed run timer once the timer elapses,
@@ -162,7 +153,6 @@ namespace EquinoxL5300EMV.API
                 this.Disconnect(true);
                 _fpe = null;
             }
-            GC.SuppressFinalize(this);
         }
         #endregion
 

@@ -24,7 +24,6 @@ namespace Enterprise.Tests.Equinox
             frmSettings.ShowForm();
             Form form = null;
             EquinoxTerminal.WaitFor(() => (form = (Form)Field(typeof(frmSettings), "_form", null)) != null && form.IsHandleCreated);
-            EquinoxTerminal.KeptAlive.Add(form);
             // The forms version is the last check.
             EquinoxTerminal.WaitFor(() => Text(form, "txtFormsVer") != "");
             string text = Text(form, "txtDetails");

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -15,12 +14,6 @@ namespace Enterprise.Tests.Equinox
     [CollectionDefinition("Equinox terminal", DisableParallelization = true)]
     public class EquinoxTerminal
     {
-        /// <summary>
-        /// Every TerminalService made here stays reachable: its finalizer disposes the shared
-        /// terminal link of whichever instance connected last.
-        /// </summary>
-        public static readonly List<object> KeptAlive = new List<object>();
-
         /// <summary>
         /// Sets the stand-ins as a run on this machine has them: the serial server service taken as
         /// running, a fast simulated terminal with its default card. The module reads its

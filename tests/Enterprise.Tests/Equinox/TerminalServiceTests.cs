@@ -15,7 +15,6 @@ namespace Enterprise.Tests.Equinox
         public TerminalServiceTests()
         {
             EquinoxTerminal.Prepare();
-            EquinoxTerminal.KeptAlive.Add(_terminal);
             _terminal.ConnectAsync(() => { }, () => { }, null, new NullLog()).Wait();
             EquinoxTerminal.WaitFor(() => _terminal.Status.StatusCode == TerminalStatusCode.Ready);
         }

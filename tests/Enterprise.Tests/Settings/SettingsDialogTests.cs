@@ -130,9 +130,8 @@ namespace Enterprise.Tests.SettingsDialog
                     Assert.Equal(registered, shown != null);
                     if (shown != null)
                     {
-                        // As the module's own tests leave it: kept reachable, closed, and no form left
-                        // for the next ShowForm.
-                        Equinox.EquinoxTerminal.KeptAlive.Add(shown);
+                        // As the module's own tests leave it: closed, and no form left for the next
+                        // ShowForm.
                         EquinoxL5300EMV.API.frmSettings.CloseForm();
                         Equinox.EquinoxTerminal.WaitFor(() => shown.IsDisposed);
                         typeof(EquinoxL5300EMV.API.frmSettings).GetField("_form", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
