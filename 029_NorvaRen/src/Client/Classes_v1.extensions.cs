@@ -1141,7 +1141,7 @@ namespace NorvaRen.Client
                     case "Description":
                         if (required)
                         {
-                            if (!Validation.IsAlphaNumeric(this.Description, 1, 12))
+                            if (!Validation.IsAlphaNumeric(this.Description, 1, 35))
                             {
                                 reval.Add(nodeName + ".Description");
                             }
@@ -2180,6 +2180,15 @@ namespace NorvaRen.Client
                         break;
                 }
 
+                if ((fieldList.Length > 0) && (reval.Count > 0))
+                {
+                    fieldList = fieldList + "," + string.Join(",", reval.ToArray());
+                }
+                else if (reval.Count > 0)
+                {
+                    fieldList = string.Join(",", reval.ToArray());
+                }
+
                 return (reval.Count == 0);
             }
         }
@@ -2207,6 +2216,15 @@ namespace NorvaRen.Client
                             reval.Add(nodeName + ".Merchant");
                         }
                         break;
+                }
+
+                if ((fieldList.Length > 0) && (reval.Count > 0))
+                {
+                    fieldList = fieldList + "," + string.Join(",", reval.ToArray());
+                }
+                else if (reval.Count > 0)
+                {
+                    fieldList = string.Join(",", reval.ToArray());
                 }
 
                 return (reval.Count == 0);
@@ -2670,7 +2688,8 @@ namespace NorvaRen.Client
                         if (this.Payments[i].TransactionBase != null)
                         {
                             this.Payments[i].TransactionBase.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "]", "TransactionID", true, ref fieldList);
-                            switch ((this.Payments[i].TransactionBase.TransactionType.PadLeft(2, '0')))
+                            this.Payments[i].TransactionBase.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "]", "TransactionType", true, ref fieldList);
+                            switch (((this.Payments[i].TransactionBase.TransactionType ?? "").PadLeft(2, '0')))
                             {
                                 case "01":
                                 case "02":
@@ -2741,7 +2760,7 @@ namespace NorvaRen.Client
                                             int lineItem;
                                             for (lineItem = 0; lineItem <= this.Payments[i].Level3.LineItems.Length - 1; lineItem += 1)
                                             {
-                                                this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "AlternativeTaxIdentifier", true, ref fieldList);
+                                                this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "AlternateTaxIdentifier", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "CommodityCode", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "DebitCreditIndicator", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "Description", true, ref fieldList);
@@ -2770,7 +2789,7 @@ namespace NorvaRen.Client
                                         this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "NonBusinessDay", true, ref fieldList);
                                         this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "Schedule", true, ref fieldList);
                                         this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "StartDate", true, ref fieldList);
-                                        this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "TimeToprocess", true, ref fieldList);
+                                        this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "TimesToProcess", true, ref fieldList);
                                     }
 
                                     // Postback
@@ -2868,7 +2887,7 @@ namespace NorvaRen.Client
                                             int lineItem;
                                             for (lineItem = 0; lineItem <= this.Payments[i].Level3.LineItems.Length - 1; lineItem += 1)
                                             {
-                                                this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "AlternativeTaxIdentifier", true, ref fieldList);
+                                                this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "AlternateTaxIdentifier", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "CommodityCode", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "DebitCreditIndicator", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "Description", true, ref fieldList);
@@ -2896,7 +2915,7 @@ namespace NorvaRen.Client
                                         this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "NonBusinessDay", true, ref fieldList);
                                         this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "Schedule", true, ref fieldList);
                                         this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "StartDate", true, ref fieldList);
-                                        this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "TimeToprocess", true, ref fieldList);
+                                        this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "TimesToProcess", true, ref fieldList);
                                     }
 
                                     // Postback
@@ -2994,7 +3013,7 @@ namespace NorvaRen.Client
                                             int lineItem;
                                             for (lineItem = 0; lineItem <= this.Payments[i].Level3.LineItems.Length - 1; lineItem += 1)
                                             {
-                                                this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "AlternativeTaxIdentifier", true, ref fieldList);
+                                                this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "AlternateTaxIdentifier", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "CommodityCode", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "DebitCreditIndicator", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "Description", true, ref fieldList);
@@ -3022,7 +3041,7 @@ namespace NorvaRen.Client
                                         this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "NonBusinessDay", true, ref fieldList);
                                         this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "Schedule", true, ref fieldList);
                                         this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "StartDate", true, ref fieldList);
-                                        this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "TimeToprocess", true, ref fieldList);
+                                        this.Payments[i].Recurring.IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Recurring", "TimesToProcess", true, ref fieldList);
                                     }
 
                                     // Postback
@@ -3093,7 +3112,7 @@ namespace NorvaRen.Client
                                             int lineItem;
                                             for (lineItem = 0; lineItem <= this.Payments[i].Level3.LineItems.Length - 1; lineItem += 1)
                                             {
-                                                this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "AlternativeTaxIdentifier", true, ref fieldList);
+                                                this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "AlternateTaxIdentifier", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "CommodityCode", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "DebitCreditIndicator", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "Description", true, ref fieldList);
@@ -3179,7 +3198,7 @@ namespace NorvaRen.Client
                                             int lineItem;
                                             for (lineItem = 0; lineItem <= this.Payments[i].Level3.LineItems.Length - 1; lineItem += 1)
                                             {
-                                                this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "AlternativeTaxIdentifier", true, ref fieldList);
+                                                this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "AlternateTaxIdentifier", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "CommodityCode", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "DebitCreditIndicator", true, ref fieldList);
                                                 this.Payments[i].Level3.LineItems[lineItem].IsValid("Request_v1.Payments[" + Conversions.ToString(i) + "].Level3.LineItems[" + Conversions.ToString(lineItem) + "]", "Description", true, ref fieldList);

@@ -56,6 +56,28 @@ namespace Enterprise.Tests.NorvaRen
         }
 
         [Fact]
+        public void RequestPartsAreCheckedUnderTheirOwnNames()
+        {
+            string fieldList = null;
+            Request_v1 request = Request_v1.FromXml(Sale("01", Vault + "<Level3><LineItems><LineItem><Description>Widget assembly kit</Description>" +
+                "</LineItem></LineItems></Level3><Recurring><TimesToProcess>-5</TimesToProcess></Recurring>"));
+            Assert.False(request.IsValid(ref fieldList));
+            Assert.Contains("Request_v1.Payments[0].Level3.LineItems[0].AlternateTaxIdentifier", fieldList);
+            Assert.DoesNotContain("Request_v1.Payments[0].Level3.LineItems[0].Description", fieldList);
+            Assert.Contains("Request_v1.Payments[0].Recurring.TimesToProcess", fieldList);
+
+            request.Payments[0].TransactionBase.TransactionType = null;
+            Assert.False(request.IsValid(ref fieldList));
+            Assert.Equal("Request_v1.Payments[0].TransactionType", fieldList);
+
+            string application = "<Request_v1 xmlns=\"" + Ns + "\"><Application><ApplicationID>APP1</ApplicationID><ClientID>C1</ClientID><ClientKey>K1</ClientKey></Application>";
+            Assert.False(Request_v1.FromXml(application + "<VaultAccount/></Request_v1>").IsValid(ref fieldList));
+            Assert.Equal("Request_v1.VaultAccount.Company,Request_v1.VaultAccount.Contact", fieldList);
+            Assert.False(Request_v1.FromXml(application + "<AccountQuery/></Request_v1>").IsValid(ref fieldList));
+            Assert.Equal("Request_v1.AccountQuery.Merchant", fieldList);
+        }
+
+        [Fact]
         public void InvalidRequestListsItsFields()
         {
             string fieldList = null;
