@@ -134,7 +134,15 @@ namespace VirtualCheckCtrlCL
                     lstTypes.Add(nameValue);
                 }
                 _tranClasses = lstTypes.ToArray();
-                ddlTranType.Enabled = true;
+                // A read-only control keeps the class locked; the event may come from another thread.
+                if (ddlTranType.InvokeRequired)
+                {
+                    ddlTranType.Invoke(new MethodInvoker(() => { ddlTranType.Enabled = !ReadOnly; }));
+                }
+                else
+                {
+                    ddlTranType.Enabled = !ReadOnly;
+                }
                 PopulateTranClasses();
             }
         }
@@ -337,8 +345,8 @@ namespace VirtualCheckCtrlCL
         }
 
         /// <summary>
-        /// Picks a default class from the customer type: Consumer and NoCustomerPresent prefer CCD,
-        /// Business and Governmental prefer PPD, and otherwise the first available class is used.
+        /// Picks a default class from the customer type: Consumer and NoCustomerPresent prefer PPD,
+        /// Business and Governmental prefer CCD, and otherwise the first available class is used.
         /// GetClassCodeValue returns "" when the preferred class is not in the current list.
         /// </summary>
         private void SetClassCodeDDLValue(string[] classes)
@@ -349,9 +357,9 @@ namespace VirtualCheckCtrlCL
                 {
                     case CustomerType.Consumer:
                     case CustomerType.NoCustomerPresent:
-                        if (GetClassCodeValue(TranClasses.CCD) != "")
+                        if (GetClassCodeValue(TranClasses.PPD) != "")
                         {
-                            ddlTranType.Value = TranClasses.CCD;
+                            ddlTranType.Value = TranClasses.PPD;
                         }
                         else if (classes.Length > 0)
                         {
@@ -360,9 +368,9 @@ namespace VirtualCheckCtrlCL
                         break;
                     case CustomerType.Business:
                     case CustomerType.Governmental:
-                        if (GetClassCodeValue(TranClasses.PPD) != "")
+                        if (GetClassCodeValue(TranClasses.CCD) != "")
                         {
-                            ddlTranType.Value = TranClasses.PPD;
+                            ddlTranType.Value = TranClasses.CCD;
                         }
                         else if (classes.Length > 0)
                         {

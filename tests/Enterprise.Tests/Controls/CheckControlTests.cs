@@ -26,9 +26,9 @@ namespace Enterprise.Tests.Controls
                 Ui.Find<FormFieldCtrl>(ctrl, "ffAccountNumber").Value = "12345678";
                 Assert.False(ctrl.IsValid());
 
-                GlobalVariables.Originators = new List<OriginatorType> { new OriginatorType { TranType = "WEB" }, new OriginatorType { TranType = "CCD" } };
+                GlobalVariables.Originators = new List<OriginatorType> { new OriginatorType { TranType = "WEB" }, new OriginatorType { TranType = "CCD" }, new OriginatorType { TranType = "PPD" } };
                 Assert.True(ctrl.IsValid());
-                Assert.Equal("CCD", payment.ClassCode);
+                Assert.Equal("PPD", payment.ClassCode);
                 Assert.Equal("DDA", payment.AccountType);
                 Assert.Equal("011000015", payment.RoutingNumber);
 
@@ -37,6 +37,13 @@ namespace Enterprise.Tests.Controls
 
                 GlobalVariables.Originators = null;
                 Assert.Equal(5, Ui.Find<DropDownFieldCtrl>(ctrl, "ddlTranType").Items.Length);
+            }
+
+            VirtualCheckCtrl locked = new VirtualCheckCtrl { VirtualCheckPayment = payment, UI = new Request_v1.SinglePaymentUIType(), ReadOnly = true };
+            using (Ui.Host(locked))
+            {
+                GlobalVariables.Originators = new List<OriginatorType> { new OriginatorType { TranType = "WEB" } };
+                Assert.False(Ui.Find<DropDownFieldCtrl>(locked, "ddlTranType").Enabled);
             }
         }
 
