@@ -29,6 +29,7 @@ namespace VirtualCheckCtrlCL
             this.clbDevices.Name = "clbDevices";
             this.clbDevices.Size = new System.Drawing.Size(562, 179);
             this.clbDevices.TabIndex = 0;
+            this.clbDevices.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.clbDevices_ItemCheck);
             // 
             // ckbAutoStart
             // 

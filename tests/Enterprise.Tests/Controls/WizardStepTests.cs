@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using CommonCL;
 using CommonCtrl;
@@ -105,6 +106,11 @@ namespace Enterprise.Tests.Controls
                     CheckedListBox checkList = Ui.Find<CheckedListBox>(checks, "clbDevices");
                     Assert.Equal("Simulated check scanner", checkList.Items[0]);
                     checkList.SetItemChecked(0, true);
+                    // Checking another device unchecks the one checked before.
+                    checkList.Items.Add("Another scanner");
+                    checkList.SetItemChecked(1, true);
+                    checkList.SetItemChecked(0, true);
+                    Assert.Equal(new[] { 0 }, checkList.CheckedIndices.Cast<int>());
                     checks.Save();
                     Ui.Find<CheckedListBox>(cards, "clbDevices").SetItemChecked(0, true);
                     cards.Save();
