@@ -206,7 +206,7 @@ namespace Installer
                     Logger.WriteEntry("Looking for SED1 settings file.");
                     string bd = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Apps\2.0";
 
-                    userConfigFile = Directory.GetFiles(bd, "user.config", SearchOption.AllDirectories).FirstOrDefault();
+                    userConfigFile = Directory.GetFiles(bd, "user.config", SearchOption.AllDirectories).FirstOrDefault(f => File.ReadAllText(f).Contains("BrimeVia.Properties.Settings"));
 
                     Logger.WriteEntry("Found: " + userConfigFile);
                 }

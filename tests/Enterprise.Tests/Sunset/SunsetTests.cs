@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Xml;
@@ -119,6 +120,26 @@ namespace Enterprise.Tests.Sunset
             Assert.True(settings.AutomaticallyStartCreditCardDevice);
             Assert.Equal("C:\\Devices\\swipe.dll", settings.CreditCardDeviceAssemblyPath);
             Assert.Equal("C:\\Devices\\check.dll", settings.CheckDeviceAssemblyPath);
+        }
+
+        [Fact]
+        public void Sed1SettingsAreReadFromItsOwnApplicationsUserConfig()
+        {
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Apps", "2.0", "Data", Guid.NewGuid().ToString("N"));
+            string sed1 = "<configuration><userSettings><BrimeVia.Properties.Settings /></userSettings></configuration>";
+            Directory.CreateDirectory(Path.Combine(folder, "other"));
+            File.WriteAllText(Path.Combine(folder, "other", "user.config"), "<configuration><userSettings><Other.Properties.Settings /></userSettings></configuration>");
+            try
+            {
+                Assert.Null(new SED1(new ListLog()).UserConfigFile);
+                Directory.CreateDirectory(Path.Combine(folder, "sed1"));
+                File.WriteAllText(Path.Combine(folder, "sed1", "user.config"), sed1);
+                Assert.Equal(sed1, File.ReadAllText(new SED1(new ListLog()).UserConfigFile));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         [Theory]
