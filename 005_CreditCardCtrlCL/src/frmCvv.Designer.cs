@@ -52,7 +52,6 @@ namespace CreditCardCtrlCL
             // btnSubmit
             // 
             this.btnSubmit.BackgroundImage = global::CreditCardCtrlCL.FieldNames.button;            
-            this.btnSubmit.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.btnSubmit.ForeColor = System.Drawing.Color.White;
             this.btnSubmit.Location = new System.Drawing.Point(116, 45);
             this.btnSubmit.Name = "btnSubmit";

@@ -15,7 +15,7 @@ namespace CreditCardCtrlCL
             if (!ffCvv.IsValid())
                 return;
 
-            this.Close();
+            this.DialogResult = DialogResult.OK;
         }
 
         /// <summary>
