@@ -71,10 +71,10 @@ namespace EquinoxL5300EMV.API
 
         public static void ShowOKDialog(ref CoFPESO fpe, string sMessage)
         {
-            // Here the form loads before the message is set, the reverse of the yes/no dialog.
-            FPEHelper.LoadForm(ref fpe, "frmShowOKDlg");
-            //Load form with flag that says create an "asynchronous close" when a button is pressed
+            // The message is set before the form loads, as in the yes/no dialog, so the form shows it.
             FPEHelper.ExecuteAndWaitForResponse(ref fpe, @"v\SV\VNgc:varShowDlgMessage\VV" + sMessage);
+            //Load form with flag that says create an "asynchronous close" when a button is pressed
+            FPEHelper.LoadForm(ref fpe, "frmShowOKDlg");
 
             // Blocks until OK is pressed; the response itself is not used.
             var responseDsL = FPEHelper.ExecuteAndWaitForResponse(ref fpe, "", new NameValueCollection() {
