@@ -53,11 +53,11 @@ namespace PublisherCL
         // throws and the catch block leaves the Fault request in place.
         if (workItem.ExtensionFactory.HandleMessage(workItem) == 0)
         {
-          request.CommunicationStateId = (int)PublisherCL.PublisherService.CommunicationState.ResponseSucceeded;
           request.Body = workItem.ResponseMessage.Body;
           request.ContentLength = workItem.ResponseMessage.ContentLength;
           // The content type of the reply replaces the one copied from the incoming message.
           request.ContentType = workItem.ResponseMessage.ContentType;
+          request.CommunicationStateId = (int)PublisherCL.PublisherService.CommunicationState.ResponseSucceeded;
         }
         else
         {
