@@ -50,6 +50,7 @@ namespace EMVCreditCardCtrlCL
         /// </summary>
         public EMVCardCtrl(bool ChildObject = false)
         {
+            _childObject = ChildObject;
             if (!ChildObject)
             {
                 if (!GlobalVariables._settings.TerminalModuleName.Equals(GlobalVariables.MonerisIPP320Name, StringComparison.OrdinalIgnoreCase))
@@ -416,6 +417,13 @@ namespace EMVCreditCardCtrlCL
             if ((_shadowForm == null) || _shadowForm.IsDisposed)
             {
                 _shadowForm = new frmShadow();
+                // A new form gets the handlers the constructor gave the first; a child wires its own.
+                if (!_childObject)
+                {
+                    _shadowForm.ButtonOK.Click += ShadowFormButtonOK_Click;
+                    _shadowForm.CancelClicked += _shadowForm_CancelClicked;
+                    _shadowForm.TimeOut += _shadowForm_TimeOut;
+                }
             }
 
             ShadowHide();
@@ -539,5 +547,6 @@ namespace EMVCreditCardCtrlCL
         protected IApiDictionary _lastReceivedResponse;
         private int _iLastTerminalStatusCode;
         protected frmShadow _shadowForm;
+        private readonly bool _childObject;
     }
 }

@@ -148,7 +148,13 @@ namespace EMVCreditCardCtrlCL
                 {
                     UpdateTimer(Settings.Default.CAPITimeout);
                 }
+                // ShadowShow replaces a disposed form with a new one, which needs this control's OK handler.
+                bool recreated = _shadowForm.IsDisposed;
                 ShadowShow();
+                if (recreated)
+                {
+                    _shadowForm.ButtonOK.Click += ShadowFormButtonOK_Click;
+                }
                 ShadowText(Messages.Processing, null);
             }
         }
